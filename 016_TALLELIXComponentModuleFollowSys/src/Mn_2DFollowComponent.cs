@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TALLELIX.ComponentModule.FollowSystem
+{
+    public partial class Mn_2DFollowComponent : Mn_GameObjectFollowComponent<RectTransform>
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using TALLELIX.Data.DatabaseSystem;
+using UnityEngine;
+
+namespace TALLELIX.GameplaySystem.AudioSystem
+{
+    [CreateAssetMenu(menuName = "TALLELIX/Database/Audio Database", fileName = "Audio Database")]
+    public class SO_AudioDatabase : SO_SimpleDatabase<S_AudioInfo>
+    {
+        /// <summary>
+        /// False if any entry uses Undefined or Master, which are not valid channels for a sound.
+        /// </summary>
+        public bool ElementsHasCorrectChannelType()
+        {
+            foreach (DatabaseElement<S_AudioInfo> t_elem in elements)
+            {
+                if (t_elem.GetInfo().channelType == E_AudioChannelType.Undefined
+                 || t_elem.GetInfo().channelType == E_AudioChannelType.Master)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}
