@@ -8,7 +8,7 @@ namespace TALLELIX.Data.DatabaseSystem
     /// Abstract over T; records are kept in list order and looked up by a linear scan, so each
     /// lookup costs O(n).
     /// </summary>
-    public abstract class SO_SimpleDatabase<T> : SO_GenericDatabase<T> where T : struct
+    public abstract partial class SO_SimpleDatabase<T> : SO_GenericDatabase<T> where T : struct
     {
         [SerializeField]
         protected List<DatabaseElement<T>> elements;

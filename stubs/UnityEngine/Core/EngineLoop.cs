@@ -1,0 +1,172 @@
+// Stand-in only (the host's part): runs frames the way Unity's player loop does, since Unity itself does not run here.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        internal static readonly List<GameObject> s_GameObjects = new List<GameObject>();
+        internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+        internal static readonly List<ScriptableObject> s_Assets = new List<ScriptableObject>();
+        internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
+        internal static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
+        static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        static readonly ConcurrentQueue<Action> s_MainThread = new ConcurrentQueue<Action>();
+        static float s_FixedAccumulator;
+
+        internal sealed class InvokeEntry
+        {
+            public MonoBehaviour owner;
+            public string method;
+            public float time;
+            public float repeatRate;
+        }
+
+        /// <summary>Raised after LateUpdate, before WaitForEndOfFrame: stand-in hook for the UI's mesh rebuilds.</summary>
+        public static event Action WillRender;
+        /// <summary>Raised by Reset: stand-in assemblies clear their static state.</summary>
+        public static event Action Resetting;
+
+        /// <summary>Runs one frame: Starts, FixedUpdate, Update, Invokes and coroutines, LateUpdate, end of frame.</summary>
+        public static void Step(float deltaTime = 1f / 60f)
+        {
+            Time.frameCount++;
+            Time.unscaledDeltaTime = deltaTime;
+            Time.deltaTime = deltaTime * Time.timeScale;
+            Time.unscaledTime += deltaTime;
+            Time.realtimeSinceStartup += deltaTime;
+            Time.time += Time.deltaTime;
+
+            DrainMainThread();
+            RunStarts();
+
+            s_FixedAccumulator += Time.deltaTime;
+            float frameDelta = Time.deltaTime;
+            while (s_FixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
+            {
+                s_FixedAccumulator -= Time.fixedDeltaTime;
+                Time.fixedTime += Time.fixedDeltaTime;
+                Time.deltaTime = Time.fixedDeltaTime;
+                ForEachActive("FixedUpdate");
+            }
+            Time.deltaTime = frameDelta;
+
+            ForEachActive("Update");
+            RunInvokes();
+            foreach (var c in s_Coroutines.ToArray()) c.Tick(false);
+            DrainMainThread();
+            ForEachActive("LateUpdate");
+            WillRender?.Invoke();
+            foreach (var c in s_Coroutines.ToArray()) c.Tick(true);
+            RunDestroys();
+            Input.EndFrame();
+        }
+
+        public static void Run(int frames)
+        {
+            for (int i = 0; i < frames; i++) Step();
+        }
+
+        /// <summary>Runs frames until done() is true (checked before each frame); false if maxFrames ran out.
+        /// Sleeps a millisecond a frame so that work on other threads (web requests) can finish.</summary>
+        public static bool RunUntil(Func<bool> done, int maxFrames = 10000)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (done()) return true;
+                Step();
+                Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        /// <summary>Destroys every object, clears coroutines and Invokes and zeroes Time (between tests).</summary>
+        public static void Reset()
+        {
+            foreach (var go in s_GameObjects.ToArray())
+                if (go && go.transform.m_Parent == null) Lifecycle.DestroyGameObject(go);
+            foreach (var so in s_Assets.ToArray()) so.DestroyNow();
+            s_GameObjects.Clear();
+            s_Behaviours.Clear();
+            s_Assets.Clear();
+            s_Coroutines.Clear();
+            s_Invokes.Clear();
+            s_PendingDestroy.Clear();
+            while (s_MainThread.TryDequeue(out _)) { }
+            s_FixedAccumulator = 0f;
+            Time.Reset();
+            Input.Reset();
+            Resetting?.Invoke();
+        }
+
+        internal static void Post(Action action) => s_MainThread.Enqueue(action);
+
+        static void DrainMainThread()
+        {
+            while (s_MainThread.TryDequeue(out var a))
+            {
+                try { a(); } catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        static void RunStarts()
+        {
+            bool any = true;
+            while (any)
+            {
+                any = false;
+                foreach (var mb in s_Behaviours.ToArray())
+                {
+                    if (mb.m_Started || !mb.isActiveAndEnabled) continue;
+                    mb.m_Started = true;
+                    any = true;
+                    Lifecycle.Call(mb, "Start");
+                }
+            }
+        }
+
+        static void ForEachActive(string message)
+        {
+            foreach (var mb in s_Behaviours.ToArray())
+            {
+                if (!mb.m_Started && mb.isActiveAndEnabled) { mb.m_Started = true; Lifecycle.Call(mb, "Start"); }
+                if (mb.m_Started && mb.isActiveAndEnabled) Lifecycle.Call(mb, message);
+            }
+        }
+
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeatRate)
+        {
+            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeatRate = repeatRate });
+        }
+
+        static void RunInvokes()
+        {
+            foreach (var i in s_Invokes.ToArray())
+            {
+                if (!s_Invokes.Contains(i) || Time.time < i.time) continue;
+                if (!i.owner) { s_Invokes.Remove(i); continue; }
+                if (i.repeatRate > 0f) i.time += i.repeatRate; else s_Invokes.Remove(i);
+                if (!Lifecycle.Call(i.owner, i.method))
+                    Debug.LogError($"Trying to Invoke method: {i.owner.GetType().Name}.{i.method} couldn't be called.");
+            }
+        }
+
+        internal static void ScheduleDestroy(Object obj, float delay) => s_PendingDestroy.Add((obj, Time.time + delay));
+
+        static void RunDestroys()
+        {
+            foreach (var p in s_PendingDestroy.ToArray())
+            {
+                if (Time.time < p.time) continue;
+                s_PendingDestroy.Remove(p);
+                if (p.obj) p.obj.DestroyNow();
+            }
+        }
+
+        internal static int RootIndex(GameObject go) => s_GameObjects.Where(g => g && g.transform.m_Parent == null).ToList().IndexOf(go);
+    }
+}
