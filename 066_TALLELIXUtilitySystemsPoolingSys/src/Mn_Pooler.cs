@@ -237,7 +237,17 @@ namespace TALLELIX.UtilitySystems.PoolingSystem {
             return false;
         }
 
-        public void ChangePoolableObject(GameObject newPoolableObject) { }
+        /// <summary>
+        /// Makes newPoolableObject the template: the free copies parked under deactiveParent are
+        /// destroyed and a new set is made from it; copies in use stay in the pool.
+        /// </summary>
+        public void ChangePoolableObject(GameObject newPoolableObject)
+        {
+            poolableObject = newPoolableObject;
+            objectList.RemoveAll(obj => obj == null || obj.transform.parent == deactiveParent.transform);
+            deactiveParent.DestroyAllChildren();
+            PrepareObjectList();
+        }
         public GameObject GetPoolableObject() { return poolableObject; }
     }
 }

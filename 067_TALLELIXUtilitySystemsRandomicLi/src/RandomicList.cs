@@ -29,9 +29,10 @@ namespace TALLELIX.UtilitySystems.RandomicListElementsSystem
             // The new entry gets an equal share of 100 for the new count, e.g. with 3 existing
             // entries it gets 25.
             float newPercentage = 100f / (elements.Count + 1);  // At least one element
+            // The old entries share what is left in proportion to their weights.
             foreach (var element in elements)
             {
-                element.percentage = (element.percentage * totalPercentage) / 100f;
+                element.percentage = element.percentage * (100f - newPercentage) / totalPercentage;
             }
             elements.Add(new RandomicListElement<T>(item, newPercentage));
         }
@@ -103,14 +104,12 @@ namespace TALLELIX.UtilitySystems.RandomicListElementsSystem
             }
 
             float oldPercentage = elements[index].percentage;
-            // A positive value means weight was taken from this entry and is spread over the list
-            // in proportion to the current weights.
+            // A positive value means weight was taken from this entry and is spread over the other
+            // entries in proportion to their weights.
             float adjustment = (oldPercentage - newPercentage);
 
-            // Update the percentage of the specified element
-            elements[index].percentage = newPercentage;
-
-            float totalPercentage = 0f;
+            // The total of the other entries
+            float totalPercentage = -oldPercentage;
             foreach (var element in elements)
             {
                 totalPercentage += element.percentage;
@@ -124,6 +123,9 @@ namespace TALLELIX.UtilitySystems.RandomicListElementsSystem
                     element.percentage = element.percentage + (adjustment * (element.percentage / totalPercentage));
                 }
             }
+
+            // Update the percentage of the specified element
+            elements[index].percentage = newPercentage;
         }
 
         /// <summary>

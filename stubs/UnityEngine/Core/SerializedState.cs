@@ -34,9 +34,12 @@ namespace UnityEngine
             t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
+        /// <summary>A [Serializable] struct of the project (engine value types hold no references to fill or remap).</summary>
+        static bool IsSerializableStruct(Type t) => t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsSerializable && !IsEngineType(t);
+
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        /// <summary>Gives every null serialized string, array, List or [Serializable] class field an empty value.</summary>
+        /// <summary>Gives every null serialized string, array, List or [Serializable] class field an empty value, also inside [Serializable] classes and structs.</summary>
         internal static void FillDefaults(object target) => FillDefaults(target, 0);
 
         static void FillDefaults(object target, int depth)
@@ -56,6 +59,7 @@ namespace UnityEngine
                     f.SetValue(target, v);
                 }
                 if (IsSerializableClass(t) && !(v is string)) FillDefaults(v, depth + 1);
+                else if (v != null && IsSerializableStruct(t)) { FillDefaults(v, depth + 1); f.SetValue(target, v); }
             }
         }
 
@@ -84,7 +88,7 @@ namespace UnityEngine
                 case string _: return v;
             }
             var t = v.GetType();
-            if (t.IsValueType || depth > 7) return v;
+            if ((t.IsValueType && !IsSerializableStruct(t)) || depth > 7) return v;
             if (v is Array a && t.GetArrayRank() == 1)
             {
                 var copy = Array.CreateInstance(t.GetElementType(), a.Length);
@@ -97,9 +101,9 @@ namespace UnityEngine
                 foreach (var item in (IList)v) copy.Add(CloneValue(item, map, depth + 1));
                 return copy;
             }
-            if (IsSerializableClass(t))
+            if (IsSerializableClass(t) || IsSerializableStruct(t))
             {
-                var copy = New(t);
+                var copy = t.IsValueType ? v : New(t);
                 foreach (var f in SerializedFields(t)) f.SetValue(copy, CloneValue(f.GetValue(v), map, depth + 1));
                 return copy;
             }

@@ -10,11 +10,36 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    /// <summary>Runtime listeners only: there are no persistent (Inspector) calls in the stand-in.</summary>
+    /// <summary>A call wired in the Inspector: target object and method name (serialized, so Instantiate copies and remaps it).</summary>
+    [Serializable]
+    class PersistentCall
+    {
+        [SerializeField] public Object target;
+        [SerializeField] public string methodName;
+    }
+
+    /// <summary>Runtime listeners, and persistent (Inspector) calls that the host's part wires with AddPersistentListener.</summary>
     [Serializable]
     public abstract class UnityEventBase
     {
         [NonSerialized] List<Delegate> m_Calls;
+        [SerializeField] List<PersistentCall> m_PersistentCalls;
+
+        List<PersistentCall> Persistent => m_PersistentCalls ??= new List<PersistentCall>();
+
+        /// <summary>Stand-in only: wires a call as the Inspector does; on Invoke it runs before the runtime listeners,
+        /// with the event's arguments when the method takes them.</summary>
+        public void AddPersistentListener(Object target, string methodName) => Persistent.Add(new PersistentCall { target = target, methodName = methodName });
+
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (var call in Persistent.ToArray())
+            {
+                if (!call.target) continue;
+                var method = call.target.GetType().GetMethod(call.methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                method?.Invoke(call.target, method.GetParameters().Length == 0 ? null : args);
+            }
+        }
 
         List<Delegate> Calls => m_Calls ??= new List<Delegate>();
 
@@ -24,9 +49,9 @@ namespace UnityEngine.Events
         protected Delegate[] Snapshot() => Calls.ToArray();
 
         public void RemoveAllListeners() => Calls.Clear();
-        public int GetPersistentEventCount() => 0;
-        public Object GetPersistentTarget(int index) => throw new ArgumentOutOfRangeException(nameof(index));
-        public string GetPersistentMethodName(int index) => throw new ArgumentOutOfRangeException(nameof(index));
+        public int GetPersistentEventCount() => Persistent.Count;
+        public Object GetPersistentTarget(int index) => Persistent[index].target;
+        public string GetPersistentMethodName(int index) => Persistent[index].methodName;
     }
 
     [Serializable]
@@ -34,7 +59,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddCall(call);
         public void RemoveListener(UnityAction call) => RemoveCall(call);
-        public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
+        public void Invoke() { InvokePersistent(); foreach (var d in Snapshot()) ((UnityAction)d)(); }
     }
 
     [Serializable]
@@ -42,7 +67,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
-        public void Invoke(T0 arg0) { foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
     }
 
     [Serializable]
@@ -50,7 +75,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (var d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(arg0, arg1); foreach (var d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
     }
 
     [Serializable]
@@ -58,7 +83,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokePersistent(arg0, arg1, arg2); foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
     }
 
     [Serializable]
@@ -66,6 +91,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { InvokePersistent(arg0, arg1, arg2, arg3); foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3); }
     }
 }

@@ -299,20 +299,20 @@ namespace TALLELIX.Data.DictionarySystem
             return false;
         }
         /// <summary>
-        /// Keys returns a newly built list, so clearing it leaves the stored pairs unchanged.
+        /// Sets every stored key to its default value; the pairs and their values stay.
         /// </summary>
         public static void ClearKeys<T, T1>(this S_Dictionary<T, T1> sDictionary)
         {
             sDictionary.Initialize();
-            sDictionary.Keys().Clear();
+            foreach (var item in sDictionary.list) item.key = default;
         }
         /// <summary>
-        /// Values also builds a new list; the stored pairs are untouched.
+        /// Sets every stored value to its default value; the pairs and their keys stay.
         /// </summary>
         public static void ClearValues<T, T1>(this S_Dictionary<T, T1> sDictionary)
         {
             sDictionary.Initialize();
-            sDictionary.Values().Clear();
+            foreach (var item in sDictionary.list) item.value = default;
         }
         public static void Clear<T, T1>(this S_Dictionary<T, T1> sDictionary)
         {
