@@ -1,0 +1,114 @@
+// Stand-in of the PHP app-stats scripts (part 060): play times, counters and custom actions per table and client_project.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+
+namespace StubServer
+{
+    static class StatsScripts
+    {
+        sealed class Stats
+        {
+            public int id;
+            public readonly List<(long ms, float seconds)> playTimes = new List<(long, float)>();
+            public readonly Dictionary<string, List<(long ms, string nickname)>> counters = new Dictionary<string, List<(long, string)>>
+            {
+                ["players_total"] = new List<(long, string)>(), ["total_games"] = new List<(long, string)>(), ["render_clicks"] = new List<(long, string)>()
+            };
+            public readonly Dictionary<string, List<(long ms, int value, string nickname)>> actions = new Dictionary<string, List<(long, int, string)>>();
+        }
+
+        public static void Map(WebApplication app)
+        {
+            var all = new Dictionary<(string table, string project), Stats>();
+            Stats Of(Func<string, string> f)
+            {
+                var key = (f("table"), f("client_project"));
+                if (!all.TryGetValue(key, out var s)) all[key] = s = new Stats { id = all.Count + 1 };
+                return s;
+            }
+
+            app.MapPost("/php/stats/add_time.php", async ctx =>
+            {
+                var f = await StubServer.Form(ctx);
+                object reply = TicketScripts.Missing(f, "client_project", "table", "time");
+                float t = 0f;
+                if (reply == null && !float.TryParse(f("time"), NumberStyles.Float, CultureInfo.InvariantCulture, out t))
+                    reply = new { status = "error", message = "time is not a number" };
+                else if (reply == null)
+                    lock (all) { Of(f).playTimes.Add((StubServer.UnixMs(), t)); reply = new { status = "success", message = "Time added" }; }
+                await StubServer.Json(ctx, reply);
+            });
+
+            app.MapPost("/php/stats/counter.php", async ctx =>
+            {
+                var f = await StubServer.Form(ctx);
+                object reply = TicketScripts.Missing(f, "client_project", "table", "counter");
+                if (reply == null)
+                    lock (all)
+                    {
+                        if (!Of(f).counters.TryGetValue(f("counter"), out var list)) reply = new { status = "error", message = "Unknown counter " + f("counter") };
+                        else { list.Add((StubServer.UnixMs(), f("nickname"))); reply = new { status = "success", message = "Counter incremented" }; }
+                    }
+                await StubServer.Json(ctx, reply);
+            });
+
+            app.MapPost("/php/stats/custom_action.php", async ctx =>
+            {
+                var f = await StubServer.Form(ctx);
+                object reply = TicketScripts.Missing(f, "client_project", "table", "action_name", "value");
+                int value = 0;
+                if (reply == null && !int.TryParse(f("value"), out value))
+                    reply = new { status = "error", message = "value is not an integer" };
+                else if (reply == null)
+                    lock (all)
+                    {
+                        var actions = Of(f).actions;
+                        if (!actions.TryGetValue(f("action_name"), out var list)) actions[f("action_name")] = list = new List<(long, int, string)>();
+                        list.Add((StubServer.UnixMs(), value, f("nickname")));
+                        reply = new { status = "success", message = "Action recorded" };
+                    }
+                await StubServer.Json(ctx, reply);
+            });
+
+            app.MapPost("/php/stats/download.php", async ctx =>
+            {
+                var f = await StubServer.Form(ctx);
+                object reply;
+                lock (all)
+                {
+                    if (!all.TryGetValue((f("table"), f("client_project")), out var s))
+                        reply = new { status = "error", message = "No stats for " + f("client_project") };
+                    else
+                        reply = new
+                        {
+                            status = "success", message = "Stats of " + f("client_project"), s.id, clientProject = f("client_project"),
+                            playTimes = Series(s.playTimes.Select(p => (p.ms, (object)p.seconds))),
+                            playerLogins = Series(s.counters["players_total"].Select(p => (p.ms, (object)p.nickname))),
+                            gamesPlayed = Series(s.counters["total_games"].Select(p => (p.ms, (object)p.nickname))),
+                            renderClicks = Series(s.counters["render_clicks"].Select(p => (p.ms, (object)p.nickname))),
+                            playersTotal = s.counters["players_total"].Count,
+                            totalGames = s.counters["total_games"].Count,
+                            renderClicksTotal = s.counters["render_clicks"].Count,
+                            averageTime = s.playTimes.Count == 0 ? 0f : s.playTimes.Average(p => p.seconds),
+                            customActions = new
+                            {
+                                list = s.actions.Select(a => new
+                                {
+                                    key = a.Key,
+                                    value = new { total = a.Value.Sum(e => e.value), events = Series(a.Value.Select(e => (e.ms, (object)new { e.value, e.nickname }))) }
+                                }).ToArray()
+                            }
+                        };
+                }
+                await StubServer.Json(ctx, reply);
+            });
+        }
+
+        /// <summary>{"list":[{"key":"unix ms","value":...}]}, the shape of the toolkit's S_Dictionary.</summary>
+        static object Series(IEnumerable<(long ms, object value)> items) =>
+            new { list = items.Select(i => new { key = i.ms.ToString(CultureInfo.InvariantCulture), i.value }).ToArray() };
+    }
+}

@@ -1,0 +1,33 @@
+// Stand-in of the PHP table download script (part 040): the rows of any table the other scripts keep (accounts, tickets, images).
+using System;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+
+namespace StubServer
+{
+    static class TableScript
+    {
+        public static void Map(WebApplication app, TableStore tables)
+        {
+            app.MapPost("/php/download_table.php", async ctx =>
+            {
+                var f = await StubServer.Form(ctx);
+                string table = f("tableName");
+                int.TryParse(f("maxRows"), out int maxRows);
+                int.TryParse(f("offset"), out int offset);
+                object reply;
+                lock (tables.Sync)
+                {
+                    if (!tables.Exists(table)) reply = new { status = "error", message = "Table not found: " + table, table };
+                    else
+                    {
+                        var rows = tables.Rows(table).Skip(Math.Max(0, offset)).Take(maxRows > 0 ? maxRows : int.MaxValue)
+                            .Select(r => new { columns = r.Select(c => new { key = c.Key, value = c.Value }).ToArray() }).ToArray();
+                        reply = new { status = "ok", message = "Rows: " + rows.Length, table, count = rows.Length, rows };
+                    }
+                }
+                await StubServer.Json(ctx, reply);
+            });
+        }
+    }
+}
