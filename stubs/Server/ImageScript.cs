@@ -10,31 +10,22 @@ namespace StubServer
     {
         public static void Map(WebApplication app, TableStore tables)
         {
-            app.MapPost("/php/images.php", async ctx =>
+            StubServer.Script(app, "/php/images.php", tables.Sync, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
                 string table = f("tableName");
-                if (table.Length == 0) { await StubServer.Json(ctx, new { status = "error", message = "tableName is missing" }, 400); return; }
                 string[] images = f("imageBase64").Length > 0 ? new[] { f("imageBase64") } : List(f("imagesBase64"));
                 string[] ids = List(f("imageIds"));
-                if (images == null && ids == null) { await StubServer.Json(ctx, new { status = "error", message = "no images or ids" }, 400); return; }
-
-                object reply;
-                lock (tables.Sync)
+                if (table.Length == 0 || images == null && ids == null)
                 {
-                    if (images != null)
-                    {
-                        var added = images.Select(img => tables.Insert(table, ("imageBase64", img))["id"]).ToArray();
-                        reply = new { status = "success", ids = added };
-                    }
-                    else
-                    {
-                        var found = ids.Select(id => tables.Find(table, r => r["id"] == id && r.ContainsKey("imageBase64"))).Where(r => r != null)
-                            .Select(r => new { id = r["id"], imageBase64 = r["imageBase64"] }).ToArray();
-                        reply = new { status = "success", images = found, missing = ids.Where(id => found.All(x => x.id != id)).ToArray() };
-                    }
+                    ctx.Response.StatusCode = 400;
+                    return new { status = "error", message = "tableName and imageBase64, imagesBase64 or imageIds are needed" };
                 }
-                await StubServer.Json(ctx, reply);
+                if (images != null)
+                    return new { status = "success", ids = images.Select(img => tables.Insert(table, ("imageBase64", img))["id"]).ToArray() };
+
+                var found = ids.Select(id => tables.Find(table, r => r["id"] == id && r.ContainsKey("imageBase64"))).Where(r => r != null)
+                    .Select(r => new { id = r["id"], imageBase64 = r["imageBase64"] }).ToArray();
+                return new { status = "success", images = found, missing = ids.Where(id => found.All(x => x.id != id)).ToArray() };
             });
         }
 

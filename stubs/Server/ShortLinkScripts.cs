@@ -15,24 +15,19 @@ namespace StubServer
         {
             var links = new Dictionary<string, (string longUrl, DateTime expires)>();
 
-            app.MapPost("/php/short_links/create.php", async ctx =>
+            StubServer.Script(app, "/php/short_links/create.php", links, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
                 if (!Uri.IsWellFormedUriString(f("long_url"), UriKind.Absolute) || !int.TryParse(f("ttl_seconds"), out int ttl) || ttl <= 0)
-                {
-                    await StubServer.Json(ctx, new { status = "error", message = "long_url must be an absolute URL and ttl_seconds a positive number" });
-                    return;
-                }
+                    return new { status = "error", message = "long_url must be an absolute URL and ttl_seconds a positive number" };
                 string token = RandomNumberGenerator.GetString(Alphabet, 8);
-                lock (links) links[token] = (f("long_url"), DateTime.UtcNow.AddSeconds(ttl));
-                await StubServer.Json(ctx, new { status = "success", message = $"Link valid for {ttl} s", token, short_url = $"{ctx.Request.Scheme}://{ctx.Request.Host}/s/{token}" });
+                links[token] = (f("long_url"), DateTime.UtcNow.AddSeconds(ttl));
+                return new { status = "success", message = $"Link valid for {ttl} s", token, short_url = $"{ctx.Request.Scheme}://{ctx.Request.Host}/s/{token}" };
             });
 
-            app.MapPost("/php/short_links/resolve.php", async ctx =>
+            StubServer.Script(app, "/php/short_links/resolve.php", links, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
                 string error = Resolve(links, f("token"), out string longUrl);
-                await StubServer.Json(ctx, error == null ? new { status = "success", message = "ok", long_url = longUrl } : (object)new { status = "error", message = error });
+                return error == null ? new { status = "success", message = "ok", long_url = longUrl } : (object)new { status = "error", message = error };
             });
 
             app.MapGet("/s/{token}", async ctx =>

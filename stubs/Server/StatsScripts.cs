@@ -30,80 +30,55 @@ namespace StubServer
                 return s;
             }
 
-            app.MapPost("/php/stats/add_time.php", async ctx =>
+            StubServer.Script(app, "/php/stats/add_time.php", all, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply = TicketScripts.Missing(f, "client_project", "table", "time");
-                float t = 0f;
-                if (reply == null && !float.TryParse(f("time"), NumberStyles.Float, CultureInfo.InvariantCulture, out t))
-                    reply = new { status = "error", message = "time is not a number" };
-                else if (reply == null)
-                    lock (all) { Of(f).playTimes.Add((StubServer.UnixMs(), t)); reply = new { status = "success", message = "Time added" }; }
-                await StubServer.Json(ctx, reply);
+                if (TicketScripts.Missing(f, "client_project", "table", "time") is object error) return error;
+                if (!float.TryParse(f("time"), NumberStyles.Float, CultureInfo.InvariantCulture, out float t)) return new { status = "error", message = "time is not a number" };
+                Of(f).playTimes.Add((StubServer.UnixMs(), t));
+                return new { status = "success", message = "Time added" };
             });
 
-            app.MapPost("/php/stats/counter.php", async ctx =>
+            StubServer.Script(app, "/php/stats/counter.php", all, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply = TicketScripts.Missing(f, "client_project", "table", "counter");
-                if (reply == null)
-                    lock (all)
-                    {
-                        if (!Of(f).counters.TryGetValue(f("counter"), out var list)) reply = new { status = "error", message = "Unknown counter " + f("counter") };
-                        else { list.Add((StubServer.UnixMs(), f("nickname"))); reply = new { status = "success", message = "Counter incremented" }; }
-                    }
-                await StubServer.Json(ctx, reply);
+                if (TicketScripts.Missing(f, "client_project", "table", "counter") is object error) return error;
+                if (!Of(f).counters.TryGetValue(f("counter"), out var list)) return new { status = "error", message = "Unknown counter " + f("counter") };
+                list.Add((StubServer.UnixMs(), f("nickname")));
+                return new { status = "success", message = "Counter incremented" };
             });
 
-            app.MapPost("/php/stats/custom_action.php", async ctx =>
+            StubServer.Script(app, "/php/stats/custom_action.php", all, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply = TicketScripts.Missing(f, "client_project", "table", "action_name", "value");
-                int value = 0;
-                if (reply == null && !int.TryParse(f("value"), out value))
-                    reply = new { status = "error", message = "value is not an integer" };
-                else if (reply == null)
-                    lock (all)
-                    {
-                        var actions = Of(f).actions;
-                        if (!actions.TryGetValue(f("action_name"), out var list)) actions[f("action_name")] = list = new List<(long, int, string)>();
-                        list.Add((StubServer.UnixMs(), value, f("nickname")));
-                        reply = new { status = "success", message = "Action recorded" };
-                    }
-                await StubServer.Json(ctx, reply);
+                if (TicketScripts.Missing(f, "client_project", "table", "action_name", "value") is object error) return error;
+                if (!int.TryParse(f("value"), out int value)) return new { status = "error", message = "value is not an integer" };
+                var actions = Of(f).actions;
+                if (!actions.TryGetValue(f("action_name"), out var list)) actions[f("action_name")] = list = new List<(long, int, string)>();
+                list.Add((StubServer.UnixMs(), value, f("nickname")));
+                return new { status = "success", message = "Action recorded" };
             });
 
-            app.MapPost("/php/stats/download.php", async ctx =>
+            StubServer.Script(app, "/php/stats/download.php", all, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply;
-                lock (all)
+                if (!all.TryGetValue((f("table"), f("client_project")), out var s)) return new { status = "error", message = "No stats for " + f("client_project") };
+                return new
                 {
-                    if (!all.TryGetValue((f("table"), f("client_project")), out var s))
-                        reply = new { status = "error", message = "No stats for " + f("client_project") };
-                    else
-                        reply = new
+                    status = "success", message = "Stats of " + f("client_project"), s.id, clientProject = f("client_project"),
+                    playTimes = Series(s.playTimes.Select(p => (p.ms, (object)p.seconds))),
+                    playerLogins = Series(s.counters["players_total"].Select(p => (p.ms, (object)p.nickname))),
+                    gamesPlayed = Series(s.counters["total_games"].Select(p => (p.ms, (object)p.nickname))),
+                    renderClicks = Series(s.counters["render_clicks"].Select(p => (p.ms, (object)p.nickname))),
+                    playersTotal = s.counters["players_total"].Count,
+                    totalGames = s.counters["total_games"].Count,
+                    renderClicksTotal = s.counters["render_clicks"].Count,
+                    averageTime = s.playTimes.Count == 0 ? 0f : s.playTimes.Average(p => p.seconds),
+                    customActions = new
+                    {
+                        list = s.actions.Select(a => new
                         {
-                            status = "success", message = "Stats of " + f("client_project"), s.id, clientProject = f("client_project"),
-                            playTimes = Series(s.playTimes.Select(p => (p.ms, (object)p.seconds))),
-                            playerLogins = Series(s.counters["players_total"].Select(p => (p.ms, (object)p.nickname))),
-                            gamesPlayed = Series(s.counters["total_games"].Select(p => (p.ms, (object)p.nickname))),
-                            renderClicks = Series(s.counters["render_clicks"].Select(p => (p.ms, (object)p.nickname))),
-                            playersTotal = s.counters["players_total"].Count,
-                            totalGames = s.counters["total_games"].Count,
-                            renderClicksTotal = s.counters["render_clicks"].Count,
-                            averageTime = s.playTimes.Count == 0 ? 0f : s.playTimes.Average(p => p.seconds),
-                            customActions = new
-                            {
-                                list = s.actions.Select(a => new
-                                {
-                                    key = a.Key,
-                                    value = new { total = a.Value.Sum(e => e.value), events = Series(a.Value.Select(e => (e.ms, (object)new { e.value, e.nickname }))) }
-                                }).ToArray()
-                            }
-                        };
-                }
-                await StubServer.Json(ctx, reply);
+                            key = a.Key,
+                            value = new { total = a.Value.Sum(e => e.value), events = Series(a.Value.Select(e => (e.ms, (object)new { e.value, e.nickname }))) }
+                        }).ToArray()
+                    }
+                };
             });
         }
 

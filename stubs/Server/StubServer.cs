@@ -50,9 +50,21 @@ namespace StubServer
             return app;
         }
 
-        internal static Task Json(HttpContext ctx, object body, int status = 200)
+        /// <summary>Maps a POST script: `answer` gets the form and the request and returns the JSON reply; it runs
+        /// under `sync`, the lock of the state the script reads and changes.</summary>
+        internal static void Script(WebApplication app, string path, object sync, Func<Func<string, string>, HttpContext, object> answer)
         {
-            ctx.Response.StatusCode = status;
+            app.MapPost(path, async ctx =>
+            {
+                var form = await Form(ctx);
+                object reply;
+                lock (sync) reply = answer(form, ctx);
+                await Json(ctx, reply);
+            });
+        }
+
+        internal static Task Json(HttpContext ctx, object body)
+        {
             ctx.Response.ContentType = "application/json; charset=utf-8";
             return ctx.Response.WriteAsync(JsonSerializer.Serialize(body));
         }

@@ -9,24 +9,15 @@ namespace StubServer
     {
         public static void Map(WebApplication app, TableStore tables)
         {
-            app.MapPost("/php/download_table.php", async ctx =>
+            StubServer.Script(app, "/php/download_table.php", tables.Sync, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
                 string table = f("tableName");
                 int.TryParse(f("maxRows"), out int maxRows);
                 int.TryParse(f("offset"), out int offset);
-                object reply;
-                lock (tables.Sync)
-                {
-                    if (!tables.Exists(table)) reply = new { status = "error", message = "Table not found: " + table, table };
-                    else
-                    {
-                        var rows = tables.Rows(table).Skip(Math.Max(0, offset)).Take(maxRows > 0 ? maxRows : int.MaxValue)
-                            .Select(r => new { columns = r.Select(c => new { key = c.Key, value = c.Value }).ToArray() }).ToArray();
-                        reply = new { status = "ok", message = "Rows: " + rows.Length, table, count = rows.Length, rows };
-                    }
-                }
-                await StubServer.Json(ctx, reply);
+                if (!tables.Exists(table)) return new { status = "error", message = "Table not found: " + table, table };
+                var rows = tables.Rows(table).Skip(Math.Max(0, offset)).Take(maxRows > 0 ? maxRows : int.MaxValue)
+                    .Select(r => new { columns = r.Select(c => new { key = c.Key, value = c.Value }).ToArray() }).ToArray();
+                return new { status = "ok", message = "Rows: " + rows.Length, table, count = rows.Length, rows };
             });
         }
     }

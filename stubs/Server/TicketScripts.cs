@@ -10,66 +10,41 @@ namespace StubServer
     {
         public static void Map(WebApplication app, TableStore tables)
         {
-            app.MapPost("/php/tickets/create.php", async ctx =>
+            Dictionary<string, string> Ticket(Func<string, string> f) =>
+                tables.Find(f("table"), r => r.GetValueOrDefault("app_identifier") == f("app_identifier") && r.GetValueOrDefault("code") == f("code"));
+
+            StubServer.Script(app, "/php/tickets/create.php", tables.Sync, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply = Missing(f, "table", "app_identifier", "code", "reward_key");
-                if (reply == null)
-                    lock (tables.Sync)
-                    {
-                        string table = f("table"), app = f("app_identifier"), code = f("code");
-                        if (tables.Find(table, r => r.GetValueOrDefault("app_identifier") == app && r.GetValueOrDefault("code") == code) != null)
-                            reply = new { status = "duplicate", message = "Code already exists", code };
-                        else
-                        {
-                            tables.Insert(table, ("app_identifier", app), ("code", code), ("reward_key", f("reward_key")),
-                                ("generated_at", f("generated_at")), ("redeemed_at", ""), ("redeemed_by_nickname", ""));
-                            reply = new { status = "ok", message = "Ticket created", code, app_identifier = app, reward_key = f("reward_key") };
-                        }
-                    }
-                await StubServer.Json(ctx, reply);
+                string code = f("code");
+                if (Missing(f, "table", "app_identifier", "code", "reward_key") is object error) return error;
+                if (Ticket(f) != null) return new { status = "duplicate", message = "Code already exists", code };
+                tables.Insert(f("table"), ("app_identifier", f("app_identifier")), ("code", code), ("reward_key", f("reward_key")),
+                    ("generated_at", f("generated_at")), ("redeemed_at", ""), ("redeemed_by_nickname", ""));
+                return new { status = "ok", message = "Ticket created", code, app_identifier = f("app_identifier"), reward_key = f("reward_key") };
             });
 
-            app.MapPost("/php/tickets/redeem.php", async ctx =>
+            StubServer.Script(app, "/php/tickets/redeem.php", tables.Sync, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply = Missing(f, "table", "app_identifier", "code", "player_nickname");
-                if (reply == null)
-                    lock (tables.Sync)
-                    {
-                        string app = f("app_identifier"), code = f("code");
-                        var row = tables.Find(f("table"), r => r.GetValueOrDefault("app_identifier") == app && r.GetValueOrDefault("code") == code);
-                        if (row == null)
-                            reply = new { status = "not_found", message = "Code not found", code };
-                        else if (row["redeemed_at"].Length > 0)
-                            reply = new { status = "already_redeemed", message = "Code already redeemed", code, redeemed_at = row["redeemed_at"], redeemed_by_nickname = row["redeemed_by_nickname"] };
-                        else
-                        {
-                            row["redeemed_at"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
-                            row["redeemed_by_nickname"] = f("player_nickname");
-                            reply = new { status = "ok", message = "Ticket redeemed", code, app_identifier = app, reward_key = row["reward_key"], redeemed_at = row["redeemed_at"], redeemed_by_nickname = row["redeemed_by_nickname"] };
-                        }
-                    }
-                await StubServer.Json(ctx, reply);
+                string code = f("code");
+                if (Missing(f, "table", "app_identifier", "code", "player_nickname") is object error) return error;
+                var row = Ticket(f);
+                if (row == null) return new { status = "not_found", message = "Code not found", code };
+                if (row["redeemed_at"].Length == 0)
+                {
+                    row["redeemed_at"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
+                    row["redeemed_by_nickname"] = f("player_nickname");
+                    return new { status = "ok", message = "Ticket redeemed", code, reward_key = row["reward_key"], redeemed_at = row["redeemed_at"], redeemed_by_nickname = row["redeemed_by_nickname"] };
+                }
+                return new { status = "already_redeemed", message = "Code already redeemed", code, reward_key = row["reward_key"], redeemed_at = row["redeemed_at"], redeemed_by_nickname = row["redeemed_by_nickname"] };
             });
 
-            app.MapPost("/php/tickets/delete.php", async ctx =>
+            StubServer.Script(app, "/php/tickets/delete.php", tables.Sync, (f, ctx) =>
             {
-                var f = await StubServer.Form(ctx);
-                object reply = Missing(f, "table", "app_identifier", "code");
-                if (reply == null)
-                    lock (tables.Sync)
-                    {
-                        string app = f("app_identifier"), code = f("code");
-                        var row = tables.Find(f("table"), r => r.GetValueOrDefault("app_identifier") == app && r.GetValueOrDefault("code") == code);
-                        if (row == null) reply = new { status = "not_found", message = "Code not found", code };
-                        else
-                        {
-                            tables.Rows(f("table")).Remove(row);
-                            reply = new { status = "ok", message = "Ticket deleted", code };
-                        }
-                    }
-                await StubServer.Json(ctx, reply);
+                if (Missing(f, "table", "app_identifier", "code") is object error) return error;
+                var row = Ticket(f);
+                if (row == null) return new { status = "not_found", message = "Code not found", code = f("code") };
+                tables.Rows(f("table")).Remove(row);
+                return new { status = "ok", message = "Ticket deleted", code = f("code") };
             });
         }
 
