@@ -115,8 +115,8 @@ namespace TALLELIX.UIModule.DashboardSystem
                 return;
             }
 
-            // A response with no rows array also returns before the clear step.
-            if (response == null || response.rows == null)
+            // A response with no rows array, or an error reply, also returns before the clear step.
+            if (response == null || response.rows == null || response.status != "ok")
             {
                 return;
             }

@@ -5,10 +5,16 @@ namespace TALLELIX.UIModule.DashboardSystem
     using UnityEngine;
     using TALLELIX.Data.DictionarySystem;
 
+    /// <summary>
+    /// Represents a database row as a serializable key/value dictionary.
+    /// </summary>
     [Serializable]
     public struct S_TableRow : IEquatable<S_TableRow>
     {
         [SerializeField] public string table;
+        /// <summary>
+        /// Column name to value. Both are kept as strings whatever the database type.
+        /// </summary>
         [SerializeField] public S_Dictionary<string, string> columns;
 
         /// <summary>

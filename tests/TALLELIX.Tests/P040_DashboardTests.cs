@@ -1,0 +1,72 @@
+using System.Linq;
+using TALLELIX.UIModule.DashboardSystem;
+using UnityEngine;
+using Xunit;
+
+namespace TALLELIX.Tests
+{
+    [Collection("server")]
+    public class P040_DashboardTests : EngineTest
+    {
+        readonly ServerFixture _server;
+        readonly string _table = ServerFixture.Unique("players");
+
+        public P040_DashboardTests(ServerFixture server)
+        {
+            _server = server;
+            foreach (string nick in new[] { "Ann", "Bob", "Cid" })
+                _server.Post("/php/accounts/register.php", ("nickname", nick), ("email", nick + "@example.com"), ("password", "pw"), ("tableName", _table));
+        }
+
+        Mn_PhpDownloadTableToRowsDatabase Downloader(SO_TableRowsDatabase db, string table)
+        {
+            var downloader = Host.Add<Mn_PhpDownloadTableToRowsDatabase>().Set("phpFileUrl", _server.Url + "/php/download_table.php")
+                .Set("tableName", table).Set("targetDatabase", db);
+            downloader.gameObject.SetActive(true);
+            return downloader;
+        }
+
+        [Fact]
+        public void Download_StoresThePageOfRowsUnderPrefixedIds()
+        {
+            var db = ScriptableObject.CreateInstance<SO_TableRowsDatabase>();
+            var downloader = Downloader(db, _table).Set("maxRows", 2).Set("offset", 1);
+
+            downloader.Execute();
+
+            Assert.True(EngineLoop.RunUntil(() => db.GetElements().Count > 0, 3000));
+            Assert.Equal(new[] { _table + ":2", _table + ":3" }, db.GetElements().Select(e => e.Getid()));
+            Assert.Equal(new[] { "Bob", "Cid" }, db.GetElements().Select(e => e.GetInfo().Get("nickname")));
+        }
+
+        [Fact]
+        public void Download_OfAnUnknownTable_KeepsTheDatabase()
+        {
+            var db = ScriptableObject.CreateInstance<SO_TableRowsDatabase>();
+            Downloader(db, _table).Execute();
+            Assert.True(EngineLoop.RunUntil(() => db.GetElements().Count == 3, 3000));
+
+            Downloader(db, ServerFixture.Unique("missing")).Execute();
+            EngineLoop.RunUntil(() => db.GetElements().Count != 3, 300);
+
+            Assert.Equal(3, db.GetElements().Count);
+        }
+
+        [Fact]
+        public void RowHolder_LooksUpColumnsIgnoringCase_AndListsItsKeys()
+        {
+            var row = new S_TableRow { table = _table };
+            row.Set("id", "7");
+            row.Set("Nickname", "Ann");
+            var holder = Host.Add<Mn_TableRowHolder>();
+
+            holder.SetRow(row);
+
+            Assert.True(holder.TryGetValue(" NICKNAME ", out string nickname));
+            Assert.Equal("Ann", nickname);
+            Assert.False(holder.TryGetValue("email", out _));
+            Assert.Equal(new[] { "id", "Nickname" }, holder.GetKeysSnapshot());
+            Assert.Equal(row, holder.CurrentRow);
+        }
+    }
+}
