@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace TALLELIX.Base.PhysicalControllerSystem
 {
-    public abstract class Mn_MovementComponent : MonoBehaviour
+    public abstract partial class Mn_MovementComponent : MonoBehaviour
     {
         [SerializeField]
         protected GameObject objectToMove;
@@ -12,11 +12,6 @@ namespace TALLELIX.Base.PhysicalControllerSystem
         /// Zero until set, so nothing moves before SetDirection.
         /// </summary>
         protected Vector3 direction;
-
-        protected virtual void Update()
-        {
-            Move();
-        }
 
         protected void Move()
         {

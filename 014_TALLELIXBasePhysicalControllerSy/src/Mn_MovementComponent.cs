@@ -12,7 +12,7 @@ namespace TALLELIX.Base.PhysicalControllerSystem
         /// </summary>
         protected virtual void Update()
         {
-            MoveObject();
+            Move();
         }
     }
 }

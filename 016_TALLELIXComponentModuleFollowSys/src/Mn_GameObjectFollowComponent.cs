@@ -16,9 +16,10 @@ namespace TALLELIX.ComponentModule.FollowSystem
 
         public void SetTarget(T _target)
         {
-            // A null target is ignored and the previous target is kept.
+            // A null target clears the target, as the snap components do when the contact ends.
             if (_target == null)
             {
+                target = null;
                 if (debugMode)
                 {
                     Debug.Log("Target is null");

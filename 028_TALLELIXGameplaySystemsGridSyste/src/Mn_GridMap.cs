@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Pool;
 
 namespace TALLELIX.GameplaySystems.GridSystem
 {
@@ -166,8 +167,10 @@ namespace TALLELIX.GameplaySystems.GridSystem
                     if (!_nodeByIndex.TryGetValue(ni, out var other)) continue;
                     if (!other.IsTraversable()) continue;
 
-                    // Avoid duplicates: only add edge when idx < ni
-                    if (idx.CompareTo(ni) >= 0) continue;
+                    // Avoid duplicates and self-links: a clamped index can repeat a neighbour or
+                    // name the cell itself, and a pentagon diagonal is listed by one side only, so
+                    // the edge is added once per pair, by whichever side lists it first.
+                    if (other == node || node.edges.Exists(e => e.Other(node) == other)) continue;
 
                     Mn_GridTile otherTile = _tileByIndex.TryGetValue(ni, out var t2) ? t2 : null;
                     float costB = otherTile != null ? Mathf.Max(1f, otherTile.TraversalCost) : 1f;

@@ -7,6 +7,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 
     public sealed class GameObject : Object
     {
@@ -51,6 +52,15 @@ namespace UnityEngine
             m_ActiveSelf = value;
             bool now = activeInHierarchy;
             if (was != now) Lifecycle.HierarchyActiveChanged(this, now);
+        }
+
+        /// <summary>A GameObject with MeshFilter, MeshRenderer and, for a cube, a unit BoxCollider (other shapes: no collider).</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer));
+            go.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            return go;
         }
 
         // ---- components ----
