@@ -14,14 +14,13 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         internal override Bounds WorldBounds()
         {
-            var b = new Bounds(transform.TransformPoint(center), Vector3.zero);
+            var b = new Bounds(transform.position, Vector3.zero);
             for (int i = 0; i < 8; i++)
-                b.Encapsulate(transform.TransformPoint(center + Vector3.Scale(size * 0.5f,
+                b.Encapsulate(transform.TransformPoint(Vector3.Scale(size * 0.5f,
                     new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f))));
             return b;
         }

@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
 
         /// <summary>World-space bounds of the shape's corners; a bare Collider2D is a point.</summary>
         public Bounds bounds
@@ -16,11 +15,11 @@ namespace UnityEngine
                 Bounds? b = null;
                 foreach (var p in LocalPoints())
                 {
-                    var w = transform.TransformPoint(p + offset);
+                    var w = transform.TransformPoint(p);
                     if (b == null) b = new Bounds(w, Vector3.zero);
                     else { var e = b.Value; e.Encapsulate(w); b = e; }
                 }
-                return b ?? new Bounds(transform.TransformPoint(offset), Vector3.zero);
+                return b ?? new Bounds(transform.position, Vector3.zero);
             }
         }
 
@@ -54,7 +53,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2[] points { get => GetPath(0); set => SetPath(0, value); }
         public Vector2[] GetPath(int index) => (Vector2[])m_Paths[index].Clone();
         public void SetPath(int index, Vector2[] points) => m_Paths[index] = (Vector2[])points.Clone();
 

@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
 
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
 
