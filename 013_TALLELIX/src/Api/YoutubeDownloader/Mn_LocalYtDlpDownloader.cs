@@ -343,10 +343,12 @@ namespace TALLELIX.Api.YoutubeDownloader
                 }
 
                 // 8) Find final file (scan by id to be extension-agnostic)
-                finalFileAbs = FindFinalDownloadedFile(folderAbs, id, startUtc, outputFormat);
+                // After the ffmpeg fallback the file is BestAudio's, whatever format was asked for.
+                OutputFormat downloadedFormat = (!tools.hasFfmpeg && fallbackToBestAudioIfNoFfmpeg) ? OutputFormat.BestAudio : outputFormat;
+                finalFileAbs = FindFinalDownloadedFile(folderAbs, id, startUtc, downloadedFormat);
                 if (string.IsNullOrWhiteSpace(finalFileAbs) || !File.Exists(finalFileAbs))
                 {
-                    finalFileAbs = FindFinalDownloadedFile(folderAbs, id, DateTime.MinValue, outputFormat);
+                    finalFileAbs = FindFinalDownloadedFile(folderAbs, id, DateTime.MinValue, downloadedFormat);
                     if (string.IsNullOrWhiteSpace(finalFileAbs) || !File.Exists(finalFileAbs))
                     {
                         EmitError($"Downloaded file not found after completion. Folder='{folderAbs}', id='{id}'.");
@@ -363,7 +365,7 @@ namespace TALLELIX.Api.YoutubeDownloader
                 if (Application.isPlaying && loadAsAudioClipInPlayMode)
                 {
                     AudioClip loaded = null;
-                    yield return TryLoadAudioClip(finalFileAbs, outputFormat, (clip) => loaded = clip);
+                    yield return TryLoadAudioClip(finalFileAbs, downloadedFormat, (clip) => loaded = clip);
 
                     if (loaded != null)
                     {

@@ -330,8 +330,8 @@ namespace TALLELIX.UtilitySystems.YoutubeDownloader
                     yield break;
                 }
 
-                // Save file to downloadFolder
-                SaveFile(fileData, downloadUrl);
+                // Save file to downloadFolder, named after the video (the download link names no video)
+                SaveFile(fileData, youtubeUrl);
             }
         }
 
