@@ -35,10 +35,11 @@ namespace StubServer
             var live = new HashSet<string>();
             bool IsLive(string id) { lock (live) return live.Contains(id); }
 
-            app.MapPost("/youtube/live/{id}", (string id) => { lock (live) live.Add(id); return Results.Ok(); });
+            app.MapPost("/youtube/live/{id}", ctx => { lock (live) live.Add(Route(ctx, "id")); return Task.CompletedTask; });
 
-            app.MapGet("/{instance}/api/v1/videos/{id}", async (HttpContext ctx, string instance, string id) =>
+            app.MapGet("/{instance}/api/v1/videos/{id}", async ctx =>
             {
+                string instance = Route(ctx, "instance"), id = Route(ctx, "id");
                 if (!VideoId.IsMatch(id)) { ctx.Response.StatusCode = 400; await StubServer.Json(ctx, new { error = "Invalid video id" }); return; }
                 string origin = $"{ctx.Request.Scheme}://{ctx.Request.Host}/{instance}";
                 object Stream((int itag, string type, string quality, int bitrate, bool adaptive) s) => new
@@ -56,13 +57,17 @@ namespace StubServer
                 });
             });
 
-            app.MapGet("/{instance}/videoplayback", (string instance, string v, string itag) =>
-                VideoId.IsMatch(v ?? "") && Streams.Any(s => s.itag.ToString() == itag) && !IsLive(v)
-                    ? Results.Bytes(Media(instance, v, itag), "application/octet-stream") : Results.NotFound());
+            app.MapGet("/{instance}/videoplayback", ctx =>
+            {
+                string v = ctx.Request.Query["v"], itag = ctx.Request.Query["itag"];
+                bool served = VideoId.IsMatch(v ?? "") && Streams.Any(s => s.itag.ToString() == itag) && !IsLive(v);
+                return Send(ctx, served ? Media(Route(ctx, "instance"), v, itag) : null, "application/octet-stream");
+            });
 
             // Converter sites: GET ?url=&format= (and the same fields as a JSON body, for a custom endpoint).
-            app.MapMethods("/{site}/apis/fetch.php", new[] { "GET", "POST" }, async (HttpContext ctx, string site) =>
+            app.MapMethods("/{site}/apis/fetch.php", new[] { "GET", "POST" }, async ctx =>
             {
+                string site = Route(ctx, "site");
                 var q = ctx.Request.Query;
                 string url = q["url"], format = q["format"];
                 if (HttpMethods.IsPost(ctx.Request.Method))
@@ -75,7 +80,7 @@ namespace StubServer
                 await StubServer.Json(ctx, error != null ? new { error } : (object)Answer(ctx, site + "/converted", id, format, site));
             });
 
-            app.MapGet("/{site}/converted/{file}", (string site, string file) => Converted(site, file));
+            app.MapGet("/{site}/converted/{file}", ctx => Converted(ctx, Route(ctx, "site")));
 
             StubServer.Script(app, "/php/youtube/download.php", live, (f, ctx) =>
             {
@@ -84,7 +89,7 @@ namespace StubServer
                 return Answer(ctx, "php/youtube/files", id, f("format"), "php");
             });
 
-            app.MapGet("/php/youtube/files/{file}", (string file) => Converted("php", file));
+            app.MapGet("/php/youtube/files/{file}", ctx => Converted(ctx, "php"));
 
             string Convert(string url, string format, out string id)
             {
@@ -108,12 +113,24 @@ namespace StubServer
             };
         }
 
-        static IResult Converted(string source, string file)
+        /// <summary>A converted file `{id}.mp3|mp4` named by the route's `file`.</summary>
+        static Task Converted(HttpContext ctx, string source)
         {
+            string file = Route(ctx, "file");
             string id = System.IO.Path.GetFileNameWithoutExtension(file), format = System.IO.Path.GetExtension(file).TrimStart('.');
-            return VideoId.IsMatch(id) && (format == "mp3" || format == "mp4")
-                ? Results.Bytes(Media(source, id, format), format == "mp3" ? "audio/mpeg" : "video/mp4") : Results.NotFound();
+            bool served = VideoId.IsMatch(id) && (format == "mp3" || format == "mp4");
+            return Send(ctx, served ? Media(source, id, format) : null, format == "mp3" ? "audio/mpeg" : "video/mp4");
         }
+
+        /// <summary>The bytes, or 404 when null.</summary>
+        static Task Send(HttpContext ctx, byte[] body, string contentType)
+        {
+            if (body == null) { ctx.Response.StatusCode = StatusCodes.Status404NotFound; return Task.CompletedTask; }
+            ctx.Response.ContentType = contentType;
+            return ctx.Response.Body.WriteAsync(body, 0, body.Length);
+        }
+
+        static string Route(HttpContext ctx, string name) => (string)ctx.Request.RouteValues[name];
 
         /// <summary>The stand-in's "media": a small file naming what it is, made from the request.</summary>
         internal static byte[] Media(string source, string id, string kind) =>

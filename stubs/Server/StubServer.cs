@@ -47,6 +47,7 @@ namespace StubServer
             ShortLinkScripts.Map(app);
             StatsScripts.Map(app);
             QrImageApi.Map(app);
+            DownloaderApis.Map(app);
             return app;
         }
 

@@ -932,9 +932,9 @@ namespace TALLELIX.UtilitySystems.YoutubeDownloader
 
             try
             {
-                // Look for URL strings in the JSON
+                // Look for URL strings in the formatStreams array only
                 var urlRegex = new Regex(@"""url""\s*:\s*""([^""]+)""");
-                var matches = urlRegex.Matches(json);
+                var matches = urlRegex.Matches(ArrayText(json, "formatStreams"));
                 
                 foreach (Match match in matches)
                 {
@@ -967,9 +967,9 @@ namespace TALLELIX.UtilitySystems.YoutubeDownloader
 
             try
             {
-                // This is a simplified extraction
+                // This is a simplified extraction, from the adaptiveFormats array only
                 var urlRegex = new Regex(@"""url""\s*:\s*""([^""]+)""");
-                var matches = urlRegex.Matches(json);
+                var matches = urlRegex.Matches(ArrayText(json, "adaptiveFormats"));
                 
                 foreach (Match match in matches)
                 {
@@ -989,6 +989,15 @@ namespace TALLELIX.UtilitySystems.YoutubeDownloader
             }
 
             return list.Count > 0 ? list.ToArray() : null;
+        }
+
+        /// <summary>
+        /// The text inside the named JSON array (its entries hold no arrays), or "" when it is missing.
+        /// </summary>
+        private static string ArrayText(string json, string key)
+        {
+            Match array = Regex.Match(json, $@"""{key}""\s*:\s*\[([^\]]*)\]");
+            return array.Success ? array.Groups[1].Value : "";
         }
 
         #endregion
