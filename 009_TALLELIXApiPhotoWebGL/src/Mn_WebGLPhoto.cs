@@ -230,17 +230,17 @@ namespace TALLELIX.Api.PhotoWebGL
             int newW = h;
             int newH = w;
 
-            // Copia pixel con mapping: (x, y) -> (h-1 - y, x)
+            // Copia pixel con mapping: (x, y) -> (y, w-1 - x)
             for (int y = 0; y < h; y++)
             {
                 int rowSrc = y * w;
                 for (int x = 0; x < w; x++)
                 {
-                    // Row y of the source becomes column h-1-y of the result, so for w=4, h=3 the
-                    // source pixel (x=1, y=0) lands at (2, 1); pixel rows start at the bottom, as
+                    // Row y of the source becomes column y of the result, so for w=4, h=3 the
+                    // source pixel (x=1, y=0) lands at (0, 2); pixel rows start at the bottom, as
                     // GetPixels32 returns them.
-                    int newX = (h - 1) - y;
-                    int newY = x;
+                    int newX = y;
+                    int newY = (w - 1) - x;
                     // The result is newW=h wide, so its row stride is h; index stays below w*h,
                     // the length shared by both arrays.
                     int dstIndex = newY * newW + newX;

@@ -627,7 +627,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         {
             if (_parentRectTransform == null) return;
 
-            var b = RectTransformUtility.CalculateRelativeRectTransformBounds(_parentRectTransform);
+            var b = _parentRectTransform.rect;
             _anchorWorld[0] = b.min;
             _anchorWorld[1] = b.max;
 

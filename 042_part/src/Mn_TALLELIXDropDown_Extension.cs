@@ -45,7 +45,7 @@ public class Mn_TALLELIXDropDown_Extension : MonoBehaviour
         // texts the first match wins.
         if (index != -1)
         {
-            dropdown.value = index;
+            dropdown.SetValueWithoutNotify(index);
             // Updates the caption label to show the newly selected option.
             dropdown.RefreshShownValue();
 

@@ -158,7 +158,7 @@ namespace UnityEngine
             if (wasActive != isActive) Lifecycle.HierarchyActiveChanged(gameObject, isActive);
         }
 
-        internal void SetParentRaw(Transform p)
+        internal virtual void SetParentRaw(Transform p)
         {
             if (m_Parent != null) { m_Parent.m_Children.Remove(this); m_Parent.ChildrenChanged(); }
             m_Parent = p;

@@ -22,12 +22,28 @@ namespace UnityEngine
 
     public class Material : Object
     {
+        readonly HashSet<string> m_Keywords = new HashSet<string>();
+        readonly Dictionary<int, Vector4> m_Values = new Dictionary<int, Vector4>();
+
         public Material(Shader shader) { this.shader = shader; }
 
         public Shader shader { get; set; }
+        public Color color { get => GetColor(Shader.PropertyToID("_Color")); set => SetColor(Shader.PropertyToID("_Color"), value); }
 
         /// <summary>A stand-in shader has no property list: every property is taken as present.</summary>
         public bool HasProperty(int nameID) => true;
+        public bool HasProperty(string name) => true;
+
+        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
+
+        public void SetFloat(int nameID, float value) => m_Values[nameID] = new Vector4(value, 0f, 0f, 0f);
+        public float GetFloat(int nameID) => m_Values.TryGetValue(nameID, out var v) ? v.x : 0f;
+        public void SetVector(int nameID, Vector4 value) => m_Values[nameID] = value;
+        public Vector4 GetVector(int nameID) => m_Values.TryGetValue(nameID, out var v) ? v : default;
+        public void SetColor(int nameID, Color value) => m_Values[nameID] = value;
+        public Color GetColor(int nameID) { var v = GetVector(nameID); return new Color(v.x, v.y, v.z, v.w); }
     }
 
     public sealed class MaterialPropertyBlock

@@ -1,0 +1,25 @@
+// Stand-in of Unity's UI package: Mask and RectMask2D as plain state (nothing is clipped, since nothing is drawn).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    [DisallowMultipleComponent]
+    [ExecuteAlways]
+    public class Mask : UIBehaviour
+    {
+        [SerializeField] bool m_ShowMaskGraphic = true;
+
+        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
+        public Graphic graphic => GetComponent<Graphic>();
+        public RectTransform rectTransform => (RectTransform)transform;
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    [DisallowMultipleComponent]
+    [ExecuteAlways]
+    public class RectMask2D : UIBehaviour
+    {
+        public RectTransform rectTransform => (RectTransform)transform;
+    }
+}
