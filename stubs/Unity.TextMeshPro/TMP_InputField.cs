@@ -1,5 +1,5 @@
 // Stand-in of TextMeshPro: TMP_InputField (text capped at characterLimit; onValueChanged when text changes through the setter;
-// focus through ActivateInputField/DeactivateInputField or selection; the label shows the text).
+// focus through ActivateInputField/DeactivateInputField or selection; the label (textComponent) shows the text).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,34 +11,28 @@ namespace TMPro
     public class TMP_InputField : Selectable, ISubmitHandler
     {
         public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
-        public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
 
         [SerializeField] protected TMP_Text m_TextComponent;
-        [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected string m_Text = "";
         [SerializeField] int m_CharacterLimit;
         [SerializeField] LineType m_LineType = LineType.SingleLine;
-        [SerializeField] ContentType m_ContentType = ContentType.Standard;
         [SerializeField] bool m_ReadOnly;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] SelectionEvent m_OnSelect = new SelectionEvent();
-        [SerializeField] SelectionEvent m_OnDeselect = new SelectionEvent();
         int m_AnchorPosition, m_FocusPosition;
 
         public string text { get => m_Text; set => SetText(value, true); }
         public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; ForceLabelUpdate(); } }
-        public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
         public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
         public bool isFocused { get; private set; }
 
@@ -46,12 +40,8 @@ namespace TMPro
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
-        public SelectionEvent onDeselect { get => m_OnDeselect; set => m_OnDeselect = value; }
 
-        public int caretPosition { get => stringPosition; set => stringPosition = value; }
-        public int stringPosition { get => m_FocusPosition; set { selectionStringAnchorPosition = value; selectionStringFocusPosition = value; } }
-        public int selectionAnchorPosition { get => selectionStringAnchorPosition; set => selectionStringAnchorPosition = value; }
-        public int selectionFocusPosition { get => selectionStringFocusPosition; set => selectionStringFocusPosition = value; }
+        public int caretPosition { get => m_FocusPosition; set { selectionStringAnchorPosition = value; selectionStringFocusPosition = value; } }
         public int selectionStringAnchorPosition { get => m_AnchorPosition; set => m_AnchorPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         public int selectionStringFocusPosition { get => m_FocusPosition; set => m_FocusPosition = Mathf.Clamp(value, 0, m_Text.Length); }
 
@@ -68,16 +58,14 @@ namespace TMPro
             ForceLabelUpdate();
         }
 
-        /// <summary>The label shows the text (stars for a password); the placeholder shows while the text is empty.</summary>
+        /// <summary>The label shows the text.</summary>
         public void ForceLabelUpdate()
         {
-            if (m_TextComponent != null) m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
-            if (m_Placeholder != null) m_Placeholder.enabled = m_Text.Length == 0;
+            if (m_TextComponent != null) m_TextComponent.text = m_Text;
         }
 
         public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
         public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
-        public void MoveTextEnd(bool shift) => stringPosition = m_Text.Length;
 
         public override void OnSelect(BaseEventData eventData)
         {
@@ -89,7 +77,6 @@ namespace TMPro
         public override void OnDeselect(BaseEventData eventData)
         {
             DeactivateInputField();
-            m_OnDeselect.Invoke(m_Text);
             base.OnDeselect(eventData);
         }
 

@@ -28,7 +28,6 @@ namespace TMPro
         public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
         public float fontSize { get => m_fontSize; set { if (m_fontSize == value) return; m_fontSize = value; m_TextInfoDirty = true; SetVerticesDirty(); } }
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set { if (m_maxVisibleCharacters == value) return; m_maxVisibleCharacters = value; SetVerticesDirty(); } }
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 
         /// <summary>The same instance each time (refilled in place), as TextMeshPro keeps it.</summary>
         public TMP_TextInfo textInfo
@@ -52,15 +51,12 @@ namespace TMPro
 
         public float preferredWidth => TextMetrics.Width(m_text, m_fontSize);
         public float preferredHeight => TextMetrics.Height(m_text, m_fontSize);
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-        public Vector2 GetPreferredValues(string text) => new Vector2(TextMetrics.Width(text, m_fontSize), TextMetrics.Height(text, m_fontSize));
     }
 
     public class TMP_TextInfo
     {
         public TMP_Text textComponent;
         public int characterCount;
-        public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[1];
 
@@ -69,28 +65,19 @@ namespace TMPro
         {
             int n = text.Length;
             characterCount = n;
-            lineCount = n == 0 ? 0 : 1;
             characterInfo = new TMP_CharacterInfo[n];
             var mesh = new TMP_MeshInfo { vertices = new Vector3[n * 4], colors32 = new Color32[n * 4] };
             float advance = fontSize * 0.5f, lineHeight = fontSize * 1.2f, x = 0f, y = 0f;
-            int line = 0;
             for (int i = 0; i < n; i++)
             {
                 char ch = text[i];
-                var bl = new Vector3(x, y - lineHeight, 0f);
-                var tr = new Vector3(x + advance, y, 0f);
-                characterInfo[i] = new TMP_CharacterInfo
-                {
-                    character = ch, index = i, isVisible = !char.IsWhiteSpace(ch), lineNumber = line,
-                    materialReferenceIndex = 0, vertexIndex = i * 4, color = color,
-                    bottomLeft = bl, topLeft = new Vector3(bl.x, tr.y, 0f), topRight = tr, bottomRight = new Vector3(tr.x, bl.y, 0f),
-                };
-                mesh.vertices[i * 4] = bl;
-                mesh.vertices[i * 4 + 1] = characterInfo[i].topLeft;
-                mesh.vertices[i * 4 + 2] = tr;
-                mesh.vertices[i * 4 + 3] = characterInfo[i].bottomRight;
+                characterInfo[i] = new TMP_CharacterInfo { character = ch, isVisible = !char.IsWhiteSpace(ch), materialReferenceIndex = 0, vertexIndex = i * 4 };
+                mesh.vertices[i * 4] = new Vector3(x, y - lineHeight, 0f);
+                mesh.vertices[i * 4 + 1] = new Vector3(x, y, 0f);
+                mesh.vertices[i * 4 + 2] = new Vector3(x + advance, y, 0f);
+                mesh.vertices[i * 4 + 3] = new Vector3(x + advance, y - lineHeight, 0f);
                 for (int k = 0; k < 4; k++) mesh.colors32[i * 4 + k] = color;
-                if (ch == '\n') { line++; x = 0f; y -= lineHeight; lineCount++; }
+                if (ch == '\n') { x = 0f; y -= lineHeight; }
                 else x += advance;
             }
             meshInfo[0] = mesh;
@@ -100,27 +87,14 @@ namespace TMPro
     public struct TMP_CharacterInfo
     {
         public char character;
-        public int index;
         public bool isVisible;
-        public int lineNumber;
         public int materialReferenceIndex;
         public int vertexIndex;
-        public Color32 color;
-        public Vector3 bottomLeft;
-        public Vector3 topLeft;
-        public Vector3 topRight;
-        public Vector3 bottomRight;
     }
 
     public struct TMP_MeshInfo
     {
         public Vector3[] vertices;
         public Color32[] colors32;
-    }
-
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
     }
 }

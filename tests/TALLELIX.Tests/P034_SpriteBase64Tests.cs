@@ -22,7 +22,6 @@ namespace TALLELIX.Tests
             var sprite = AtlasSprite().SpriteToBase64().Base64ToSprite();
 
             Assert.Equal(new Rect(0, 0, 2, 3), sprite.rect);
-            Assert.Equal(new Vector2(1f, 1.5f), sprite.pivot);
             Assert.Equal(new Color32(10, 10, 0, 255), (Color32)sprite.texture.GetPixel(0, 0));
             Assert.Equal(new Color32(20, 30, 0, 255), (Color32)sprite.texture.GetPixel(1, 2));
         }

@@ -1,38 +1,32 @@
-// Stand-in of Unity's UI package: Dropdown (options, value clamped to them; onValueChanged when value changes through the setter).
+// Stand-in of Unity's UI package: Dropdown, and what it shares with TextMeshPro's TMP_Dropdown (options, value clamped
+// to them; onValueChanged when value changes through the setter, not through SetValueWithoutNotify; the caption shows the option).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Dropdown : Selectable
+    /// <summary>Stand-in only: the option data both dropdowns share (each declares its own OptionData on it).</summary>
+    [Serializable]
+    public class DropdownOptionData
     {
-        [Serializable]
-        public class OptionData
-        {
-            [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
+        [SerializeField] string m_Text;
+        [SerializeField] Sprite m_Image;
 
-            public OptionData() { }
-            public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
+        public string text { get => m_Text; set => m_Text = value; }
+        public Sprite image { get => m_Image; set => m_Image = value; }
+    }
 
-            public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
-        }
-
+    /// <summary>Stand-in only: the body both dropdowns share; the caption's text component differs.</summary>
+    public abstract class DropdownBase<TOptionData> : Selectable where TOptionData : DropdownOptionData, new()
+    {
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] Text m_CaptionText;
-        [SerializeField] Image m_CaptionImage;
-        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] List<TOptionData> m_Options = new List<TOptionData>();
         [SerializeField] int m_Value;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
-        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
+        public List<TOptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => Set(value); }
 
@@ -46,16 +40,27 @@ namespace UnityEngine.UI
             if (sendCallback) m_OnValueChanged.Invoke(m_Value);
         }
 
+        protected abstract void ShowCaption(string text);
+
         public void RefreshShownValue()
         {
             var data = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)] : null;
-            if (m_CaptionText != null) m_CaptionText.text = data != null && data.text != null ? data.text : "";
-            if (m_CaptionImage != null) { m_CaptionImage.sprite = data?.image; m_CaptionImage.enabled = m_CaptionImage.sprite != null; }
+            ShowCaption(data != null && data.text != null ? data.text : "");
         }
 
-        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
-        public void AddOptions(List<string> options) { foreach (var o in options) m_Options.Add(new OptionData(o)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> options) { foreach (var o in options) m_Options.Add(new OptionData(o)); RefreshShownValue(); }
+        public void AddOptions(List<TOptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
+        public void AddOptions(List<string> options) { foreach (var o in options) m_Options.Add(new TOptionData { text = o }); RefreshShownValue(); }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+    }
+
+    public class Dropdown : DropdownBase<Dropdown.OptionData>
+    {
+        [Serializable] public class OptionData : DropdownOptionData { }
+
+        [SerializeField] Text m_CaptionText;
+
+        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+
+        protected override void ShowCaption(string text) { if (m_CaptionText != null) m_CaptionText.text = text; }
     }
 }

@@ -28,19 +28,16 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material
         {
-            get => m_Material != null ? m_Material : defaultMaterial;
+            get => m_Material != null ? m_Material : defaultGraphicMaterial;
             set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); }
         }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
 
         public RectTransform rectTransform => transform as RectTransform;
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public int depth => -1;
 
         /// <summary>Stand-in only: the mesh of the last rebuild (vertices, and triangle indices into them).</summary>
         public UIVertex[] meshVertices { get; private set; } = new UIVertex[0];
@@ -93,23 +90,7 @@ namespace UnityEngine.UI
             foreach (var g in dirty)
                 if (g != null && g.IsActive()) g.UpdateGeometry();
         }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-            if (canvasRenderer != null) canvasRenderer.SetColor(useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, canvasRenderer.GetColor().a));
-        }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            if (canvasRenderer != null) canvasRenderer.SetAlpha(alpha);
-        }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        [SerializeField] bool m_Maskable = true;
-
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-        public virtual void RecalculateMasking() { }
-        public virtual void RecalculateClipping() { }
-    }
+    public abstract class MaskableGraphic : Graphic { }
 }

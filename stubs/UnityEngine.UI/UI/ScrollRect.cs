@@ -21,12 +21,6 @@ namespace UnityEngine.UI
         RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
 
         public float horizontalNormalizedPosition { get => GetNormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
-        public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-        }
 
         /// <summary>The view's rect and the content's bounds in the view's space; content smaller than the view is padded about its pivot.</summary>
         void Bounds(int axis, out float viewMin, out float viewSize, out float contentMin, out float contentSize)

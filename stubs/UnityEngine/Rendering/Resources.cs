@@ -16,6 +16,5 @@ namespace UnityEngine
 
         /// <summary>Every object of the type, inactive ones included.</summary>
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
     }
 }
