@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using TALLELIX.UIModule.Utility;
 using TALLELIX.UtilitySystem.CollisionSystem;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TALLELIX.Tests
@@ -189,5 +192,87 @@ namespace TALLELIX.Tests
             Assert.Equal("Axis 3", finder.Get<string>("legacyMostChangedAxisName"));
             Assert.Equal(new[] { "enter", "exit" }, seen);
         }
+    
+
+        static (Mn_LevelManager manager, GameObject first, List<GameObject> levels, List<GameObject> portals, List<Button> buttons) Levels(SO_LevelSaveData save)
+        {
+            List<T> Three<T>(System.Func<int, T> make) => Enumerable.Range(2, 3).Select(make).ToList();
+            var first = new GameObject("level 1");
+            var levels = Three(n => new GameObject("level " + n));
+            var portals = Three(n => new GameObject("portal " + n));
+            var buttons = Three(n => new GameObject("button " + n).AddComponent<Button>());
+            var manager = Host.Add<Mn_LevelManager>().Set("LevelSaveData", save).Set("FirstLevel", first)
+                .Set("LevelsParents", levels).Set("ToLevels", portals).Set("Levels", buttons);
+            manager.gameObject.SetActive(true);
+            EngineLoop.Step();
+            return (manager, first, levels, portals, buttons);
+        }
+
+        static bool[] Active(IEnumerable<GameObject> gos) => gos.Select(g => g.activeSelf).ToArray();
+
+        [Fact]
+        public void LevelManager_StartsANewGame_OpensAndUnlocksLevels_AndReopensTheSavedOne()
+        {
+            var save = ScriptableObject.CreateInstance<SO_LevelSaveData>();
+            var (manager, first, levels, portals, buttons) = Levels(save);
+            Assert.True(first.activeSelf);
+            Assert.Equal(new[] { false, false, false }, Active(levels.Concat(portals).Take(3)));
+            Assert.All(buttons, b => Assert.False(b.interactable));
+
+            save.IncreaseLevel();
+            Assert.True(buttons[0].interactable);
+            manager.OpenLevel(3);
+            Assert.False(first.activeSelf);
+            Assert.Equal(new[] { false, true, false }, Active(levels));
+            Assert.Equal(new[] { false, true, false }, Active(portals));
+            Assert.Equal(new[] { true, true, false }, buttons.Select(b => b.interactable));
+
+            save.SetCurrentLevel(4);
+            var again = Levels(save);
+            Assert.False(again.first.activeSelf);
+            Assert.Equal(new[] { false, false, true }, Active(again.levels));
+            Assert.Equal(new[] { true, true, true }, again.buttons.Select(b => b.interactable));
+        }
+
+        [Fact]
+        public void LevelManager_SetLevelAndReload_ClampsSavesAndReloadsTheSceneOrTheDefaultOne()
+        {
+            SceneManager.SetBuildScenes("Menu", "Game");
+            var loaded = new List<string>();
+            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoad = (scene, mode) => loaded.Add(scene.name);
+            SceneManager.sceneLoaded += onLoad;
+            try
+            {
+                var save = ScriptableObject.CreateInstance<SO_LevelSaveData>();
+                var manager = Levels(save).manager;
+                manager.SetLevelAndReloadScene(9);
+                Assert.Equal(4, save.GetCurrentLevel());
+                Assert.True(save.GetUnlockedLevels()[2]);
+                manager.Set("reloadUsesDefaultSceneName", true);
+                manager.SetLevelAndReloadScene(0);
+                Assert.Equal(1, save.GetCurrentLevel());
+                Assert.Equal(new[] { "Menu", "Game" }, loaded);
+            }
+            finally { SceneManager.sceneLoaded -= onLoad; }
+        }
+
+        [Fact]
+        public void InstantYFlip_SetsYTo0Or180_KeepingXAndZ()
+        {
+            var flip = Host.Add<Mn_UIInstantYFlip>().Set("initialFlip", Mn_UIInstantYFlip.E_FlipY.Y180);
+            var rt = flip.gameObject.AddComponent<RectTransform>();
+            rt.localEulerAngles = new Vector3(10, 30, 20);
+            flip.gameObject.SetActive(true);
+            Assert.Equal(new Vector3(10, 180, 20), Round(rt.localEulerAngles));
+            flip.Toggle();
+            Assert.Equal(new Vector3(10, 0, 20), Round(rt.localEulerAngles));
+            flip.Toggle();
+            flip.SetY0();
+            Assert.Equal(0f, Round(rt.localEulerAngles).y);
+            flip.SetY180();
+            Assert.Equal(180f, Round(rt.localEulerAngles).y);
+        }
+
+        static Vector3 Round(Vector3 v) => new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z));
     }
 }

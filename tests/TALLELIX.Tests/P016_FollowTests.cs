@@ -79,5 +79,33 @@ namespace TALLELIX.Tests
             EngineLoop.Run(60);
             Assert.Equal(new Vector3(1, 0, 2), f.transform.position);
         }
+    
+
+        [Fact]
+        public void PointerFollowers_FollowMouseAndFirstTouchOnScreen_2DFollowerItsRectTarget()
+        {
+            var cam = new GameObject("camera").AddComponent<Camera>();
+            cam.tag = "MainCamera";
+            var mouse = Host.Add<Mn_MouseFollowComponent>().Set("instantFollow", true);
+            var touch = Host.Add<Mn_TouchFollowComponent>().Set("instantFollow", true);
+            var target = new GameObject("target", typeof(RectTransform)).GetComponent<RectTransform>();
+            target.anchoredPosition = new Vector2(40, 30);
+            var rect = Host.Add<Mn_2DFollowComponent>().Set("target", target).Set("instantFollow", true).Set("distance", 10f);
+            mouse.transform.position = new Vector3(1, 1, 5);
+            foreach (var f in new Mn_FollowComponent[] { mouse, touch, rect }) f.gameObject.SetActive(true);
+
+            Input.SetMousePosition(new Vector3(300, 200, 0));
+            Input.SetTouches(new Touch { position = new Vector2(50, 60) }, new Touch { position = new Vector2(900, 900) });
+            EngineLoop.Step();
+            Assert.Equal(new Vector3(300, 200, 5), mouse.transform.position);
+            Assert.Equal(new Vector3(50, 60, 0), touch.transform.position);
+            Assert.Equal(new Vector3(32, 24, 0), rect.transform.position);
+
+            Input.SetMousePosition(new Vector3(-10, 200, 0));
+            Input.SetTouches();
+            EngineLoop.Step();
+            Assert.Equal(new Vector3(300, 200, 5), mouse.transform.position);
+            Assert.Equal(new Vector3(50, 60, 0), touch.transform.position);
+        }
     }
 }

@@ -68,5 +68,35 @@ namespace TALLELIX.Tests
             Assert.Equal(2, failed);
             Assert.False(follower.gameObject.activeSelf);
         }
+    
+
+        [Fact]
+        public void Snap2D_TakesTheTaggedRectAsTarget_FollowsIt_AndForgetsItOnExit()
+        {
+            var follower = Host.Add<Mn_2DFollowComponent>("piece").Set("instantFollow", true);
+            var snap = Host.Add<Mn_2DSnapComponent>().Set("tags", new List<string> { "Slot" }).Set("followComponent", follower);
+            int failed = 0;
+            snap.onSnapTriggerFailed.AddListener(() => failed++);
+            snap.gameObject.SetActive(true);
+            Collider2D Slot(string tag, Vector2 at)
+            {
+                var go = new GameObject(tag, typeof(RectTransform)) { tag = tag };
+                ((RectTransform)go.transform).anchoredPosition = at;
+                return go.AddComponent<BoxCollider2D>();
+            }
+            var slot = Slot("Slot", new Vector2(30, 40));
+
+            snap.HandleCollisionEnter(Slot("Untagged", Vector2.zero));
+            Assert.Null(follower.GetTarget());
+            snap.HandleCollisionEnter(slot);
+            snap.TriggerSnap();
+            EngineLoop.Step();
+            Assert.Equal(new Vector3(30, 40, 0), follower.transform.position);
+
+            snap.HandleCollisionExit(slot);
+            snap.TriggerSnap();
+            Assert.Null(follower.GetTarget());
+            Assert.Equal(1, failed);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TALLELIX.GameplaySystems.GridSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TALLELIX.Tests
@@ -100,6 +101,27 @@ namespace TALLELIX.Tests
                     Assert.DoesNotContain(node, others);
                     Assert.Equal(others.Count, others.Distinct().Count());
                 }
+        }
+    
+
+        [Fact]
+        public void Grid2D_LaysUiTilesDownwardFromTheRoot_AndSizesTheRootToFit()
+        {
+            var grid = Host.Add<Mn_Grid2D>().Set("shape", E_TileShape.Hexagon).Set("rows", 3).Set("columns", 2)
+                .Set("cellSize", new Vector2(40, 20)).Set("spacing", new Vector2(10, 0));
+            grid.gameObject.SetActive(true);
+            EngineLoop.Step();
+            float stepX = 40 + 10, stepY = 20;
+
+            var root = Assert.IsType<RectTransform>(grid.transform);
+            Assert.Equal(new Vector2(2 * stepX, 3 * stepY * 0.75f), root.sizeDelta);
+            var tiles = grid.GetAllTiles();
+            Assert.Equal(6, tiles.Count);
+            var odd = (RectTransform)tiles.Single(t => t.Index.Equals(new S_GridIndex(1, 1))).transform;
+            Assert.Equal(root, odd.parent);
+            Assert.Equal(new Vector2(1.5f * stepX, -0.75f * stepY), odd.anchoredPosition);
+            Assert.Equal(new Vector2(40, 20), odd.sizeDelta);
+            Assert.False(odd.GetComponent<Image>().raycastTarget);
         }
     }
 }
