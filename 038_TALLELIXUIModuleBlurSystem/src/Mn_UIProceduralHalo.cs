@@ -161,8 +161,8 @@ namespace TALLELIX.UIModule.BlurSystem
                 // Distance from perimeter: gap plus successive thickness steps.
                 float dist = gap + (step * ring);
 
-                // Alpha fades toward 0 on the outermost ring
-                float a = Mathf.Pow(Mathf.Clamp01(1f - ring / (float)usedRings), falloff);
+                // Alpha fades from full on the innermost ring toward 0 past the outermost one
+                float a = Mathf.Pow(Mathf.Clamp01(1f - (ring - 1) / (float)usedRings), falloff);
 
                 byte alpha = (byte)Mathf.Clamp(Mathf.RoundToInt(c32.a * a), 0, 255);
 
