@@ -75,13 +75,14 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
 
         private void AdjustYear(int delta)
         {
-            // Year is changed alone; day is not clamped, so 29 February stays 29 after a step to a
-            // non-leap year.
+            // The day is clamped, so 29 February becomes 28 after a step to a non-leap year.
             s_TimeAPIResponse.year += delta;
+            s_TimeAPIResponse.day = Math.Min(s_TimeAPIResponse.day, DateTime.DaysInMonth(s_TimeAPIResponse.year, s_TimeAPIResponse.month));
         }
 
         /// <summary>
-        /// Month wraps within 1..12 and carries one year, so delta is assumed to be +1 or -1.
+        /// Month wraps within 1..12 and carries one year, so delta is assumed to be +1 or -1. The day is
+        /// clamped to the new month's length.
         /// </summary>
         private void AdjustMonth(int delta)
         {
@@ -101,6 +102,7 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
 
             s_TimeAPIResponse.year = currentYear;
             s_TimeAPIResponse.month = currentMonth;
+            s_TimeAPIResponse.day = Math.Min(s_TimeAPIResponse.day, DateTime.DaysInMonth(currentYear, currentMonth));
         }
 
         private void AdjustDay(int delta)

@@ -134,7 +134,7 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
                 return;
             }
 
-            RebuildAllOptions(keepCurrentSelection: false);
+            RebuildAllOptions(keepCurrentSelection: !useInitialDate);
 
             if (useInitialDate)
                 SetDate(initialYear, initialMonth, initialDay);
@@ -557,7 +557,7 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
 
             // Etc/GMT zone names in the tz database use the inverted sign, so a local offset of +2
             // hours becomes "Etc/GMT-2", which is a zone two hours ahead of UTC.
-            TimeSpan localOffset = DateTime.Now - DateTime.UtcNow;
+            TimeSpan localOffset = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
             utcOffsetString = string.Empty;
 
             // Only whole hours above zero add a suffix. A zero or negative offset leaves the bare

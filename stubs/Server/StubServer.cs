@@ -48,6 +48,7 @@ namespace StubServer
             StatsScripts.Map(app);
             QrImageApi.Map(app);
             DownloaderApis.Map(app);
+            TimeApi.Map(app);
             return app;
         }
 
