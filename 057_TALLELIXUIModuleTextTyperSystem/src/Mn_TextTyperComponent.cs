@@ -722,8 +722,6 @@ namespace TALLELIX.UIModule.TextTyperSystem
             float delay = GetSafeDelay();
             yield return SetupBeforeWriting(delay, globalAlpha: 1f, hideAllVisibleCharsBeforeFirstFrame: true);
 
-            targetTextMesh.ForceMeshUpdate();
-
             TMP_TextInfo textInfo = targetTextMesh.textInfo;
             int characterCount = textInfo.characterCount;
 
