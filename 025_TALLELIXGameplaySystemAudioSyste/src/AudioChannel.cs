@@ -60,6 +60,14 @@ namespace TALLELIX.GameplaySystem.AudioSystem
 		}
 
 		/// <summary>
+		/// True while the channel is muted
+		/// </summary>
+		public bool IsMuted()
+		{
+			return channelMuted;
+		}
+
+		/// <summary>
 		/// Returns the current volume of this channel
 		/// </summary>
 		public float GetVolume()

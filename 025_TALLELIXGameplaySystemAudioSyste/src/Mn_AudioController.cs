@@ -38,8 +38,13 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             // Uses scaled deltaTime, so Time.timeScale changes when a clip counts as ended. Paused
             // time is not counted.
             timePassed += Time.deltaTime;
+            // A finished voice stops once and goes back to its pool, which hands out inactive
+            // controllers.
             if (EndClip())
+            {
                 Stop();
+                gameObject.SetActive(false);
+            }
         }
         bool EndClip()
         {

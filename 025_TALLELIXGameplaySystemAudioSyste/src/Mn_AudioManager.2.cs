@@ -78,6 +78,27 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             CheckCorrectlyChannel();
             PrewarmSpatialIfNeeded();
             ValidateAudioListeners();
+
+            AudioEvents.AudioPlay.AddListener(OnPlay);
+            AudioEvents.AudioPause.AddListener(OnPause);
+            AudioEvents.AudioResume.AddListener(OnResume);
+            AudioEvents.AudioStop.AddListener(OnStop);
+            AudioEvents.VolumeChange.AddListener(settings.OnVolumeChange);
+            AudioEvents.MuteChannel.AddListener(settings.OnMuteChannel);
+            AudioEvents.UnmuteChannel.AddListener(settings.OnUnmuteChannel);
+            AudioEvents.VolumeChanged.AddListener(OnVolumeChanged);
+        }
+
+        protected void OnDisable()
+        {
+            AudioEvents.AudioPlay.RemoveListener(OnPlay);
+            AudioEvents.AudioPause.RemoveListener(OnPause);
+            AudioEvents.AudioResume.RemoveListener(OnResume);
+            AudioEvents.AudioStop.RemoveListener(OnStop);
+            AudioEvents.VolumeChange.RemoveListener(settings.OnVolumeChange);
+            AudioEvents.MuteChannel.RemoveListener(settings.OnMuteChannel);
+            AudioEvents.UnmuteChannel.RemoveListener(settings.OnUnmuteChannel);
+            AudioEvents.VolumeChanged.RemoveListener(OnVolumeChanged);
         }
 
         #endregion
@@ -88,6 +109,12 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         public void OnPause(string id) => Pause(id);
         public void OnResume(string id) => Resume(id);
         public void OnStop(string id) => Stop(id);
+
+        /// <summary>
+        /// A channel changed through the settings (events from Mn_AudioUser included): playing
+        /// sources hold their volumes, so the mix is pushed to them again.
+        /// </summary>
+        private void OnVolumeChanged(float volume, E_AudioChannelType channelType) => ApplyVolumesToAllActive();
 
         #endregion
 

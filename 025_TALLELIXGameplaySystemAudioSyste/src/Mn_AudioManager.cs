@@ -48,9 +48,10 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             if (emitterInstance == null)
                 return null;
 
-            // The position is set before activation, so the object is never active at its previous
-            // spot.
+            // The position and track id are set before activation, so the object is never active
+            // at its previous spot and registers under this id.
             emitterInstance.transform.position = position;
+            emitterInstance.TrackId = id;
             emitterInstance.gameObject.SetActive(true);
 
             var masterAudible = GetAudibleVolume(E_AudioChannelType.Master);
@@ -516,11 +517,11 @@ namespace TALLELIX.GameplaySystem.AudioSystem
 
         private float GetAudibleVolume(E_AudioChannelType channelType)
         {
-            // A channel with no settings entry counts as full volume 1, and stored values are
-            // clamped to 0..1.
+            // A channel with no settings entry counts as full volume 1, a muted one as 0, and
+            // stored values are clamped to 0..1.
             var ch = settings.GetAudioChannel(channelType);
             if (ch == null) return 1f;
-            return Mathf.Clamp01(ch.GetVolume());
+            return ch.IsMuted() ? 0f : Mathf.Clamp01(ch.GetVolume());
         }
         #endregion
 

@@ -14,7 +14,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         /// </summary>
         private string lastClip = "";
 
-        public void Play()
+        public virtual void Play()
         {
             // Each Play picks a new clip. If the previous one is still running, it can no longer
             // be addressed here.
@@ -22,20 +22,20 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             Mn_AudioManager.Instance.OnPlay(lastClip);
         }
 
-        public void Stop()
+        public virtual void Stop()
         {
             // Before any Play there is no clip, so the call is skipped.
             if (!string.IsNullOrEmpty(lastClip))
                 Mn_AudioManager.Instance.OnStop(lastClip);
         }
         
-        public void OnPause()
+        public virtual void OnPause()
         {
             if (!string.IsNullOrEmpty(lastClip))
                 Mn_AudioManager.Instance.OnPause(lastClip);
         }
 
-        public void OnResume()
+        public virtual void OnResume()
         {
             if (!string.IsNullOrEmpty(lastClip))
                 Mn_AudioManager.Instance.OnResume(lastClip);

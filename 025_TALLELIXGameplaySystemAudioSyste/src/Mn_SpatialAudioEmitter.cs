@@ -54,7 +54,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         private bool _autoDisableOnFinish;
         private bool _isInitializedFromManager;
 
-        public string TrackId => trackId;
+        public string TrackId { get => trackId; internal set => trackId = value; }
         public bool EligibleForSmartRouting => eligibleForSmartRouting;
         public E_AudioChannelType ChannelType => resolvedChannelType;
         public AudioSource Source => _source;
@@ -204,7 +204,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         /// Called by the manager before playback; mix values are clamped to 0..1 and base settings
         /// are reapplied because the clip and loop change.
         /// </summary>
-        internal void ManagerInit(AudioClip clip, bool loop, E_AudioChannelType channelType, bool autoDisableOnFinish, float masterAudible, float channelAudible)
+        internal void ManagerInit(AudioClip clip, bool loop, E_AudioChannelType channelType, bool is2D, float masterVol, float channelVol)
         {
             if (_source == null)
             {
@@ -212,15 +212,15 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             }
 
             _isInitializedFromManager = true;
-            _autoDisableOnFinish = autoDisableOnFinish;
+            _autoDisableOnFinish = is2D;
 
             resolvedChannelType = channelType;
 
             _source.clip = clip;
             _source.loop = loop;
 
-            _masterAudible = Mathf.Clamp01(masterAudible);
-            _channelAudible = Mathf.Clamp01(channelAudible);
+            _masterAudible = Mathf.Clamp01(masterVol);
+            _channelAudible = Mathf.Clamp01(channelVol);
 
             EnsureSpectrumBuffers();
             ApplyAudioSourceBaseSettings();

@@ -7,13 +7,13 @@ namespace TALLELIX.GameplaySystem.AudioSystem
     public class SO_AudioDatabase : SO_SimpleDatabase<S_AudioInfo>
     {
         /// <summary>
-        /// False if any entry uses Undefined or Master, which are not valid channels for a sound.
+        /// False if any entry uses None or Master, which are not valid channels for a sound.
         /// </summary>
         public bool ElementsHasCorrectChannelType()
         {
             foreach (DatabaseElement<S_AudioInfo> t_elem in elements)
             {
-                if (t_elem.GetInfo().channelType == E_AudioChannelType.Undefined
+                if (t_elem.GetInfo().channelType == E_AudioChannelType.None
                  || t_elem.GetInfo().channelType == E_AudioChannelType.Master)
                 {
                     return false;

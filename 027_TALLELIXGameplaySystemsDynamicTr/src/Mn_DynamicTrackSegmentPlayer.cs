@@ -135,10 +135,10 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
 
             // Allinea i cursori all'inizio della traccia
             _isPlaying = true;
-            // Restart resets to zero, and realigning with hitTolerance marks the segment at 0 as
-            // already passed, so segment 0 is not announced on a fresh play.
+            // A fresh play starts at zero with every segment still ahead, so segment 0 is
+            // announced on the next Update.
             _playhead  = 0f; // la Play parte da 0
-            RealignCursorsToTime(_playhead);
+            ResetPlaybackCursors();
         }
 
         private void OnAudioPause(string id)
@@ -269,12 +269,12 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
             // Non abbiamo accesso diretto allo stato del manager: usiamo il nostro flag.
             if (_isPlaying)
             {
-                Mn_AudioManager.Instance.OnPause(trackId);
+                AudioEvents.AudioPause.Invoke(trackId);
                 // l’aggiornamento reale arriva su AudioBus.
             }
             else
             {
-                Mn_AudioManager.Instance.OnResume(trackId);
+                AudioEvents.AudioResume.Invoke(trackId);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using TALLELIX.GameplaySystem.AudioSystem;
 using TALLELIX.UIModule.Utility;
 using TALLELIX.UtilitySystem.CollisionSystem;
 using UnityEngine;
@@ -274,5 +275,38 @@ namespace TALLELIX.Tests
         }
 
         static Vector3 Round(Vector3 v) => new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z));
+
+        [Fact]
+        public void AudioByRole_PlaysTheActiveRolesClips_WithoutRepeat_ThroughTheBaseType()
+        {
+            var m = AudioScene.Manager(new[] { 1f, 1f, 1f, 1f },
+                ("howl", AudioScene.Clip("howl", 1f), AudioScene.Fx), ("bleat", AudioScene.Clip("bleat", 1f), AudioScene.Fx),
+                ("baa", AudioScene.Clip("baa", 1f), AudioScene.Fx));
+            GameObject wolf = new GameObject("wolf"), sheep = new GameObject("sheep");
+            wolf.SetActive(false);
+            var byRole = Host.Add<Mn_AudioUserRandomClips_ByRole>()
+                .Set("wolfGO", wolf).Set("sheepGO", sheep)
+                .Set("wolfClips", new List<string> { "howl" }).Set("sheepClips", new List<string> { "bleat", "baa" });
+            byRole.gameObject.SetActive(true);
+            Mn_AudioUserRandomClips user = byRole;
+
+            var played = new List<string>();
+            for (int i = 0; i < 4; i++) { user.Play(); played.Add(m.Voice("effectsPool").clip.name); user.Stop(); }
+            Assert.Equal(Mn_AudioUserRandomClips_ByRole.E_AudioRole.Sheep, byRole.GetRole());
+            for (int i = 1; i < 4; i++) Assert.NotEqual(played[i - 1], played[i]);
+            Assert.Contains("bleat", played);
+
+            sheep.SetActive(false);
+            wolf.SetActive(true);
+            user.Play();
+            var voice = m.Voice("effectsPool");
+            Assert.Equal("howl", voice.clip.name);
+            user.OnPause();
+            Assert.False(voice.isPlaying);
+            user.OnResume();
+            Assert.True(voice.isPlaying);
+            user.Stop();
+            Assert.Empty(m.Voices("effectsPool"));
+        }
     }
 }

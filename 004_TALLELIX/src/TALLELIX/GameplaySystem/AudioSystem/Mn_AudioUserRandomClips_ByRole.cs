@@ -141,7 +141,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         // ✅ EXISTING API (Role-based Play/Stop/Pause/Resume)
         // ---------------------------------------------------------------------
 
-        public void Play()
+        public override void Play()
         {
             // Play refreshes the role immediately before picking, so a role change in this same
             // frame is used even before Update runs.
@@ -183,7 +183,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             Mn_AudioManager.Instance.OnPlay(picked);
         }
 
-        public void Stop()
+        public override void Stop()
         {
             if (!isActiveAndEnabled) return;
             if (string.IsNullOrEmpty(_lastClipGlobal)) return;
@@ -192,7 +192,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             Mn_AudioManager.Instance.OnStop(_lastClipGlobal);
         }
 
-        public void OnPause()
+        public override void OnPause()
         {
             if (!isActiveAndEnabled) return;
             if (string.IsNullOrEmpty(_lastClipGlobal)) return;
@@ -201,7 +201,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             Mn_AudioManager.Instance.OnPause(_lastClipGlobal);
         }
 
-        public void OnResume()
+        public override void OnResume()
         {
             if (!isActiveAndEnabled) return;
             if (string.IsNullOrEmpty(_lastClipGlobal)) return;
