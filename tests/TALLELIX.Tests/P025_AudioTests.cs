@@ -119,7 +119,7 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
-        public void SceneEmitter_PlaysTheTrack_WithVolumeByDistanceAndFacing()
+        public void SceneEmitter_PlaysTheTrack_WithVolumeByDistanceOcclusionAndFacing()
         {
             var far = AudioScene.Emitter("wind", new Vector3(0, 0, 12));
             var near = AudioScene.Emitter("wind", new Vector3(0, 0, 8));
@@ -133,10 +133,15 @@ namespace TALLELIX.Tests
             float ahead = 0.8f * 0.6f * 0.5f;
             Assert.Equal(ahead, near.Source.volume, 4);
 
+            // a wall with an occluder (occlusion 0.6) between listener and emitter lets 0.4 through
+            new GameObject("wall", typeof(BoxCollider), typeof(Mn_AudioOccluder)).transform.position = new Vector3(0, 0, 4);
+            EngineLoop.Step();
+            Assert.Equal(ahead * 0.4f, near.Source.volume, 4);
+
             // behind the listener the facing factor is Lerp(1, 0.6, blend)
             Object.FindObjectOfType<AudioListener>().transform.forward = -Vector3.forward;
             EngineLoop.Step();
-            Assert.Equal(ahead * Mathf.Lerp(1f, 0.6f, 0.5f), near.Source.volume, 4);
+            Assert.Equal(ahead * 0.4f * Mathf.Lerp(1f, 0.6f, 0.5f), near.Source.volume, 4);
         }
 
         [Fact]
