@@ -164,3 +164,104 @@ namespace TALLELIX.Tests
         }
     }
 }
+
+namespace TALLELIX.Tests
+{
+    using TALLELIX.Api.YoutubeDownloader;
+    using TALLELIX.GameplaySystems.LoadingSystem;
+
+    /// <summary>Mn_LocalYtDlpDownloader runs the stand-in yt-dlp (stubs/YtDlp), placed in StreamingAssets where it looks for its tools.</summary>
+    public class P013_LocalYtDlpDownloaderTests : EngineTest
+    {
+        readonly string _root = Directory.CreateTempSubdirectory("p013-local").FullName;
+        readonly string _tools, _folder;
+        readonly string _id = Guid.NewGuid().ToString("N").Substring(0, 11);
+        readonly List<string> _files = new List<string>(), _titles = new List<string>(), _errors = new List<string>();
+        AudioClip _clip;
+
+        public P013_LocalYtDlpDownloaderTests()
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _root);
+            _tools = Path.Combine(Application.streamingAssetsPath, "TALLELIX", "YoutubeDownloader", "tools", "win");
+            _folder = Path.Combine(_root, "downloads");
+            Directory.CreateDirectory(_tools);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "yt-dlp"), Path.Combine(_tools, "yt-dlp.exe"));
+            File.SetUnixFileMode(Path.Combine(_tools, "yt-dlp.exe"), (UnixFileMode)0b111_101_101);
+            File.WriteAllText(Path.Combine(_tools, "ffmpeg.exe"), "");
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+            Directory.Delete(_root, true);
+        }
+
+        Mn_LocalYtDlpDownloader Downloader(string url, params (string field, object value)[] fields)
+        {
+            var d = Host.Add<Mn_LocalYtDlpDownloader>().Set("url", url).Set("absoluteDownloadPath", _folder);
+            foreach (var (field, value) in fields) d.Set(field, value);
+            d.Get<UnityEvent<string>>("onDownloadedFile").AddListener(_files.Add);
+            d.Get<UnityEvent<string>>("onDownloadedTitle").AddListener(_titles.Add);
+            d.OnClipReady += (clip, file) => _clip = clip;
+            d.OnError += _errors.Add;
+            d.gameObject.SetActive(true);
+            return d;
+        }
+
+        void RunUntil(Func<bool> done) => Assert.True(EngineLoop.RunUntil(done, 20000), string.Join("\n", _errors));
+
+        [Fact]
+        public void Wav_IsWrittenUnderTheVideoId_ThenLoadedAsAClip_WhileTheLoadingObjectShows()
+        {
+            var loading = new GameObject("loading");
+            loading.SetActive(false);
+            Host.Add<Mn_LoadingManager>().Set("loadingObject", loading).gameObject.SetActive(true);
+
+            Downloader($"https://www.youtube.com/watch?v={_id}&list=x").Download();
+            Assert.True(loading.activeSelf);
+            RunUntil(() => _clip != null || _errors.Count > 0);
+
+            string file = Path.Combine(_folder, _id + ".wav");
+            byte[] wav = File.ReadAllBytes(file);
+            Assert.Equal(new[] { file }, _files);
+            Assert.Contains(_id, Assert.Single(_titles));
+            Assert.Equal((BitConverter.ToInt32(wav, 40) / 2, BitConverter.ToInt32(wav, 24)), (_clip.samples, _clip.frequency));
+            Assert.False(loading.activeSelf);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void Mp3WithoutFfmpeg_FallsBackToBestAudio_AndFindsThatFile()
+        {
+            File.Delete(Path.Combine(_tools, "ffmpeg.exe"));
+            Downloader("https://youtu.be/" + _id, ("outputFormat", Mn_LocalYtDlpDownloader.OutputFormat.Mp3), ("fallbackToBestAudioIfNoFfmpeg", true)).Download();
+            RunUntil(() => _files.Count > 0 || _errors.Count > 0);
+
+            Assert.Equal(Path.Combine(_folder, _id + ".webm"), Assert.Single(_files));
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void ErrorPaths_EachReportOneError()
+        {
+            Downloader(" ").Download();
+            Downloader("https://example.com/clip").Download();
+            RunUntil(() => _errors.Count == 2);
+            File.Delete(Path.Combine(_tools, "ffmpeg.exe"));
+            Downloader("https://youtu.be/" + _id, ("outputFormat", Mn_LocalYtDlpDownloader.OutputFormat.Mp3)).Download();
+            RunUntil(() => _errors.Count == 3);
+            File.Delete(Path.Combine(_tools, "yt-dlp.exe"));
+            Downloader("https://youtu.be/" + _id).Download();
+            Application.platform = RuntimePlatform.LinuxPlayer;
+            Downloader("https://youtu.be/" + _id).Download();
+
+            Assert.Equal("URL is empty.", _errors[0]);
+            Assert.Equal("Failed to retrieve video id (yt-dlp).", _errors[1]);
+            Assert.Equal("Download failed (exit code 1).", _errors[2]);
+            Assert.StartsWith("yt-dlp.exe is missing.", _errors[3]);
+            Assert.StartsWith("This feature requires launching external processes.", _errors[4]);
+            Assert.Empty(_files);
+        }
+    }
+}

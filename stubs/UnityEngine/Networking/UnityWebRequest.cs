@@ -78,8 +78,25 @@ namespace UnityEngine.Networking
             if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
             m_Operation = new UnityWebRequestAsyncOperation(this);
             var op = m_Operation;
-            Task.Run(() => Send(op));
+            Task.Run(() => url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? ReadFile(op) : Send(op));
             return op;
+        }
+
+        /// <summary>A file:// URL reads the local file, as Unity does: the path is what follows "file://".</summary>
+        Task ReadFile(UnityWebRequestAsyncOperation op)
+        {
+            try
+            {
+                downloadHandler?.ReceiveData(System.IO.File.ReadAllBytes(Uri.UnescapeDataString(url.Substring("file://".Length))));
+                result = Result.Success;
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+            {
+                result = Result.ConnectionError;
+                error = "Cannot connect to destination host";
+            }
+            op.MarkDone();
+            return Task.CompletedTask;
         }
 
         async Task Send(UnityWebRequestAsyncOperation op)
