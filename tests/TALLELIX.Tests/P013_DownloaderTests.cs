@@ -20,6 +20,7 @@ namespace TALLELIX.Tests
 
         readonly ServerFixture _server;
         readonly string _folder = Directory.CreateTempSubdirectory("p013").FullName;
+        readonly string _previousMap = Environment.GetEnvironmentVariable("UNITY_URL_MAP");
         readonly string _id = Guid.NewGuid().ToString("N").Substring(0, 11);
         readonly List<string> _saved = new List<string>(), _errors = new List<string>();
 
@@ -31,7 +32,7 @@ namespace TALLELIX.Tests
 
         public override void Dispose()
         {
-            Environment.SetEnvironmentVariable("UNITY_URL_MAP", null);
+            Environment.SetEnvironmentVariable("UNITY_URL_MAP", _previousMap);
             Directory.Delete(_folder, true);
             base.Dispose();
         }
@@ -174,6 +175,7 @@ namespace TALLELIX.Tests
     public class P013_LocalYtDlpDownloaderTests : EngineTest
     {
         readonly string _root = Directory.CreateTempSubdirectory("p013-local").FullName;
+        readonly string _previousRoot = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
         readonly string _tools, _folder;
         readonly string _id = Guid.NewGuid().ToString("N").Substring(0, 11);
         readonly List<string> _files = new List<string>(), _titles = new List<string>(), _errors = new List<string>();
@@ -193,7 +195,7 @@ namespace TALLELIX.Tests
         public override void Dispose()
         {
             base.Dispose();
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _previousRoot);
             Directory.Delete(_root, true);
         }
 
