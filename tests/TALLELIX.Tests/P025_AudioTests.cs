@@ -5,6 +5,8 @@ using TALLELIX.GameplaySystem.AudioSystem;
 using TALLELIX.UtilitySystems.PoolingSystem;
 using TALLELIX.UtilitySystems.RandomicListElementsSystem;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using AudioSettings = TALLELIX.GameplaySystem.AudioSystem.AudioSettings;
 
@@ -203,6 +205,33 @@ namespace TALLELIX.Tests
             Assert.Equal(0.2f, m.GetVolume(AudioScene.Music));
             Assert.Equal(0.8f * 0.2f, m.Voice("musicPool").volume, 5);
             Assert.False(m.HasChanged(saved));
+        }
+
+        [Fact]
+        public void SliderModifier_KeepsSliderAndChannelInStep_ButNotWhileDragging()
+        {
+            var slider = Host.Add<Slider>();
+            slider.maxValue = 10f;
+            var modifier = slider.gameObject.AddComponent<Mn_AudioSliderModifier>().Set("audioChannelType", AudioScene.Music);
+            slider.gameObject.SetActive(true);
+            Assert.Equal((0f, 1f, 0.5f), (slider.minValue, slider.maxValue, slider.value));
+
+            m.Play("theme");
+            slider.value = 0.2f;
+            Assert.Equal(0.2f, m.GetVolume(AudioScene.Music));
+            Assert.Equal(0.8f * 0.2f, m.Voice("musicPool").volume, 5);
+
+            m.SetChannelVolume(AudioScene.Music, 0.7f);
+            EngineLoop.Run(15);
+            Assert.Equal(0.7f, slider.value);
+            var pointer = new PointerEventData(null);
+            modifier.OnPointerDown(pointer);
+            m.SetChannelVolume(AudioScene.Music, 0.3f);
+            EngineLoop.Run(15);
+            Assert.Equal(0.7f, slider.value);
+            modifier.OnPointerUp(pointer);
+            Assert.Equal(0.3f, slider.value);
+            Assert.Equal(0.3f, m.GetVolume(AudioScene.Music));
         }
 
         [Fact]
