@@ -31,9 +31,9 @@ namespace TALLELIX.GameplaySystems.TrisSystem
             int subGridIndex = fieldIndex / 9;
             if (generalGrid[subGridIndex] != null) return;
             if (currentSubGridIndex != -1 && subGridIndex != currentSubGridIndex) return;
+            if (_signs[fieldIndex] != null) return;
             // The first move into an open board locks play to that sub-grid.
             if (currentSubGridIndex == -1) currentSubGridIndex = subGridIndex;
-            if (_signs[fieldIndex] != null) return;
 
             _signs[fieldIndex] = sign;
             onSetSign?.Invoke(fieldIndex, sign.signSprite);
