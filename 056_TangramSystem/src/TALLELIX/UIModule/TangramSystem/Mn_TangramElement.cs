@@ -143,14 +143,15 @@ namespace TALLELIX.UIModule.TangramSystem
 
             if (canSnap)
             {
+                // Moved first: it throws if that last part has no current tile, since tileOccuped
+                // would be null, and then no tile is left occupied.
+                moveToAveragePosition.MoveToPosition(childObj, tileOccuped.gameObject);
                 foreach (Mn_TangramTile tile in currentSnappedTiles)
                 {
                     tile.SetOccupied(true);
                     tile.AssignTangramElement(this);
                 }
                 Debug.Log("Snapped to tiles successfully!");
-                // Throws if that last part has no current tile, since tileOccuped would be null.
-                moveToAveragePosition.MoveToPosition(childObj, tileOccuped.gameObject);
                 onSnapEvent.Invoke();
                 SetSnappedToGrid(true);
             }

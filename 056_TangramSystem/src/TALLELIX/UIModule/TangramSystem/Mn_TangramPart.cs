@@ -36,9 +36,8 @@ namespace TALLELIX.UIModule.TangramSystem
             Mn_TangramTile tile = collision.GetComponent<Mn_TangramTile>();
             if (tile != null)
             {
-                // Leaving any tile clears currentTile, even when the part still overlaps another
-                // tile.
-                currentTile = null;
+                // Only leaving the current tile clears it; the part may still overlap another.
+                if (currentTile == tile) currentTile = null;
                 tangramElement.RemoveTile(tile);
             }
         }
