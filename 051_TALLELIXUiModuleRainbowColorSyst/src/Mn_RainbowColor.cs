@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -84,6 +85,7 @@ namespace TALLELIX.UiModule.RainbowColorSystem
 			public bool       isRenderer;
 			public Material   mat;
 			public bool       hasColorProperty;
+			public bool       isTMP;
 		}
 		
 		private readonly List<TargetInfo> _targets = new List<TargetInfo>(16);
@@ -220,6 +222,11 @@ namespace TALLELIX.UiModule.RainbowColorSystem
 			{
 				var t = _targets[i];
 				if (!t.comp) continue;
+				if (stripeMode == StripeMode.TMPGlyph && t.isTMP)
+				{
+					ApplyGlyphColors(t, dir);
+					continue;
+				}
 				
 				// Without stripes every element samples the shared phase, so all targets show the
 				// same color; ComputeColor is not used here because each element may shift its own
@@ -233,44 +240,76 @@ namespace TALLELIX.UiModule.RainbowColorSystem
 					float offset = ComputeStripeOffsetForComponent(t, dir);
 					t01 = Mathf.Repeat(_phase + offset, 1f);
 				}
-				Color animatedColor = colorMode == ColorMode.HueCycle
-					? Color.HSVToRGB(t01, saturation, value, hdr: true)
-					: gradient.Evaluate(t01);
-				
-				// Multiply and Additive read the element's current color, which was written on the
-				// previous frame, so they compound every frame instead of blending with a fixed
-				// base.
-				Color current = ResolveCurrentColor(t);
-				Color blended = animatedColor;
-				switch (blendMode)
-				{
-					case BlendMode.Multiply:
-						blended = Multiply(current, animatedColor);
-						break;
-					case BlendMode.Additive:
-						blended = Additive(current, animatedColor);
-						break;
-					case BlendMode.Lerp:
-						// Lerp ignores the element's own color and mixes baseColor toward the
-						// animated color by blendAmount; at 0 the result is exactly baseColor.
-						blended = Color.Lerp(baseColor, animatedColor, blendAmount);
-						break;
-				}
-				
-				// Alpha comes from the value captured when the cache was built, so later changes
-				// to an element's alpha are overwritten until RebuildCache runs again.
-				if (preservePerElementAlpha)
-					blended.a = t.originalAlpha;
-				
-				WriteColor(t, blended);
+				WriteColor(t, Blend(t01, ResolveCurrentColor(t), t.originalAlpha));
 			}
+		}
+
+		/// <summary>
+		/// The colour at t01 blended with the element's current colour as blendMode says.
+		/// </summary>
+		private Color Blend(float t01, Color current, float originalAlpha)
+		{
+			Color animatedColor = colorMode == ColorMode.HueCycle
+				? Color.HSVToRGB(t01, saturation, value, hdr: true)
+				: gradient.Evaluate(t01);
+			
+			// Multiply and Additive read the element's current color, which was written on the
+			// previous frame, so they compound every frame instead of blending with a fixed
+			// base.
+			Color blended = animatedColor;
+			switch (blendMode)
+			{
+				case BlendMode.Multiply:
+					blended = Multiply(current, animatedColor);
+					break;
+				case BlendMode.Additive:
+					blended = Additive(current, animatedColor);
+					break;
+				case BlendMode.Lerp:
+					// Lerp ignores the element's own color and mixes baseColor toward the
+					// animated color by blendAmount; at 0 the result is exactly baseColor.
+					blended = Color.Lerp(baseColor, animatedColor, blendAmount);
+					break;
+			}
+			
+			// Alpha comes from the value captured when the cache was built, so later changes
+			// to an element's alpha are overwritten until RebuildCache runs again.
+			if (preservePerElementAlpha)
+				blended.a = originalAlpha;
+			return blended;
+		}
+
+		/// <summary>
+		/// TMPGlyph stripes: the text's mesh is rebuilt, then each vertex of each visible glyph takes
+		/// the colour at its own screen position along the stripe direction, blended with the
+		/// text colour.
+		/// </summary>
+		private void ApplyGlyphColors(TargetInfo t, Vector2 dir)
+		{
+			var tmp = (TMP_Text)t.comp;
+			tmp.ForceMeshUpdate();
+			TMP_TextInfo info = tmp.textInfo;
+			Camera cam = GetUICamera(tmp);
+			for (int i = 0; i < info.characterCount; i++)
+			{
+				TMP_CharacterInfo ch = info.characterInfo[i];
+				if (!ch.isVisible) continue;
+				TMP_MeshInfo mesh = info.meshInfo[ch.materialReferenceIndex];
+				for (int v = ch.vertexIndex; v < ch.vertexIndex + 4; v++)
+				{
+					Vector3 screen = RectTransformUtility.WorldToScreenPoint(cam, tmp.transform.TransformPoint(mesh.vertices[v]));
+					float offset = Frac(Vector3.Dot(screen, dir) / Mathf.Max(1f, stripeSpacing));
+					mesh.colors32[v] = Blend(Mathf.Repeat(_phase + offset, 1f), tmp.color, t.originalAlpha);
+				}
+			}
+			tmp.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
 		}
 		
 		private void CollectTargets(GameObject go)
 		{
 			// UI
 			foreach (var g in go.GetComponents<Graphic>())
-				TryAddTarget(g, g.color.a, isUI: true, isRenderer: false, null, hasColor: false, isTMP: false);
+				TryAddTarget(g, g.color.a, isUI: true, isRenderer: false, null, hasColor: false, isTMP: g is TMP_Text);
 			// SpriteRenderer
 			foreach (var sr in go.GetComponents<SpriteRenderer>())
 				TryAddTarget(sr, sr.color.a, isUI: false, isRenderer: true, GetSafeMaterial(sr), hasColor: true, isTMP: false);
@@ -302,6 +341,7 @@ namespace TALLELIX.UiModule.RainbowColorSystem
 				isRenderer = isRenderer,
 				mat = mat,
 				hasColorProperty = hasColor,
+				isTMP = isTMP,
 			});
 		}
 		

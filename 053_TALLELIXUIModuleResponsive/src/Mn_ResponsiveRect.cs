@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 
 namespace TALLELIX.UIModule.Responsive
@@ -90,8 +91,15 @@ namespace TALLELIX.UIModule.Responsive
             content.offsetMax = new Vector2(-padX, -padY);
         }
 
+        /// <summary>
+        /// Sizes every text under this rect to fontSizeFactor of the root's shorter side, kept
+        /// within minFontSize..maxFontSize.
+        /// </summary>
         private void ApplyTextScaling(Vector2 size)
         {
+            float fontSize = Mathf.Clamp(Mathf.Min(size.x, size.y) * fontSizeFactor, minFontSize, maxFontSize);
+            foreach (TMP_Text text in GetComponentsInChildren<TMP_Text>(true))
+                text.fontSize = fontSize;
         }
     }
 }

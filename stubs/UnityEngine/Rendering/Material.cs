@@ -26,6 +26,13 @@ namespace UnityEngine
         readonly Dictionary<int, Vector4> m_Values = new Dictionary<int, Vector4>();
 
         public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            m_Keywords.UnionWith(source.m_Keywords);
+            foreach (var kv in source.m_Values) m_Values[kv.Key] = kv.Value;
+        }
 
         public Shader shader { get; set; }
         public Color color { get => GetColor(Shader.PropertyToID("_Color")); set => SetColor(Shader.PropertyToID("_Color"), value); }

@@ -6,7 +6,18 @@ namespace UnityEngine
         readonly MaterialPropertyBlock m_Block = new MaterialPropertyBlock();
 
         public bool enabled { get; set; } = true;
+        Material m_Instance;
         public Material sharedMaterial { get; set; }
+        /// <summary>This renderer's own copy of sharedMaterial, made on first use (as Unity does).</summary>
+        public Material material
+        {
+            get
+            {
+                if (sharedMaterial != null && !ReferenceEquals(m_Instance, sharedMaterial)) sharedMaterial = m_Instance = new Material(sharedMaterial);
+                return sharedMaterial;
+            }
+            set => sharedMaterial = m_Instance = value;
+        }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
 
