@@ -78,5 +78,33 @@ namespace TALLELIX.Tests
             Assert.Equal("OpenedShop", (string)series["key"]);
             Assert.Equal(7, (int)series["value"]["total"]);
         }
+
+        [Fact]
+        public void Download_FillsTheSoWithSeriesKeyedByUtcTime()
+        {
+            (string, string) project = ("client_project", "Acme_Games_Quiz"), table = ("table", _table);
+            _server.Post("/php/stats/add_time.php", project, table, ("time", "30"));
+            _server.Post("/php/stats/add_time.php", project, table, ("time", "60"));
+            _server.Post("/php/stats/counter.php", project, table, ("counter", "players_total"), ("nickname", "Mario"));
+            _server.Post("/php/stats/custom_action.php", project, table, ("action_name", "OpenedShop"), ("value", "3"), ("nickname", "Mario"));
+            long loginMs = long.Parse((string)_server.Post("/php/stats/download.php", project, table)["playerLogins"]["list"][0]["key"]);
+            var so = ScriptableObject.CreateInstance<SO_AppStats>();
+            var downloader = Op<Mn_AppStatsDownloader>("download.php").Set("scriptableObject", so);
+            S_AppStats? received = null;
+            downloader.OnStatsDownloaded = s => received = s;
+
+            downloader.Download();
+
+            Assert.True(EngineLoop.RunUntil(() => received != null, 3000));
+            var data = so.data;
+            Assert.Equal(("Acme_Games_Quiz", 1, 0, 45f), (data.clientProject, data.playersTotal, data.totalGames, data.averageTime));
+            Assert.Equal(new[] { 30f, 60f }, data.playTimes.list.Select(p => p.value));
+            var login = data.playerLogins.list.Single();
+            var utc = System.DateTimeOffset.FromUnixTimeMilliseconds(loginMs).UtcDateTime;
+            Assert.Equal((utc.Year, utc.Month, utc.Day, utc.Hour, utc.Minute, utc.Second, utc.Millisecond, "Mario"),
+                (login.key.year, login.key.month, login.key.day, login.key.hour, login.key.minute, login.key.seconds, login.key.milliSeconds, login.value));
+            var shop = data.customActions["OpenedShop"];
+            Assert.Equal((3, 3, "Mario"), (shop.total, shop.events.list.Single().value.value, shop.events.list.Single().value.nickname));
+        }
     }
 }
