@@ -65,9 +65,6 @@ namespace TALLELIX.UIModule.KeyboardSystem
 
 		#region Variables
 
-		/// <summary>
-		/// Assigned only in OnValidate, so it is filled when the component is edited in the editor.
-		/// </summary>
 		private RectTransform _rectTransform;
 		private System.Action<AudioClip> _onPlaySound;
 
@@ -96,6 +93,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 
 		private void Awake()
 		{
+			_rectTransform = GetComponent<RectTransform>();
 			_button.onClick.AddListener(OnClick);
 		}
 
@@ -170,9 +168,6 @@ namespace TALLELIX.UIModule.KeyboardSystem
 				return;
 			}
 
-			// Hover and press share one flag, so a press that follows a hover is ignored until the
-			// pointer leaves or is released.
-			_isPointerDown = true;
 			StartCoroutine(SetKeyboardButton(_hoverColor));
 		}
 
@@ -184,13 +179,12 @@ namespace TALLELIX.UIModule.KeyboardSystem
 				return;
 			}
 
-			if (!_isPointerDown)
+			if (_isPointerDown)
 			{
-				//Se punto non è down, il feedback viene disattivato
+				//Se punto è down, il feedback viene disattivato
 				return;
 			}
 
-			_isPointerDown = false;
 			StartCoroutine(SetKeyboardButton(_normalColor));
 		}
 
