@@ -121,8 +121,8 @@ namespace TALLELIX.API.DropboxAPISystem
                     uploadMode,
                     autorename,
                     mute,
-                    onProgress: p => onUploadProgress?.Invoke(p),
-                    onSuccess: p => onUploadSuccessDropboxPath?.Invoke(p),
+                    progressCb: p => onUploadProgress?.Invoke(p),
+                    onSuccessDropboxPath: p => onUploadSuccessDropboxPath?.Invoke(p),
                     onError: e => Fail(e)
                 )
             );

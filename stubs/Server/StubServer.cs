@@ -49,6 +49,7 @@ namespace StubServer
             QrImageApi.Map(app);
             DownloaderApis.Map(app);
             TimeApi.Map(app);
+            DropboxApi.Map(app, dataDir);
             return app;
         }
 
