@@ -139,7 +139,7 @@ namespace TALLELIX.UIModule.LineChart
 
             if (settings == null) return labels;
 
-            if (settings.mode == YAxisMode.CustomLabels)
+            if (settings.mode == YAxisMode.LabelList)
             {
                 if (settings.labels != null)
                     labels.AddRange(settings.labels);
@@ -236,7 +236,7 @@ namespace TALLELIX.UIModule.LineChart
     /// <summary>
     /// Simple pooling helper for label objects.
     /// </summary>
-    internal class LineChartPool
+    internal class LineChartGameObjectPool
     {
         private readonly List<GameObject> _all = new List<GameObject>();
         private readonly Stack<GameObject> _inactive = new Stack<GameObject>();

@@ -466,7 +466,7 @@ namespace TALLELIX.UIModule.LineChart
             // At least one cell per axis, so empty axes still give a 1x1 grid. Example: 10 x
             // labels with cellSize.x 80 make the content 800 wide.
             int xCount = Mathf.Max(1, xLabels.Count);
-            int yCount = Mathf.Max(1, yLabels.Count);
+            int yCount = GetYRows();
             Vector2 gridSize = new Vector2(xCount * cellSize.x, yCount * cellSize.y);
             if (content != null)
             {
@@ -560,13 +560,13 @@ namespace TALLELIX.UIModule.LineChart
         {
             if (labelsTopRoot != null)
             {
-                // Only bottom and left rows are ever shown; top and right are hidden and emptied
-                // on every label rebuild.
-                labelsTopRoot.gameObject.SetActive(false);
+                // Each row shows as its axis display setting says; top and right are emptied on
+                // every label rebuild and refilled by UpdateVisibleLabels while shown.
+                labelsTopRoot.gameObject.SetActive(axisDisplay.showTop);
             }
             if (labelsRightRoot != null)
             {
-                labelsRightRoot.gameObject.SetActive(false);
+                labelsRightRoot.gameObject.SetActive(axisDisplay.showRight);
             }
 
             ReleaseLabelRow(topLabels, topLabelPool);
@@ -574,11 +574,11 @@ namespace TALLELIX.UIModule.LineChart
 
             if (labelsBottomRoot != null)
             {
-                labelsBottomRoot.gameObject.SetActive(true);
+                labelsBottomRoot.gameObject.SetActive(axisDisplay.showBottom);
             }
             if (labelsLeftRoot != null)
             {
-                labelsLeftRoot.gameObject.SetActive(true);
+                labelsLeftRoot.gameObject.SetActive(axisDisplay.showLeft);
             }
 
             UpdateVisibleLabels(true);
@@ -679,47 +679,55 @@ namespace TALLELIX.UIModule.LineChart
             {
                 EnsureLabelCount(bottomLabels, bottomLabelPool, countX, labelsBottomRoot);
             }
+            if (axisDisplay.showTop && topLabels.Count != countX)
+            {
+                EnsureLabelCount(topLabels, topLabelPool, countX, labelsTopRoot);
+            }
             if (leftLabels.Count != countY)
             {
                 EnsureLabelCount(leftLabels, leftLabelPool, countY, labelsLeftRoot);
             }
-
-            for (int i = 0; i < bottomLabels.Count; i++)
+            if (axisDisplay.showRight && rightLabels.Count != countY)
             {
-                int xIndex = startX + i;
-                var rect = EnsureRect(bottomLabels[i]);
-                if (rect == null) continue;
-
-                // Label gutters sit outside the scrolling content, so each label is moved by hand.
-                // It is centred in its cell and shifted back by the sub-cell offset to follow the
-                // scroll.
-                rect.anchoredPosition = new Vector2(i * cellSize.x - offsetX + cellSize.x * 0.5f, -bottomOffset);
-                // Slots past the end of the label list stay pooled but are hidden.
-                bool active = xIndex >= 0 && xIndex < xLabels.Count;
-                bottomLabels[i].SetActive(active);
-                if (active)
-                {
-                    bottomLabels[i].SetText(xLabels[xIndex]);
-                    bottomLabels[i].SetFontSize(axisDisplay.fontSize);
-                    bottomLabels[i].SetColor(axisDisplay.labelColor);
-                }
+                EnsureLabelCount(rightLabels, rightLabelPool, countY, labelsRightRoot);
             }
 
-            for (int i = 0; i < leftLabels.Count; i++)
+            for (int i = 0; i < countX; i++)
             {
-                int yIndex = startY + i;
-                var rect = EnsureRect(leftLabels[i]);
-                if (rect == null) continue;
+                // Label gutters sit outside the scrolling content, so each label is moved by hand.
+                // It is centred in its cell and shifted back by the sub-cell offset to follow the
+                // scroll. The top row sits above the viewport.
+                float x = i * cellSize.x - offsetX + cellSize.x * 0.5f;
+                PlaceLabel(bottomLabels, i, new Vector2(x, -bottomOffset), xLabels, startX + i);
+                PlaceLabel(topLabels, i, new Vector2(x, viewportH + axisDisplay.topOffset), xLabels, startX + i);
+            }
 
-                rect.anchoredPosition = new Vector2(-leftOffset, i * cellSize.y - offsetY + cellSize.y * 0.5f);
-                bool active = yIndex >= 0 && yIndex < yLabels.Count;
-                leftLabels[i].SetActive(active);
-                if (active)
-                {
-                    leftLabels[i].SetText(yLabels[yIndex]);
-                    leftLabels[i].SetFontSize(axisDisplay.fontSize);
-                    leftLabels[i].SetColor(axisDisplay.labelColor);
-                }
+            // A numeric range labels the grid lines its values fall on; a label list names rows,
+            // so its labels sit in the middle of their cell.
+            float yLabelShift = yAxis.mode == YAxisMode.NumericRange ? 0f : cellSize.y * 0.5f;
+            for (int i = 0; i < countY; i++)
+            {
+                float y = i * cellSize.y - offsetY + yLabelShift;
+                PlaceLabel(leftLabels, i, new Vector2(-leftOffset, y), yLabels, startY + i);
+                PlaceLabel(rightLabels, i, new Vector2(viewportW + axisDisplay.rightOffset, y), yLabels, startY + i);
+            }
+        }
+
+        private void PlaceLabel(List<LineChartTextProxy> row, int slot, Vector2 position, List<string> texts, int index)
+        {
+            if (slot >= row.Count) return;
+            var rect = EnsureRect(row[slot]);
+            if (rect == null) return;
+
+            rect.anchoredPosition = position;
+            // Slots past the end of the label list stay pooled but are hidden.
+            bool active = index >= 0 && index < texts.Count;
+            row[slot].SetActive(active);
+            if (active)
+            {
+                row[slot].SetText(texts[index]);
+                row[slot].SetFontSize(axisDisplay.fontSize);
+                row[slot].SetColor(axisDisplay.labelColor);
             }
         }
 
@@ -764,8 +772,8 @@ namespace TALLELIX.UIModule.LineChart
             }
 
             // Numeric series map onto the full grid height, which is at least one row. Example: 5
-            // y labels at 40 each give 200.
-            float numericY0 = Mathf.Max(1, yLabels.Count) * cellSize.y;
+            // y labels at 40 each give 200 (160 for a numeric range, see GetYRows).
+            float numericY0 = GetYRows() * cellSize.y;
 
             for (int sIdx = 0; sIdx < allSeries.Count; sIdx++)
             {
@@ -911,6 +919,15 @@ namespace TALLELIX.UIModule.LineChart
             // off-grid.
             xIndex = Mathf.Clamp(xIndex, 0, cols - 1);
             return xIndex * cellSize.x + cellSize.x * 0.5f;
+        }
+
+        /// <summary>
+        /// One row per y label, except for a numeric range: its steps + 1 labels sit on the lines
+        /// around steps rows, so its values span the grid from bottom to top line.
+        /// </summary>
+        private int GetYRows()
+        {
+            return Mathf.Max(1, yAxis.mode == YAxisMode.NumericRange ? yLabels.Count - 1 : yLabels.Count);
         }
 
         private float GetYPositionFromIndex(int yIndex)

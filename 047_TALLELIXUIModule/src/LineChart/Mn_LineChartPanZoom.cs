@@ -64,13 +64,14 @@ namespace TALLELIX.UIModule.LineChart
                 Rect viewRect = plotArea.rect;
                 Rect contentRect = plotContent.rect;
                 // Clamp range comes from edge offsets in local rect space; the clamp does not take
-                // the current zoom scale into account.
+                // the current zoom scale into account. Content larger than the view gives the
+                // lower bound from the max edges, smaller content from the min edges.
                 newPosition.x = Mathf.Clamp(newPosition.x,
-                    viewRect.xMin - contentRect.xMin,
-                    viewRect.xMax - contentRect.xMax);
+                    Mathf.Min(viewRect.xMin - contentRect.xMin, viewRect.xMax - contentRect.xMax),
+                    Mathf.Max(viewRect.xMin - contentRect.xMin, viewRect.xMax - contentRect.xMax));
                 newPosition.y = Mathf.Clamp(newPosition.y,
-                    viewRect.yMin - contentRect.yMin,
-                    viewRect.yMax - contentRect.yMax);
+                    Mathf.Min(viewRect.yMin - contentRect.yMin, viewRect.yMax - contentRect.yMax),
+                    Mathf.Max(viewRect.yMin - contentRect.yMin, viewRect.yMax - contentRect.yMax));
             }
 
             plotContent.anchoredPosition = newPosition;
