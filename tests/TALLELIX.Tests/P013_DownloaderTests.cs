@@ -224,13 +224,13 @@ namespace TALLELIX.Tests
             Assert.True(loading.activeSelf);
             RunUntil(() => _clip != null || _errors.Count > 0);
 
+            Assert.Empty(_errors);
             string file = Path.Combine(_folder, _id + ".wav");
             byte[] wav = File.ReadAllBytes(file);
             Assert.Equal(new[] { file }, _files);
             Assert.Contains(_id, Assert.Single(_titles));
             Assert.Equal((BitConverter.ToInt32(wav, 40) / 2, BitConverter.ToInt32(wav, 24)), (_clip.samples, _clip.frequency));
             Assert.False(loading.activeSelf);
-            Assert.Empty(_errors);
         }
 
         [Fact]
@@ -240,8 +240,8 @@ namespace TALLELIX.Tests
             Downloader("https://youtu.be/" + _id, ("outputFormat", Mn_LocalYtDlpDownloader.OutputFormat.Mp3), ("fallbackToBestAudioIfNoFfmpeg", true)).Download();
             RunUntil(() => _files.Count > 0 || _errors.Count > 0);
 
-            Assert.Equal(Path.Combine(_folder, _id + ".webm"), Assert.Single(_files));
             Assert.Empty(_errors);
+            Assert.Equal(Path.Combine(_folder, _id + ".webm"), Assert.Single(_files));
         }
 
         [Fact]

@@ -876,8 +876,10 @@ namespace TALLELIX.Api.YoutubeDownloader
                 yield return null;
             }
 
-            // Lines can still be queued after HasExited turns true, so both queues are drained
-            // once more before the final stdout line and exit code are read.
+            // HasExited can turn true before the reader threads have queued the last lines;
+            // WaitForExit() waits for them, then both queues are drained once more before the
+            // final stdout line and exit code are read.
+            p?.WaitForExit();
             while (stdoutQueue.TryDequeue(out var s))
             {
                 lastStdout = s ?? "";
