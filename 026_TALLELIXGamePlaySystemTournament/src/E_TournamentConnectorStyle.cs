@@ -1,9 +1,9 @@
 namespace TALLELIX.GamePlaySystem.TournamentSystem
 {
     /// <summary>
-    /// Only one connector style exists, so every bracket draws with Bracket.
+    /// Only one connector style exists, so every bracket draws with Squared.
     /// </summary>
     public enum E_TournamentConnectorStyle {
-        Bracket
+        Squared
     }
 }

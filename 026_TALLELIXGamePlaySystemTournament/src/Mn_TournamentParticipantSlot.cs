@@ -132,11 +132,11 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
         /// Resets name, player flag and state to Default but leaves willNeverHavePlayer untouched,
         /// so a faded slot stays faded.
         /// </summary>
-        public void ClearName(bool available)
+        public void ClearName(bool join)
         {
             this.playerName = EMPTY_NAME;
             this.hasPlayer = false;
-            this.isAvailable = available;
+            this.isAvailable = join;
             this.currentState = E_TournamentSlotState.Default;
             this.ApplyVisual(force: true);
         }

@@ -745,7 +745,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             }
 
             // Command history is rebuilt from the board rather than taken from the running log.
-            // The saved order is therefore column order, which replay needs because later rounds
+            // The saved order is therefore round order, which replay needs because later rounds
             // depend on earlier ones.
             tournamentData.snapshot.EnsureLists();
 
@@ -788,9 +788,13 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             tournamentData.snapshot.bracketPlayers.Clear();
             tournamentData.snapshot.bracketPlayers.Capacity = Mathf.Max(tournamentData.snapshot.bracketPlayers.Capacity, _bracketSize);
 
+            int half = _bracketSize / 2;
             for (int i = 0; i < _bracketSize; i++)
             {
-                var slot = _slots[0][i];
+                // A butterfly holds its seeds in both entry columns, placed as BuildTournament put them.
+                var slot = !_builtAsButterfly ? _slots[0][i]
+                    : i >= half ? _slots[_columns - 1][_bracketSize - 1 - i]
+                    : _slots[0][GetOrientationInfo().IsHorizontal ? i : half - 1 - i];
                 if (slot != null && slot.IsAvailable && slot.HasPlayer)
                     tournamentData.snapshot.bracketPlayers.Add(slot.playerName);
                 else
@@ -1135,15 +1139,17 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
         /// <summary>
         /// Recreates the history from the board: one entry per resolved match whose out slot has a
-        /// name, in column then match order.
+        /// name, in round then match order.
         /// </summary>
         private void RebuildCommandHistoryFromCurrentState()
         {
             _commandHistory.Clear();
             if (!HasBuiltUI) return;
 
-            for (int c = 0; c < _columns; c++)
+            for (int k = 0; k < _columns; k++)
             {
+                // A butterfly plays from both edges inward: columns 0, last, 1, last-1, ..., centre.
+                int c = !_builtAsButterfly ? k : (k % 2 == 0 ? k / 2 : _columns - 1 - k / 2);
                 int mc = GetMatchCountForRound(c);
                 if (mc <= 0) continue;
 
@@ -1641,8 +1647,8 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
         }
 
         /// <summary>
-        /// Every child of the root is destroyed, not only generated ones. Destroy is deferred to
-        /// the end of the frame, and cached references are dropped at once.
+        /// Every child of the root is destroyed, not only generated ones. They go at once, so a
+        /// rebuild in the same frame makes a new content root, and cached references are dropped.
         /// </summary>
         private void DestroyGeneratedUI_Internal()
         {
@@ -1650,7 +1656,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             if (root == null) return;
 
             for (int i = root.childCount - 1; i >= 0; i--)
-                Destroy(root.GetChild(i).gameObject);
+                DestroyImmediate(root.GetChild(i).gameObject);
 
             _connectorsGraphic = null;
             _segments.Clear();
@@ -2516,14 +2522,12 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     {
                         if (prevCnt > (i * 2 + 1) && localOffsets[c - 1].Count > (i * 2 + 1))
                         {
-                            // La previa (c-1) de IZQ se genera reversed (espejo de los seeds)
-                            // entonces calcular midpoint usando offsets visuales (posiciones en pantalla)
-                            // para mantener simétria. Leemos en orden reverso desde el final.
+                            // The reversed seeds are already in the offsets of c-1, which are kept
+                            // by slot index: slot i is fed by slots 2i and 2i+1, as in GetMatchTriplet.
                             if (half1ToEnd)
                             {
-                                int lastIndex = prevCnt - 1;
-                                int a = lastIndex - (i * 2);
-                                int b = lastIndex - (i * 2 + 1);
+                                int a = i * 2;
+                                int b = i * 2 + 1;
                                 if (a >= 0 && b >= 0 && a < localOffsets[c - 1].Count && b < localOffsets[c - 1].Count)
                                 {
                                     float oa = localOffsets[c - 1][a];
@@ -2998,7 +3002,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     {
                         // Bracket normal: dirección por MATCH
                         Vector2 d = co - ca;
-                        bool horizMatch = Mathf.Abs(d.x) >= Mathf.Abs(d.y);
+                        bool horizMatch = horizontal;
 
                         u = horizMatch ? Vector2.right : Vector2.up;
                         float sAlong = horizMatch ? Mathf.Sign(d.x) : Mathf.Sign(d.y);
