@@ -2318,6 +2318,10 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             if (round >= _canEverHavePlayer.Count) return false;
             if (_canEverHavePlayer[round].Count == 0) return false;
 
+            // A butterfly semifinal meets the other side's semifinal across the centre.
+            if (_builtAsButterfly && Mathf.Abs(round - CenterCol) == 1)
+                return _canEverHavePlayer[2 * CenterCol - round].Count > 0 && _canEverHavePlayer[2 * CenterCol - round][0];
+
             int opp = (index % 2 == 0) ? (index + 1) : (index - 1);
             if (opp < 0 || opp >= _canEverHavePlayer[round].Count) return false;
             return _canEverHavePlayer[round][opp];
@@ -2799,8 +2803,11 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             // Evitar crecimiento: en unidades del content, el área disponible es rootSize/scale
             content.sizeDelta = new Vector2(rootWidthFinal / scale, rootHeightFinal / scale);
 
-            // Bounds (contando slots + connectors TAL CUAL se ven)
-            Vector2 contentBoundsCenter = new Vector2((minX + maxX) * 0.5f, (minY + maxY) * 0.5f);
+            // Bounds (contando slots + connectors TAL CUAL se ven): the point of them matching the
+            // alignment (the top-left corner for TopLeft) is the one placed on the target.
+            string al = contentAlignment.ToString();
+            Vector2 contentBoundsCenter = new Vector2(al.EndsWith("Left") ? minX : al.EndsWith("Right") ? maxX : (minX + maxX) * 0.5f,
+                al.StartsWith("Top") ? maxY : al.StartsWith("Bottom") ? minY : (minY + maxY) * 0.5f);
 
             // Target en coordenadas del ROOT (esto es dinámico por pivot)
             Vector2 targetInRoot = GetTargetPointInRootLocal(root, contentAlignment, horizontalPadding, verticalPadding);
@@ -2808,8 +2815,9 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             // Center actual del root en coordenadas del root
             Vector2 rootCenterInRoot = RootLocalCenter(root);
 
-            // Desplazamiento de columnas: comp = target - rootCenter - boundsCenter
-            Vector2 comp = targetInRoot - rootCenterInRoot - contentBoundsCenter;
+            // Desplazamiento de columnas: comp = (target - rootCenter) / scale - boundsPoint, since the
+            // columns move in the content's scaled units.
+            Vector2 comp = (targetInRoot - rootCenterInRoot) / scale - contentBoundsCenter;
 
             // Corremos TODO el layout por comp
             for (int c = 0; c < _columns; c++)

@@ -157,15 +157,15 @@ namespace TALLELIX.Tests
             var b = Bounds(m);
             Assert.Equal(MinMax(root.xMin + 24, root.yMin + 24, root.xMax - 24, root.yMax - 24), b);
 
-            // A root that does not follow the content scales the content down into it, keeping the padding.
-            m.Set("rootEqualsContent", false);
+            // A root that does not follow the content scales the content down into it, aligned inside the padding.
+            m.Set("rootEqualsContent", false).Set("contentAlignment", Mn_TournamentManager.E_TournamentContentAlignment.TopLeft);
             m.RootRect.sizeDelta = new Vector2(200, 150);
             EngineLoop.Run(3);
             b = Bounds(m);
             Near(200 - 2 * 24, b.width);
             Near(b.width * 220f / 460f, b.height);
-            Near(0, b.center.x);
-            Near(0, b.center.y);
+            Near(-100 + 24, b.xMin);
+            Near(75 - 24, b.yMax);
         }
 
         [Fact]
@@ -286,23 +286,22 @@ namespace TALLELIX.Tests
         public void Snapshot_Butterfly_SavesBothHalves_LoadReplaysInRoundOrder()
         {
             var data = ScriptableObject.CreateInstance<SO_TournamentData>();
-            var m = Manager(O.ButterflyVertical, "A", "B", "C", "D", "E", "F", "G", "H").Set("tournamentData", data);
+            var m = Manager(O.ButterflyVertical, "A", "B", "C", "D", "E", "F").Set("tournamentData", data);
             m.gameObject.SetActive(true);
             m.BuildTournament();
-            Assert.Equal("0/0:D-C,0/1:B-A,6/0:H-G,6/1:F-E", Ready(m));
+            Assert.Equal("0/0:D-C,0/1:B-A,6/1:F-E", Ready(m));
             m.DeclareWinner(0, 1, false);
             m.DeclareWinner(6, 1, true);
-            m.DeclareWinner(6, 0, false);
-            Assert.True(m.DeclareWinner(5, 0, true));
+            // F passes the bye in column 5 but still meets the left semifinal's winner in the final.
+            Assert.Equal(("F", E_TournamentSlotState.Default), (Slot(m, 4, 0).playerName, Slot(m, 4, 0).CurrentState));
             var saved = Names(m);
 
             Assert.True(m.SaveMomentIntoScriptableObject());
-            Assert.Equal(new[] { "A", "B", "C", "D", "E", "F", "G", "H" }, data.snapshot.bracketPlayers);
+            Assert.Equal(new[] { "A", "B", "C", "D", "E", "F", "", "" }, data.snapshot.bracketPlayers);
 
             m.BuildTournament();
             Assert.True(m.LoadByScriptableObject());
             Assert.Equal(saved, Names(m));
-            Assert.Equal("G", Slot(m, 4, 0).playerName);
         }
     }
 }
