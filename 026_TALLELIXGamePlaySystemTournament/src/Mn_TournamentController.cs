@@ -800,12 +800,12 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                         var mi = pooler.GetType().GetMethod("DeactivateComponent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
                         if (mi != null)
                         {
-                            mi.Invoke(pooler, new object[] { pooled });
+                            mi.MakeGenericMethod(typeof(Mn_TournamentPlayer)).Invoke(pooler, new object[] { pooled });
                             return;
                         }
                     }
 
-                    var miGo = pooler.GetType().GetMethod("DeactivateGameObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                    var miGo = pooler.GetType().GetMethod("DeactivateObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
                     if (miGo != null)
                     {
                         miGo.Invoke(pooler, new object[] { go });

@@ -596,11 +596,11 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
         }
 
         /// <summary>Sets player list (copies).</summary>
-        public void SetPlayers(List<string> names, bool rebuildNow)
+        public void SetPlayers(List<string> names, bool regenerate)
         {
             playerNames = names ?? new List<string>();
 
-            if (rebuildNow) BuildTournament();
+            if (regenerate) BuildTournament();
             else RequestRelayout(passes: 3);
         }
 

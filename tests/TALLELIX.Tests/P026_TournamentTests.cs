@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using TALLELIX.GamePlaySystem.TournamentSystem;
+using TALLELIX.UIModule.LayoutAutoResize;
+using TALLELIX.UtilitySystems.PoolingSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -302,6 +304,130 @@ namespace TALLELIX.Tests
             m.BuildTournament();
             Assert.True(m.LoadByScriptableObject());
             Assert.Equal(saved, Names(m));
+        }
+
+        GameObject parked;
+
+        /// <summary>The setup screen: the controller, its rows' pool (a Mn_TournamentPlayer row template) and the row list.</summary>
+        Mn_TournamentController Controller(Mn_TournamentManager m, out Mn_VerticalAutoResize list)
+        {
+            var row = new GameObject("Row", typeof(RectTransform)).AddComponent<Mn_TournamentPlayer>();
+            parked = new GameObject("Parked");
+            var pooler = Host.Add<Mn_Pooler>().Set("poolableObject", row.gameObject).Set("poolStack", 2)
+                .Set("activeParent", new GameObject("Active")).Set("deactiveParent", parked);
+            pooler.gameObject.SetActive(true);
+            list = new GameObject("Players", typeof(RectTransform)).AddComponent<Mn_VerticalAutoResize>();
+            var c = Host.Add<Mn_TournamentController>().Set("pooler", pooler).Set("verticalAutoResize", list).Set("tournamentManager", m);
+            c.gameObject.SetActive(true);
+            return c;
+        }
+
+        static string[] Rows(Mn_VerticalAutoResize list) => list.GetAllItems().Select(r => r.GetComponent<Mn_TournamentPlayer>().Get<string>("nickname")).ToArray();
+
+        static void Add(Mn_TournamentController c, params string[] names)
+        {
+            foreach (var n in names) { c.ChangeNewNickname(n); c.AddPlayer(); }
+        }
+
+        [Fact]
+        public void Controller_AddsRemovesAndClearsPlayerRows()
+        {
+            var c = Controller(null, out var list);
+            Add(c, " Ann ", "ann");
+            c.AddAutoNumberedPlayer();
+            Add(c, "Cid", " ");
+            Assert.Equal(new[] { "Ann", "Player 2", "Cid" }, Rows(list));
+
+            list.GetAllItems()[0].GetComponent<Mn_TournamentPlayer>().Clear();
+            Assert.False(c.HasPlayer("ANN"));
+            Assert.Equal(new[] { "Player 2", "Cid" }, Rows(list));
+
+            // Cleared rows go back to the pool's parking parent, ready for the next add.
+            var rows = list.GetAllItems();
+            c.ClearPlayers();
+            Assert.Empty(list.GetAllItems());
+            Assert.All(rows, r => Assert.Same(parked.transform, r.transform.parent));
+            Add(c, "Dan", "Eve");
+            rows = list.GetAllItems();
+            c.ClearPlayersListAndUI_ClearAll();
+            Assert.All(rows, r => Assert.Equal((_, parked.transform), (r.GetComponent<Mn_TournamentPlayer>().Get<string>("nickname"), r.transform.parent)));
+            Assert.False(c.HasPlayer("Dan"));
+        }
+
+        [Fact]
+        public void Controller_MaxAndNumberOfPlayers_LimitTheSetup()
+        {
+            var c = Controller(null, out var list);
+            c.SetNumberOfPlayersFromString("5");
+            Assert.Equal(8, c.BracketSize);
+            c.SetNumberOfPlayersFromString("five");
+            Assert.Equal(8, c.BracketSize);
+            c.SetMaxPlayers(3);
+            Assert.Equal(4, c.BracketSize);
+
+            Add(c, "A", "B", "C", "D");
+            Assert.Equal(new[] { "A", "B", "C" }, Rows(list));
+            c.SetMaxPlayersFromString("two");
+            c.AddAutoNumberedPlayer();
+            c.SetMaxPlayersFromString("2");
+            Assert.Equal(new[] { "A", "B" }, Rows(list));
+            Assert.Equal(2, c.BracketSize);
+            c.SetMaxPlayersFromString("");
+            c.AddAutoNumberedPlayer();
+            Assert.Equal(new[] { "A", "B", "Player 3" }, Rows(list));
+        }
+
+        [Fact]
+        public void Controller_ValidatesTheSetup_AndCyclesOrientations()
+        {
+            Assert.Equal("TournamentManager is not assigned!", Controller(null, out var l).ValidateConfiguration());
+            var c = Controller(Manager(O.HorizontalRight), out var l2).Set("numberOfPlayers", 0);
+            Assert.Equal("Number of players must be greater than 0!", c.ValidateConfiguration());
+            c.Set("numberOfPlayers", 9).Set("maxPlayers", 4);
+            Assert.Equal("Number of players (9) exceeds maximum (4)!", c.ValidateConfiguration());
+
+            var db = ScriptableObject.CreateInstance<SO_TournamentUILayoutDatabase>();
+            db.Upsert(new S_TournamentUILayoutProfile { orientation = O.VerticalDown, playersCount = 4 });
+            c.Set("maxPlayers", 0).Set("layoutDatabase", db);
+            Assert.Equal("No layout found in database for orientation=VerticalUp, players=9 (bracket size=16)!", c.ValidateConfiguration());
+            c.NextOrientation();
+            Assert.Equal(O.VerticalDown, c.Orientation);
+            Assert.Equal("", c.ValidateConfiguration());
+            c.SetNumberOfPlayers(1);
+            c.PreviousOrientation(); c.PreviousOrientation(); c.PreviousOrientation(); c.PreviousOrientation();
+            Assert.Equal(O.ButterflyVertical, c.Orientation);
+        }
+
+        [Fact]
+        public void Controller_Generate_BuildsTheBracketFromTheSetup()
+        {
+            var m = Manager(O.HorizontalRight);
+            m.gameObject.SetActive(true);
+            var db = ScriptableObject.CreateInstance<SO_TournamentUILayoutDatabase>();
+            db.Upsert(new S_TournamentUILayoutProfile { orientation = O.VerticalUp, playersCount = 4, slotWidth = 150, slotHeight = 50 });
+            var c = Controller(m, out var l).Set("layoutDatabase", db);
+            int generated = 0;
+            var failures = new List<string>();
+            c.onTournamentGenerated.AddListener(() => generated++);
+            c.onTournamentGenerationFailed.AddListener(failures.Add);
+            Add(c, "Ann", "Bob", "Cid");
+
+            c.Generate();
+            Assert.Equal(1, generated);
+            Assert.Equal(new[] { "Ann", "Bob", "Cid" }, m.PlayerNames);
+            Assert.Equal(new[] { "Ann", "Bob", "Cid" }, Names(m)[0].Where(n => n != _).OrderBy(n => n));
+            Assert.Equal(new Vector2(150, 50), m.GetSlotRect(0, 0).sizeDelta);
+            Assert.True(RectIn(m.RootRect, Slot(m, 2, 0)).center.y > RectIn(m.RootRect, Slot(m, 0, 0)).center.y);
+
+            c.ClearPlayers();
+            c.SetNumberOfPlayers(5);
+            c.NextOrientation();
+            c.Generate();
+            Assert.Equal("No layout found in database for orientation=VerticalDown, players=5 (bracket size=8)!", failures.Single());
+            c.PreviousOrientation();
+            c.Generate();
+            Assert.Equal(new[] { "Ann", "Bob", "Cid", "Player 4", "Player 5" }, m.PlayerNames);
+            Assert.Equal(2, generated);
         }
     }
 }
