@@ -1,9 +1,14 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
 using System.Threading;
+using QRCoder;
 using TALLELIX.UIModule.QrGenerator;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TALLELIX.Tests
@@ -12,7 +17,87 @@ namespace TALLELIX.Tests
     public class P050_QrGeneratorTests : EngineTest
     {
         readonly ServerFixture _server;
-        public P050_QrGeneratorTests(ServerFixture server) { _server = server; }
+
+        /// <summary>The QR image API's constant URL reaches the stub server.</summary>
+        public P050_QrGeneratorTests(ServerFixture server)
+        {
+            _server = server;
+            Environment.SetEnvironmentVariable("UNITY_URL_MAP", "https://api.qrserver.com=" + server.Url);
+        }
+
+        public override void Dispose()
+        {
+            Environment.SetEnvironmentVariable("UNITY_URL_MAP", null);
+            base.Dispose();
+        }
+
+        /// <summary>A flow wired as in the Inspector (builder with id=5, a RawImage target), generated until its final URL event.</summary>
+        (T flow, RawImage image, string finalUrl) Generate<T>(params (string field, object value)[] fields) where T : Mn_QrFlowBase
+        {
+            var image = Host.Add<RawImage>();
+            var builder = Host.Add<Mn_QrLinkBuilder>();
+            builder.AddOrUpdateParam("id", "5");
+            var flow = Host.Add<T>().Set("linkBuilder", builder).Set("qrCodeImage", image).Set("baseUrl", "https://qr-target.example/play")
+                .Set("rendererMode", QrRendererMode.RemotePng).Set("qrSize", 64).Set("revealInWindowsExplorer", false);
+            foreach (var (field, value) in fields) flow.Set(field, value);
+            string finalUrl = null;
+            flow.onFinalUrlGenerated.AddListener(u => finalUrl = u);
+            flow.gameObject.SetActive(true);
+
+            flow.Generate();
+
+            Assert.True(EngineLoop.RunUntil(() => finalUrl != null, 3000));
+            return (flow, image, finalUrl);
+        }
+
+        /// <summary>Reads each module at its centre (dark or light) and compares it with QRCoder's matrix for the text.</summary>
+        static void AssertQrEncodes(Texture2D tex, string text)
+        {
+            var matrix = QRCodeGenerator.GenerateQrCode(text, QRCodeGenerator.ECCLevel.H).ModuleMatrix;
+            int size = tex.width / matrix.Count;
+            Assert.Equal(matrix.Count * size, tex.height);
+            for (int row = 0; row < matrix.Count; row++)
+                for (int col = 0; col < matrix.Count; col++)
+                    Assert.Equal(matrix[row][col], tex.GetPixel(col * size + size / 2, tex.height - 1 - (row * size + size / 2)).r < 0.5f);
+        }
+
+        [Fact]
+        public void DirectFlow_ShowsTheQrOfTheBuiltLink()
+        {
+            var (flow, image, finalUrl) = Generate<Mn_QrFlowDirect>();
+
+            Assert.Equal("https://qr-target.example/play?id=5", finalUrl);
+            Assert.Same(flow.CurrentTexture, image.texture);
+            AssertQrEncodes(flow.CurrentTexture, finalUrl);
+        }
+
+        [Fact]
+        public void ShortLinkFlow_ShowsTheQrOfAShortUrlThatLeadsToTheBuiltLink()
+        {
+            var creator = Php<Mn_PhpCreateShortLink>("create.php");
+
+            var (flow, _, finalUrl) = Generate<Mn_QrFlowShortLink>(("phpCreateShortLink", creator));
+
+            AssertQrEncodes(flow.CurrentTexture, finalUrl);
+            using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            Assert.Equal("https://qr-target.example/play?id=5", client.GetAsync(finalUrl).Result.Headers.Location.ToString());
+        }
+
+        [Fact]
+        public void DownloadCurrentQrAsPng_SavesTheShownQr()
+        {
+            var (flow, _, _) = Generate<Mn_QrFlowDirect>();
+            string saved = null;
+            flow.onPngSavedOrDownloaded.AddListener(p => saved = p);
+
+            flow.DownloadCurrentQrAsPng(ServerFixture.Unique("qr"));
+
+            var png = new Texture2D(2, 2);
+            Assert.True(png.LoadImage(File.ReadAllBytes(saved)));
+            File.Delete(saved);
+            Assert.Equal(Path.Combine(Application.persistentDataPath, "TALLELIX_QR"), Path.GetDirectoryName(saved));
+            Assert.Equal(flow.CurrentTexture.GetPixels32(), png.GetPixels32());
+        }
 
         T Php<T>(string script) where T : Component
         {
