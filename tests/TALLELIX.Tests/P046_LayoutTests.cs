@@ -106,7 +106,7 @@ namespace TALLELIX.Tests
             EngineLoop.Run(120);
             Assert.Equal(new[] { "next Page1" }, log);
             Assert.Equal(0.25f, view.horizontalNormalizedPosition, 2);
-            Assert.Equal(-50 - 0.25f * 400, content.anchoredPosition.x - 50, 0);
+            Assert.Equal(-0.25f * (500 - 100), content.anchoredPosition.x, 0);
 
             for (int i = 0; i < 4; i++) selector.ScrollToNext();
             Assert.True(EngineLoop.RunUntil(() => log.Contains("last Page4"), 300));
