@@ -30,12 +30,14 @@ namespace TALLELIX.GameplaySystems.QuizSystem
         [SerializeField]
         public int maxQuestions;
         /// <summary>
-        /// Adds to questionsToAppear and questionTotalNumber without clearing them, so each call on
-        /// the same controller adds to the count left by the one before.
+        /// Starts from an empty question list and zero counts, so a second quiz keeps nothing of
+        /// the one before.
         /// </summary>
         public void Init(S_Quiz _info)
         {
             info = _info.GetClone(minQuestions, maxQuestions, useCustomCount);
+            questionsToAppear.Clear();
+            questionCurrentNumber = questionTotalNumber = 0;
 
             foreach (S_Question question in info.questions)
             {

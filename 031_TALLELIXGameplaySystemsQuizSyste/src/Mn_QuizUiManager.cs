@@ -89,7 +89,8 @@ namespace TALLELIX.GameplaySystems.QuizSystem
             {
                 stringInOrder.Shuffle();
             }
-            Mn_Answer[] answers = parent.GetComponentsInChildren<Mn_Answer>();
+            // Inactive ones too: the layout is still hidden here (it was hidden after the last answer).
+            Mn_Answer[] answers = parent.GetComponentsInChildren<Mn_Answer>(true);
             // A mismatch is only logged; the loop below still runs over every button found.
             if (answers.Length != stringInOrder.Count)
             {

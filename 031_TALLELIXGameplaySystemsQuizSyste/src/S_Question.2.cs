@@ -25,7 +25,7 @@ namespace TALLELIX.GameplaySystems.QuizSystem
         
         /// <summary>
         /// Returns a copy whose wrongAnswers is a new list, so edits to the copy's answers leave
-        /// the source untouched. correctAnswerPos is not copied and stays 0.
+        /// the source untouched.
         /// </summary>
         public S_Question GetClone()
         {
@@ -38,6 +38,7 @@ namespace TALLELIX.GameplaySystems.QuizSystem
                 question.wrongAnswers.Add(answer);
             }
             question.correctAnswer = this.correctAnswer;
+            question.correctAnswerPos = this.correctAnswerPos;
             question.pointsForCorrectAnswer = this.pointsForCorrectAnswer;
             question.pointsForBadlyAnswer = this.pointsForBadlyAnswer;
             question.answersRandomPosition = this.answersRandomPosition;

@@ -13,7 +13,7 @@ namespace TALLELIX.GameplaySystems.QuizSystem
         
         /// <summary>
         /// Returns a copy holding up to questionCnt cloned questions, taken in shuffled order when
-        /// randomPositions is set.
+        /// randomPositions is set; without a custom count it keeps all the questions.
         /// </summary>
         public S_Quiz GetClone(int minQuestions, int maxQuestions, bool useRandomCount)
         {
@@ -46,12 +46,6 @@ namespace TALLELIX.GameplaySystems.QuizSystem
                     questionCnt = this.questions.Count;
                     UnityEngine.Debug.LogWarning("The number of questions in the quiz is less than the minimum number of questions.");
                 }
-            }
-            else
-            {
-                // Clamping can raise the count above the number of questions; the loop bound below
-                // still stops at the list's end.
-                questionCnt = Mathf.Clamp(questionCnt, minQuestions, maxQuestions);
             }
             
             // Shuffles a copy so the source quiz keeps its order.
