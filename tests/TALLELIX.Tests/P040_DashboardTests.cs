@@ -1,5 +1,7 @@
 using System.Linq;
 using TALLELIX.UIModule.DashboardSystem;
+using TALLELIX.UIModule.LayoutAutoResize;
+using TALLELIX.UtilitySystems.PoolingSystem;
 using UnityEngine;
 using Xunit;
 
@@ -67,6 +69,35 @@ namespace TALLELIX.Tests
             Assert.False(holder.TryGetValue("email", out _));
             Assert.Equal(new[] { "id", "Nickname" }, holder.GetKeysSnapshot());
             Assert.Equal(row, holder.CurrentRow);
+        }
+
+        [Fact]
+        public void Dashboard_ShowsOneHolderPerStoredRow_AndRemovesTheMatchingOne()
+        {
+            var db = ScriptableObject.CreateInstance<SO_TableRowsDatabase>();
+            foreach (string nick in new[] { "Ann", "Bob" })
+            {
+                var row = new S_TableRow { table = _table };
+                row.Set("nickname", nick);
+                db.Upsert(nick, row);
+            }
+            var template = new GameObject("row", typeof(RectTransform));
+            template.SetActive(false);
+            template.AddComponent<Mn_TableRowHolder>();
+            var pool = Host.Add<Mn_Pooler>().Set("poolableObject", template).Set("poolStack", 2)
+                .Set("activeParent", new GameObject("on")).Set("deactiveParent", new GameObject("off"));
+            var layout = Host.Add<Mn_VerticalAutoResize>();
+            var dashboard = Host.Add<Mn_Dashboard>().Set("pooler", pool).Set("layoutAutoResize", layout).Set("tableRowsDatabase", db);
+            foreach (var c in new Component[] { pool, layout, dashboard }) c.gameObject.SetActive(true);
+
+            dashboard.UpdateEntireDashboard();
+            string Shown() => string.Join(",", layout.GetAllItems().Select(i => i.GetComponent<Mn_TableRowHolder>().CurrentRow.Get("nickname")));
+            Assert.Equal("Ann,Bob", Shown());
+            Assert.All(layout.GetAllItems(), i => Assert.True(i.activeSelf));
+
+            dashboard.RemoveElement(db.GetElements()[0].GetInfo());
+
+            Assert.Equal("Bob", Shown());
         }
     }
 }
