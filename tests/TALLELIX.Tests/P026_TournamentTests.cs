@@ -114,6 +114,12 @@ namespace TALLELIX.Tests
             Assert.Equal(first[0], Names(m)[0]);
             Assert.Equal(players, first[0].Where(n => n != _).OrderBy(n => n));
             Assert.NotEqual(players, first[0].Where(n => n != _));
+
+            // A switch to a butterfly rebuilds on the next relayout frame.
+            m.SetOrientation(O.ButterflyHorizontal);
+            EngineLoop.Step();
+            Assert.Equal((7, 1), (m.Columns, m.RootRect.childCount));
+            Assert.Equal(15, m.RootRect.GetComponentsInChildren<Mn_TournamentParticipantSlot>().Length);
         }
 
         [Theory]
