@@ -40,6 +40,7 @@ namespace TALLELIX.UIModule.MessageSystem
 
     void Play()
     {
+      StopAllCoroutines();
       isRunning = true;
       StartCoroutine(CheckLoopCoroutine());
     }

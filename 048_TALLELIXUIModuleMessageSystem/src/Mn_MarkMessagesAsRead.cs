@@ -26,6 +26,7 @@ namespace TALLELIX.UIModule.MessageSystem
       senderName = sender;
       readerName = reader;
       check = true;
+      StopAllCoroutines();
       StartCoroutine(LoopCheckCoroutine());
     }
 

@@ -48,7 +48,7 @@ namespace TALLELIX.UIModule.MessageSystem
         public S_TimeAPIResponse GetData(string id)
         {
             foreach (S_MessageData message in messages)
-                if (message.senderName == id)
+                if (message.id == id)
                     return message.momentSent;
 
             Debug.LogError("No message found for the given ID: " + id);

@@ -50,11 +50,12 @@ namespace StubServer
             DownloaderApis.Map(app);
             TimeApi.Map(app);
             DropboxApi.Map(app, dataDir);
+            ChatScripts.Map(app, tables);
             return app;
         }
 
-        /// <summary>Maps a POST script: `answer` gets the form and the request and returns the JSON reply; it runs
-        /// under `sync`, the lock of the state the script reads and changes.</summary>
+        /// <summary>Maps a POST script: `answer` gets the form and the request and returns the JSON reply (a string is
+        /// sent as plain text); it runs under `sync`, the lock of the state the script reads and changes.</summary>
         internal static void Script(WebApplication app, string path, object sync, Func<Func<string, string>, HttpContext, object> answer)
         {
             app.MapPost(path, async ctx =>
@@ -62,7 +63,7 @@ namespace StubServer
                 var form = await Form(ctx);
                 object reply;
                 lock (sync) reply = answer(form, ctx);
-                await Json(ctx, reply);
+                await (reply is string text ? ctx.Response.WriteAsync(text) : Json(ctx, reply));
             });
         }
 
