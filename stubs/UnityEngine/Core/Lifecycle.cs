@@ -96,6 +96,13 @@ namespace UnityEngine
             if (c.m_Destroyed) return;
             if (c is Transform) { DestroyGameObject(c.gameObject); return; }
             Deactivate(c, true);
+            Teardown(c);
+            c.gameObject.m_Components.Remove(c);
+        }
+
+        /// <summary>Stops a destroyed component's coroutines and Invokes, sends OnDestroy if it woke up, marks it destroyed.</summary>
+        static void Teardown(Component c)
+        {
             if (c is MonoBehaviour mb)
             {
                 mb.StopAllCoroutines();
@@ -104,7 +111,6 @@ namespace UnityEngine
                 EngineLoop.s_Behaviours.Remove(mb);
             }
             c.m_Destroyed = true;
-            c.gameObject.m_Components.Remove(c);
         }
 
         internal static void DestroyGameObject(GameObject go)
@@ -117,17 +123,7 @@ namespace UnityEngine
                     foreach (var c in g.m_Components.ToArray()) Deactivate(c, true);
             foreach (var g in all)
             {
-                foreach (var c in g.m_Components.ToArray())
-                {
-                    if (c is MonoBehaviour mb)
-                    {
-                        mb.StopAllCoroutines();
-                        mb.CancelInvoke();
-                        if (mb.m_Awoken) Call(mb, "OnDestroy");
-                        EngineLoop.s_Behaviours.Remove(mb);
-                    }
-                    c.m_Destroyed = true;
-                }
+                foreach (var c in g.m_Components.ToArray()) Teardown(c);
                 g.m_Destroyed = true;
                 EngineLoop.s_GameObjects.Remove(g);
             }

@@ -58,7 +58,9 @@ namespace UnityEngine
                 using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None })
                 {
                     if (!reader.Read() || reader.TokenType != JsonToken.StartObject) throw new ArgumentException("JSON must represent an object type.");
-                    return JsonSerializer.Create(s_Settings).Deserialize(reader, type);
+                    var result = JsonSerializer.Create(s_Settings).Deserialize(reader, type);
+                    if (result != null) SerializedState.FillDefaults(result); // Unity's serializer leaves no null string, array, list or class field
+                    return result;
                 }
             }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
