@@ -349,6 +349,16 @@ namespace TALLELIX.Api.WebSocketsSystem
             matchId = GenerateBase62Id(len);
         }
 
+        /// <summary>
+        /// len random characters of _base62.
+        /// </summary>
+        private static string GenerateBase62Id(int len)
+        {
+            char[] id = new char[len];
+            for (int i = 0; i < len; i++) id[i] = _base62[Random.Range(0, _base62.Length)];
+            return new string(id);
+        }
+
         protected static (string ev, string sub) ExtractEventAndSub(JObject msg)
         {
             string ev = msg["event"]?.ToString();

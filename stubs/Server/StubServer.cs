@@ -51,6 +51,7 @@ namespace StubServer
             TimeApi.Map(app);
             DropboxApi.Map(app, dataDir);
             ChatScripts.Map(app, tables);
+            WebSocketRelay.Map(app);
             return app;
         }
 

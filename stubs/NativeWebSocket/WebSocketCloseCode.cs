@@ -1,0 +1,9 @@
+// Stand-in of the NativeWebSocket Unity package: the close code handed to OnClose (the RFC 6455 status, or Abnormal).
+namespace NativeWebSocket
+{
+    public enum WebSocketCloseCode
+    {
+        Normal = 1000,
+        Abnormal = 1006
+    }
+}
