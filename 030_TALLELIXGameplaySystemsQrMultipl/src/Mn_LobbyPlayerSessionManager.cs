@@ -172,8 +172,9 @@ namespace TALLELIX.GameplaySystems.QrMultiplayerSystem
             int playerId = int.Parse(playerId_str);
             playersConnected++;
 
-            // The entry is spawned before the connection event, so listeners can already find it.
-            SpawnNewPlayerUiInfo(playerId);
+            // The entry is spawned before the connection event, so listeners can already find it; a
+            // reconnecting id keeps the entry it has.
+            if (!startPlayerUiInfos.Exists(x => x.GetId() == playerId)) SpawnNewPlayerUiInfo(playerId);
 
             OnPlayerConnected?.Invoke(playerId);
 
@@ -191,7 +192,7 @@ namespace TALLELIX.GameplaySystems.QrMultiplayerSystem
         {
             int playerId = int.Parse(playerId_str);
 
-            // The lobby entry stays in the list, so a reconnecting id gets a second entry.
+            // The lobby entry stays in the list, so a reconnecting id finds it again.
             playersConnected--;
 
 
