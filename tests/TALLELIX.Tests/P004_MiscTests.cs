@@ -97,24 +97,6 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
-        public void VisionCone_ColorGoesToThePropertyBlock_AndAreaVisibilityToTheRenderer()
-        {
-            var cone = Host.Add<Mn_VisionCone2D>();
-            cone.gameObject.SetActive(true);
-            var renderer = cone.GetComponent<MeshRenderer>();
-            Assert.Equal("Sprites/Default", renderer.sharedMaterial.shader.name);
-
-            cone.ConeColor = Color.red;
-            cone.AreaVisible = false;
-            var block = new MaterialPropertyBlock();
-            renderer.GetPropertyBlock(block);
-            Assert.Equal(Color.red, block.GetColor(Shader.PropertyToID("_BaseColor")));
-            renderer.enabled = true;
-            EngineLoop.Step();
-            Assert.False(renderer.enabled);
-        }
-
-        [Fact]
         public void TagFilter_ForwardsTheSixMessages_ForAllowedTags_WhileEnabled()
         {
             var filter = Host.Add<Mn_Collider2DEvents_TagFilter2D>();

@@ -42,16 +42,11 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
-        public void ListDatabase_ExampleAsset_EmptyDrawsNull()
+        public void ListAndGridDatabases_ExampleAssets_EmptyDrawsNull()
         {
             var db = ScriptableObject.CreateInstance<SO_IntListDatabase>();
             UseDatabase(db, 1, 2);
             Assert.Null(db.GetRandomElement());
-        }
-
-        [Fact]
-        public void GridDatabase_ExampleAsset()
-        {
             UseDatabase(ScriptableObject.CreateInstance<SO_IntGridDatabase>(), 3, 4);
         }
 

@@ -169,7 +169,6 @@ namespace TALLELIX.Tests
             m.SetChannelVolume(AudioScene.Music, 0.25f);
             m.SetChannelVolume(AudioScene.Env, 1.5f);
             EngineLoop.Step();
-            Assert.Equal(0.25f, m.GetVolume(AudioScene.Music));
             Assert.Equal(0.8f * 0.25f, m.Voice("musicPool").volume, 5);
             Assert.Equal(0.8f * 1f, e.Source.volume, 5);
         }

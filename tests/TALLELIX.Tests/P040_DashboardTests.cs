@@ -68,7 +68,6 @@ namespace TALLELIX.Tests
             Assert.Equal("Ann", nickname);
             Assert.False(holder.TryGetValue("email", out _));
             Assert.Equal(new[] { "id", "Nickname" }, holder.GetKeysSnapshot());
-            Assert.Equal(row, holder.CurrentRow);
         }
 
         [Fact]

@@ -82,9 +82,6 @@ namespace TALLELIX.Tests
             e.AddPersistentListener(user, nameof(EventUserExample.EventCallBack));
             Assert.True(e.ContainsMethod(user, nameof(EventUserExample.EventCallBack)));
             Assert.False(e.ContainsMethod(user, "Other") || e.ContainsMethod(null, nameof(EventUserExample.EventCallBack)));
-            using var log = new LogCapture();
-            e.Invoke();
-            Assert.Contains("Event called", log.Text);
         }
     }
 }

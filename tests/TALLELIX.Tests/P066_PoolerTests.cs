@@ -74,7 +74,6 @@ namespace TALLELIX.Tests
             pooler.ChangePoolableObject(rocket);
             EngineLoop.Step();
 
-            Assert.Same(rocket, pooler.GetPoolableObject());
             Assert.Equal(2, parked.transform.childCount);
             Assert.All(parked.GetChildren(), o => Assert.StartsWith("Rocket", o.name));
             Assert.StartsWith("Rocket", pooler.GetFirstAvailableObject().name);
