@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Threading;
 using QRCoder;
 using TALLELIX.UIModule.QrGenerator;
 using UnityEngine;
@@ -157,8 +158,10 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
-        public void ResolveShortLink_ReportsUnknownAndEmptyTokens()
+        public void ResolveShortLink_ReportsExpiredUnknownAndEmptyTokens()
         {
+            string token = (string)_server.Post("/php/short_links/create.php", ("long_url", "https://x.test/old"), ("ttl_seconds", "1"))["token"];
+            Thread.Sleep(1100);
             var resolver = Php<Mn_PhpResolveShortLink>("resolve.php");
             var errors = new List<string>();
             resolver.OnErrorMessage.AddListener(errors.Add);
@@ -166,6 +169,7 @@ namespace TALLELIX.Tests
             resolver.Execute();
 
             Assert.Equal(new[] { "token is null/empty." }, errors);
+            Assert.Equal("error: Link expired", Resolve(token));
             Assert.Equal("error: Link not found", Resolve("nope"));
         }
     }
