@@ -115,5 +115,19 @@ namespace TALLELIX.Tests
             Assert.Equal(new[] { 10f, -5f, -5f }, points);
             Assert.Equal((-10f, "lose"), (ended, results[1]));
         }
+
+        [Fact]
+        public void GridQuizAsset_KeepsQuestionsById()
+        {
+            var grid = ScriptableObject.CreateInstance<SO_GridQuiz>();
+            grid.AddElement("q1", Question("2+2?", "4", 0, "3"));
+            grid.AddElement("q2", Question("3+3?", "6", 1, "5"));
+            grid.ModifyElement("q1", Question("2+3?", "5", 0, "4"));
+            grid.DeleteElement("q2");
+
+            Assert.Equal("5", grid.GetElement("q1").Item2.GetInfo().correctAnswer);
+            Assert.False(grid.GetElement("q2").Item1);
+            Assert.Equal("q1", grid.GetRandomElement().Getid());
+        }
     }
 }
