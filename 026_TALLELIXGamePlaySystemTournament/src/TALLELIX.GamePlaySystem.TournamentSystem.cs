@@ -3008,7 +3008,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     }
                     else
                     {
-                        // Bracket normal: dirección por MATCH
+                        // Bracket normal: along the layout's axis, sentido por MATCH
                         Vector2 d = co - ca;
                         bool horizMatch = horizontal;
 

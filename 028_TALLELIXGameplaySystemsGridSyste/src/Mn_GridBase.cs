@@ -20,7 +20,6 @@ namespace TALLELIX.GameplaySystems.GridSystem
         [Header("Tiles")]
         [Tooltip("If null, the grid makes a default template at runtime.")]
         [SerializeField] protected GameObject tileTemplate;
-        [SerializeField] private bool generateOnStart = true;
 
         /// <summary>
         /// Rows and columns of the last Generate; 0 while the grid is empty.
@@ -46,7 +45,7 @@ namespace TALLELIX.GameplaySystems.GridSystem
 
         private void Start()
         {
-            if (generateOnStart) Generate();
+            Generate();
         }
 
         /// <summary>

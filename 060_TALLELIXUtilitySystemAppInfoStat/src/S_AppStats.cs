@@ -39,7 +39,6 @@ namespace TALLELIX.UtilitySystem.AppInfoStats
             gamesPlayed.Initialize();
             renderClicks.Initialize();
             customActions.Initialize();
-            clientProject ??= string.Empty;
         }
     }
 }
