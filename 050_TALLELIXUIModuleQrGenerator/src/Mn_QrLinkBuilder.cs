@@ -208,7 +208,7 @@ namespace TALLELIX.UIModule.QrGenerator
 
             for (int i = 0; i < parameters.Count; i++)
             {
-                if (string.Equals(parameters[i].name?.Trim(), name.Trim(), StringComparison.InvariantCultureIgnoreCase))
+                if (string.Equals(parameters[i].name?.Trim(), name?.Trim(), StringComparison.InvariantCultureIgnoreCase))
                     return i;
             }
 
