@@ -3,7 +3,6 @@ namespace NativeWebSocket
 {
     public enum WebSocketCloseCode
     {
-        Normal = 1000,
         Abnormal = 1006
     }
 }

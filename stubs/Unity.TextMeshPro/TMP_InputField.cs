@@ -1,5 +1,5 @@
 // Stand-in of TextMeshPro: TMP_InputField (text capped at characterLimit; onValueChanged when text changes through the setter;
-// focus through ActivateInputField/DeactivateInputField or selection; the label (textComponent) shows the text).
+// focus through ActivateInputField/DeactivateInputField or selection; the label (m_TextComponent) shows the text).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -8,9 +8,9 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISubmitHandler
+    public class TMP_InputField : Selectable
     {
-        public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
+        public enum LineType { SingleLine = 0 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -23,14 +23,12 @@ namespace TMPro
         [SerializeField] bool m_ReadOnly;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] SelectionEvent m_OnSelect = new SelectionEvent();
         int m_AnchorPosition, m_FocusPosition;
 
         public string text { get => m_Text; set => SetText(value, true); }
         public void SetTextWithoutNotify(string input) => SetText(input, false);
 
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; ForceLabelUpdate(); } }
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public LineType lineType { get => m_LineType; set => m_LineType = value; }
         public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
@@ -38,7 +36,6 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
 
         public int caretPosition { get => m_FocusPosition; set { selectionStringAnchorPosition = value; selectionStringFocusPosition = value; } }
@@ -72,20 +69,6 @@ namespace TMPro
             base.OnSelect(eventData);
             m_OnSelect.Invoke(m_Text);
             ActivateInputField();
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            DeactivateInputField();
-            base.OnDeselect(eventData);
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnSubmit.Invoke(m_Text);
-            m_OnEndEdit.Invoke(m_Text);
-            DeactivateInputField();
         }
     }
 }

@@ -1,18 +1,17 @@
 // Stand-in of TextMeshPro: TMP_Text. textInfo is rebuilt by ForceMeshUpdate and on a text or colour change: one character
 // entry per character of text (no rich-text parsing), visible unless whitespace, four vertices each in meshInfo[0] whose
-// colors32 take the colour; the metrics are a fixed-advance estimate (fontSize * 0.5 per character, fontSize * 1.2 per line).
+// colors32 take the colour; preferredWidth is a fixed-advance estimate (fontSize * 0.5 per character of the longest line).
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
 {
     [System.Flags]
-    public enum TMP_VertexDataUpdateFlags { None = 0, Vertices = 1, Uv0 = 2, Uv2 = 4, Uv4 = 8, Colors32 = 16, All = 255 }
+    public enum TMP_VertexDataUpdateFlags { Colors32 = 16 }
 
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected float m_fontSize = 36f;
         [SerializeField] protected int m_maxVisibleCharacters = 99999;
         TMP_TextInfo m_TextInfo;
@@ -23,9 +22,7 @@ namespace TMPro
             get => m_text;
             set { value = value ?? ""; if (m_text == value) return; m_text = value; m_TextInfoDirty = true; SetVerticesDirty(); }
         }
-        public void SetText(string sourceText) => text = sourceText;
         public override Color color { get => base.color; set { if (base.color == value) return; base.color = value; m_TextInfoDirty = true; } }
-        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
         public float fontSize { get => m_fontSize; set { if (m_fontSize == value) return; m_fontSize = value; m_TextInfoDirty = true; SetVerticesDirty(); } }
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set { if (m_maxVisibleCharacters == value) return; m_maxVisibleCharacters = value; SetVerticesDirty(); } }
 
@@ -47,10 +44,16 @@ namespace TMPro
         }
         /// <summary>Pushes the edited textInfo mesh to the renderer: nothing is drawn in the stand-in.</summary>
         public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
-        public void UpdateVertexData() { }
 
-        public float preferredWidth => TextMetrics.Width(m_text, m_fontSize);
-        public float preferredHeight => TextMetrics.Height(m_text, m_fontSize);
+        public float preferredWidth
+        {
+            get
+            {
+                int longest = 0;
+                foreach (var line in (m_text ?? "").Split('\n')) longest = Mathf.Max(longest, line.Length);
+                return longest * m_fontSize * 0.5f;
+            }
+        }
     }
 
     public class TMP_TextInfo

@@ -14,6 +14,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnTransformParentChanged() { }
 
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 }

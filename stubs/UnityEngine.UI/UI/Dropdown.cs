@@ -11,10 +11,8 @@ namespace UnityEngine.UI
     public class DropdownOptionData
     {
         [SerializeField] string m_Text;
-        [SerializeField] Sprite m_Image;
 
         public string text { get => m_Text; set => m_Text = value; }
-        public Sprite image { get => m_Image; set => m_Image = value; }
     }
 
     /// <summary>Stand-in only: the body both dropdowns share; the caption's text component differs.</summary>
@@ -48,7 +46,6 @@ namespace UnityEngine.UI
             ShowCaption(data != null && data.text != null ? data.text : "");
         }
 
-        public void AddOptions(List<TOptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { foreach (var o in options) m_Options.Add(new TOptionData { text = o }); RefreshShownValue(); }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
     }
@@ -58,8 +55,6 @@ namespace UnityEngine.UI
         [Serializable] public class OptionData : DropdownOptionData { }
 
         [SerializeField] Text m_CaptionText;
-
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
 
         protected override void ShowCaption(string text) { if (m_CaptionText != null) m_CaptionText.text = text; }
     }

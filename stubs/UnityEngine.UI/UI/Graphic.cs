@@ -36,7 +36,6 @@ namespace UnityEngine.UI
         public virtual Texture mainTexture => null;
 
         public RectTransform rectTransform => transform as RectTransform;
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public Canvas canvas => GetComponentInParent<Canvas>();
 
         /// <summary>Stand-in only: the mesh of the last rebuild (vertices, and triangle indices into them).</summary>

@@ -11,15 +11,10 @@ namespace UnityEngine.UI
         [SerializeField] bool m_ShowMaskGraphic = true;
 
         public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
-        public Graphic graphic => GetComponent<Graphic>();
-        public RectTransform rectTransform => (RectTransform)transform;
     }
 
     [RequireComponent(typeof(RectTransform))]
     [DisallowMultipleComponent]
     [ExecuteAlways]
-    public class RectMask2D : UIBehaviour
-    {
-        public RectTransform rectTransform => (RectTransform)transform;
-    }
+    public class RectMask2D : UIBehaviour { }
 }

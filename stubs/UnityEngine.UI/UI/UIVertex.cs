@@ -4,19 +4,9 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0;
-        public Vector4 uv1;
-        public Vector4 uv2;
-        public Vector4 uv3;
 
-        public static UIVertex simpleVert => new UIVertex
-        {
-            normal = new Vector3(0f, 0f, -1f),
-            tangent = new Vector4(1f, 0f, 0f, -1f),
-            color = new Color32(255, 255, 255, 255),
-        };
+        public static UIVertex simpleVert => new UIVertex { color = new Color32(255, 255, 255, 255) };
     }
 }

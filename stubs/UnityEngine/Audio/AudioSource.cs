@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-    public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
+    public enum AudioRolloffMode { Logarithmic = 0 }
+    public enum FFTWindow { BlackmanHarris = 5 }
 
     public sealed class AudioSource : Behaviour
     {

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? pose)
+        internal static Object Clone(Object original, Transform parent, bool worldSpace)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -35,12 +35,7 @@ namespace UnityEngine
 
             var rt = root.transform;
             if (parent != null) rt.SetParentRaw(parent);
-            if (pose.HasValue)
-            {
-                rt.position = pose.Value.position;
-                rt.rotation = pose.Value.rotation;
-            }
-            else if (worldSpace && parent != null)
+            if (worldSpace && parent != null)
             {
                 rt.position = sourceGo.transform.position;
                 rt.rotation = sourceGo.transform.rotation;

@@ -1,6 +1,5 @@
 // Stand-in only (the host's part): runs frames the way Unity's player loop does, since Unity itself does not run here.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -13,25 +12,14 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         internal static readonly List<ScriptableObject> s_Assets = new List<ScriptableObject>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        internal static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
-        static readonly ConcurrentQueue<Action> s_MainThread = new ConcurrentQueue<Action>();
-        static float s_FixedAccumulator;
-
-        internal sealed class InvokeEntry
-        {
-            public MonoBehaviour owner;
-            public string method;
-            public float time;
-            public float repeatRate;
-        }
 
         /// <summary>Raised after LateUpdate, before WaitForEndOfFrame: stand-in hook for the UI's mesh rebuilds.</summary>
         public static event Action WillRender;
         /// <summary>Raised by Reset: stand-in assemblies clear their static state.</summary>
         public static event Action Resetting;
 
-        /// <summary>Runs one frame: Starts, FixedUpdate, Update, Invokes and coroutines, LateUpdate, end of frame.</summary>
+        /// <summary>Runs one frame: Starts, Update, coroutines, LateUpdate, end of frame.</summary>
         public static void Step(float deltaTime = 1f / 60f)
         {
             Time.frameCount++;
@@ -41,24 +29,9 @@ namespace UnityEngine
             Time.realtimeSinceStartup += deltaTime;
             Time.time += Time.deltaTime;
 
-            DrainMainThread();
             RunStarts();
-
-            s_FixedAccumulator += Time.deltaTime;
-            float frameDelta = Time.deltaTime;
-            while (s_FixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
-            {
-                s_FixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
-                Time.deltaTime = Time.fixedDeltaTime;
-                ForEachActive("FixedUpdate");
-            }
-            Time.deltaTime = frameDelta;
-
             ForEachActive("Update");
-            RunInvokes();
             foreach (var c in s_Coroutines.ToArray()) c.Tick(false);
-            DrainMainThread();
             ForEachActive("LateUpdate");
             WillRender?.Invoke();
             foreach (var c in s_Coroutines.ToArray()) c.Tick(true);
@@ -84,7 +57,7 @@ namespace UnityEngine
             return done();
         }
 
-        /// <summary>Destroys every object, clears coroutines and Invokes and zeroes Time (between tests).</summary>
+        /// <summary>Destroys every object, clears coroutines and zeroes Time (between tests).</summary>
         public static void Reset()
         {
             foreach (var go in s_GameObjects.ToArray())
@@ -94,23 +67,10 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_Assets.Clear();
             s_Coroutines.Clear();
-            s_Invokes.Clear();
             s_PendingDestroy.Clear();
-            while (s_MainThread.TryDequeue(out _)) { }
-            s_FixedAccumulator = 0f;
             Time.Reset();
             Input.Reset();
             Resetting?.Invoke();
-        }
-
-        internal static void Post(Action action) => s_MainThread.Enqueue(action);
-
-        static void DrainMainThread()
-        {
-            while (s_MainThread.TryDequeue(out var a))
-            {
-                try { a(); } catch (Exception e) { Debug.LogException(e); }
-            }
         }
 
         static void RunStarts()
@@ -138,23 +98,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeatRate)
-        {
-            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeatRate = repeatRate });
-        }
-
-        static void RunInvokes()
-        {
-            foreach (var i in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(i) || Time.time < i.time) continue;
-                if (!i.owner) { s_Invokes.Remove(i); continue; }
-                if (i.repeatRate > 0f) i.time += i.repeatRate; else s_Invokes.Remove(i);
-                if (!Lifecycle.Call(i.owner, i.method))
-                    Debug.LogError($"Trying to Invoke method: {i.owner.GetType().Name}.{i.method} couldn't be called.");
-            }
-        }
-
         internal static void ScheduleDestroy(Object obj, float delay) => s_PendingDestroy.Add((obj, Time.time + delay));
 
         static void RunDestroys()
@@ -166,7 +109,5 @@ namespace UnityEngine
                 if (p.obj) p.obj.DestroyNow();
             }
         }
-
-        internal static int RootIndex(GameObject go) => s_GameObjects.Where(g => g && g.transform.m_Parent == null).ToList().IndexOf(go);
     }
 }

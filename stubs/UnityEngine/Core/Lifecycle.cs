@@ -51,7 +51,7 @@ namespace UnityEngine
             try
             {
                 var r = m.Invoke(target, args);
-                if (r is IEnumerator e && target is MonoBehaviour mb && mb) mb.StartCoroutineInternal(e, m.Name);
+                if (r is IEnumerator e && target is MonoBehaviour mb && mb) mb.StartCoroutine(e);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
@@ -100,13 +100,12 @@ namespace UnityEngine
             c.gameObject.m_Components.Remove(c);
         }
 
-        /// <summary>Stops a destroyed component's coroutines and Invokes, sends OnDestroy if it woke up, marks it destroyed.</summary>
+        /// <summary>Stops a destroyed component's coroutines, sends OnDestroy if it woke up, marks it destroyed.</summary>
         static void Teardown(Component c)
         {
             if (c is MonoBehaviour mb)
             {
                 mb.StopAllCoroutines();
-                mb.CancelInvoke();
                 if (mb.m_Awoken) Call(mb, "OnDestroy");
                 EngineLoop.s_Behaviours.Remove(mb);
             }

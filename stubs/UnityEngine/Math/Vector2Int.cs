@@ -11,9 +11,6 @@ namespace UnityEngine
 
         public Vector2Int(int x, int y) { this.x = x; this.y = y; }
 
-        public static bool operator ==(Vector2Int lhs, Vector2Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
-        public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
-
         public override bool Equals(object other) => other is Vector2Int v && Equals(v);
         public bool Equals(Vector2Int other) => x == other.x && y == other.y;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);

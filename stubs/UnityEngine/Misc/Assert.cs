@@ -1,11 +1,5 @@
 // Stand-in of the Unity engine API: the UnityEngine.Assertions namespace (only what the toolkit calls: its using line).
 namespace UnityEngine.Assertions
 {
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Debug.LogError("Assertion failed. " + message);
-        }
-    }
+    public static class Assert { }
 }

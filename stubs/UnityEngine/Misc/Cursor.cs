@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine API: Cursor and CursorMode (only what the toolkit calls).
 namespace UnityEngine
 {
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+    public enum CursorMode { Auto = 0 }
 
     public static class Cursor
     {
@@ -11,14 +11,7 @@ namespace UnityEngine
 
         /// <summary>Stand-in only: what the last SetCursor call set (null texture = the system cursor).</summary>
         public static Texture2D texture { get; private set; }
-        public static Vector2 hotspot { get; private set; }
-        public static CursorMode mode { get; private set; }
 
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
-        {
-            Cursor.texture = texture;
-            Cursor.hotspot = hotspot;
-            mode = cursorMode;
-        }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => Cursor.texture = texture;
     }
 }

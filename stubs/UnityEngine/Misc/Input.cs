@@ -1,5 +1,5 @@
 // Stand-in of the Unity engine API: the legacy Input class (only what the toolkit calls).
-// Stand-in-only setters (SetKey, SetMouseButton, SetMousePosition, SetTouches, SetAxis, AddAxis) are the host's part.
+// Stand-in-only setters (SetKey, SetMousePosition, SetTouches, SetAxis, AddAxis) are the host's part.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +14,7 @@ namespace UnityEngine
         }
 
         static readonly Dictionary<string, Axis> s_Axes = new Dictionary<string, Axis>();
-        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>();
         static Touch[] s_Touches = new Touch[0];
 
         static Input() => Reset();
@@ -25,7 +25,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
 
         /// <summary>Keys give -1/0/1; a value set with SetAxis wins when larger. No smoothing: GetAxis equals GetAxisRaw.</summary>
         public static float GetAxisRaw(string axisName)
@@ -36,21 +35,16 @@ namespace UnityEngine
         }
 
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
-        public static bool GetButton(string buttonName) => Button(buttonName, s_Held);
         public static bool GetButtonDown(string buttonName) => Button(buttonName, s_Down);
-        public static bool GetButtonUp(string buttonName) => Button(buttonName, s_Up);
 
         // ---- stand-in only: the host's part ----
 
-        /// <summary>Presses (true) or releases (false) a key: GetKeyDown/GetKeyUp are true in this frame only.</summary>
+        /// <summary>Presses (true) or releases (false) a key: GetKeyDown is true in this frame only.</summary>
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && s_Held.Add(key)) s_Down.Add(key);
-            else if (!pressed && s_Held.Remove(key)) s_Up.Add(key);
+            else if (!pressed) s_Held.Remove(key);
         }
-
-        /// <summary>Mouse button 0-6 as KeyCode.Mouse0-6 (Fire1-3 read buttons 0-2).</summary>
-        public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetTouches(params Touch[] touches) => s_Touches = touches ?? new Touch[0];
 
@@ -65,17 +59,13 @@ namespace UnityEngine
             if (negativeKey != KeyCode.None) a.negative.Add(negativeKey);
         }
 
-        /// <summary>Called by the engine loop after LateUpdate: pressed keys become held, released ones are cleared.</summary>
-        public static void EndFrame()
-        {
-            s_Down.Clear();
-            s_Up.Clear();
-        }
+        /// <summary>Called by the engine loop after LateUpdate: pressed keys become held.</summary>
+        public static void EndFrame() => s_Down.Clear();
 
         /// <summary>Nothing pressed, no touches, mouse at the origin and only the default Input Manager axes.</summary>
         public static void Reset()
         {
-            s_Held.Clear(); s_Down.Clear(); s_Up.Clear();
+            s_Held.Clear(); s_Down.Clear();
             s_Touches = new Touch[0];
             mousePosition = default;
             s_Axes.Clear();

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene
     {
@@ -57,9 +57,8 @@ namespace UnityEngine.SceneManagement
 
         static void Load(int index, LoadSceneMode mode)
         {
-            var scene = new Scene(s_BuildScenes[index], index);
-            if (mode == LoadSceneMode.Single) s_Active = scene;
-            sceneLoaded?.Invoke(scene, mode);
+            s_Active = new Scene(s_BuildScenes[index], index);
+            sceneLoaded?.Invoke(s_Active, mode);
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine API: Screen and ScreenOrientation (only what the toolkit calls).
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
 
     public static class Screen
     {

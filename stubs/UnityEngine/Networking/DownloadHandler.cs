@@ -8,7 +8,6 @@ namespace UnityEngine.Networking
     {
         protected byte[] m_Data;
 
-        public bool isDone { get; private set; }
         public virtual byte[] data => m_Data;
         public virtual string text => m_Data == null ? null : Encoding.UTF8.GetString(m_Data);
 
@@ -16,11 +15,7 @@ namespace UnityEngine.Networking
         internal void ReceiveData(byte[] body)
         {
             m_Data = body;
-            Receive(body);
-            isDone = true;
         }
-
-        protected virtual void Receive(byte[] body) { }
 
         public virtual void Dispose() { }
     }

@@ -5,7 +5,6 @@ namespace UnityEngine.Networking
     {
         Texture2D m_Texture;
 
-        public DownloadHandlerTexture() { }
         public DownloadHandlerTexture(bool readable) { }
 
         /// <summary>The decoded texture; null before the reply or when it is no image.</summary>

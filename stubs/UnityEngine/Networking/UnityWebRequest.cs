@@ -15,8 +15,6 @@ namespace UnityEngine.Networking
 
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseCookies = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -36,10 +34,7 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public bool isDone => m_Operation != null && m_Operation.isDone;
         public float uploadProgress => isDone ? 1f : 0f;
-        public float downloadProgress => isDone ? 1f : 0f;
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -47,13 +42,6 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData));
 
         /// <summary>The form's body (multipart when it holds a file, urlencoded otherwise) with its Content-Type.</summary>
         public static UnityWebRequest Post(string uri, WWWForm formData)
@@ -76,7 +64,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
-            m_Operation = new UnityWebRequestAsyncOperation(this);
+            m_Operation = new UnityWebRequestAsyncOperation();
             var op = m_Operation;
             Task.Run(() => url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? ReadFile(op) : Send(op));
             return op;
@@ -136,8 +124,6 @@ namespace UnityEngine.Networking
             catch (Exception e) { result = Result.DataProcessingError; error = e.Message; }
             op.MarkDone();
         }
-
-        public void Abort() { }
 
         public void Dispose()
         {

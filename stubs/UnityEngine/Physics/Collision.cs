@@ -8,7 +8,6 @@ namespace UnityEngine
 
         public Collider collider { get; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Collision2D
@@ -18,6 +17,5 @@ namespace UnityEngine
 
         public Collider2D collider { get; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 }

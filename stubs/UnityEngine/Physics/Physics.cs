@@ -14,17 +14,12 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public struct RaycastHit2D
     {
-        public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
         public float distance { get; set; }
         public Collider2D collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics
@@ -117,14 +112,14 @@ namespace UnityEngine
             {
                 if (!c.enabled || (c.isTrigger && !queriesHitTriggers)) continue;
                 var b = c.bounds;
-                if (!Physics.RayBox(origin, dir, b, 2, out float t, out Vector3 n) || t > distance) continue;
+                if (!Physics.RayBox(origin, dir, b, 2, out float t, out _) || t > distance) continue;
                 if (t < 0f)
                 {
                     if (!queriesStartInColliders) continue;
-                    t = 0f; n = -dir;
+                    t = 0f;
                 }
                 if (best.collider == null || t < best.distance)
-                    best = new RaycastHit2D { point = origin + dir * t, normal = n, distance = t, collider = c };
+                    best = new RaycastHit2D { distance = t, collider = c };
             }
             return best;
         }

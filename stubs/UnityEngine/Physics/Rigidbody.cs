@@ -1,14 +1,12 @@
-// Stand-in of the Unity engine API: Rigidbody with no simulation: it keeps its velocity, AddForce changes it, MovePosition sets the position.
+// Stand-in of the Unity engine API: Rigidbody with no simulation: it keeps its velocity and AddForce changes it.
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
         public float mass { get; set; } = 1f;
-
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
 
         /// <summary>The velocity change Unity applies for the mode: force and acceleration act over one physics step.</summary>
         public void AddForce(Vector3 force, ForceMode mode)
@@ -18,10 +16,7 @@ namespace UnityEngine
                 case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
                 case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
                 case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
             }
         }
-
-        public void MovePosition(Vector3 position) => transform.position = position;
     }
 }

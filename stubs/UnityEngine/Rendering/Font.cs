@@ -1,9 +1,5 @@
 // Stand-in of the Unity engine API: Font by name only (no glyphs are rasterized).
 namespace UnityEngine
 {
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-    }
+    public class Font : Object { }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
         public static byte[] EncodeToPNG(this Texture2D tex) =>
             Encode(tex, (w, data, s) => w.WritePng(data, tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, s));
 
-        public static byte[] EncodeToJPG(this Texture2D tex) => EncodeToJPG(tex, 75);
         public static byte[] EncodeToJPG(this Texture2D tex, int quality) =>
             Encode(tex, (w, data, s) => w.WriteJpg(data, tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, s, quality));
 

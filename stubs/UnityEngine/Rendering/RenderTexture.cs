@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine API: RenderTexture as a plain pixel store (no GPU).
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public class RenderTexture : Texture
     {

@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine API: Canvas as plain state (nothing is drawn).
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0 }
 
     [RequireComponent(typeof(RectTransform))]
     [DisallowMultipleComponent]

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine API: CanvasGroup (alpha, interactable, blocksRaycasts as plain state).
+// Stand-in of the Unity engine API: CanvasGroup (alpha and blocksRaycasts as plain state).
 namespace UnityEngine
 {
     [DisallowMultipleComponent]
@@ -7,7 +7,6 @@ namespace UnityEngine
         float m_Alpha = 1f;
 
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
-        public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine API: VideoPlayer keeps its source settings (no video is decoded or shown).
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip = 0, Url = 1 }
+    public enum VideoSource { Url = 1 }
 
     public sealed class VideoPlayer : Behaviour
     {
