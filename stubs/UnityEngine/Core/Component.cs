@@ -1,7 +1,4 @@
 // Stand-in of the Unity engine API: Component and Behaviour.
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public class Component : Object

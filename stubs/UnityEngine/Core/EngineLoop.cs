@@ -1,7 +1,6 @@
 // Stand-in only (the host's part): runs frames the way Unity's player loop does, since Unity itself does not run here.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 
 namespace UnityEngine

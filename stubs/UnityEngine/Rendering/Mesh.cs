@@ -1,5 +1,4 @@
 // Stand-in of the Unity engine API: Mesh keeps its vertices, triangles and uvs (nothing is drawn).
-using System;
 
 namespace UnityEngine
 {
