@@ -58,7 +58,6 @@ namespace UnityEngine
         readonly Dictionary<int, object> m_Values = new Dictionary<int, object>();
 
         public void SetColor(int nameID, Color value) => m_Values[nameID] = value;
-        public Color GetColor(int nameID) => m_Values.TryGetValue(nameID, out var v) ? (Color)v : default;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
