@@ -162,6 +162,10 @@ namespace TALLELIX.Tests
             var markers = Positions(Root(chart, "itemsRoot"));
             Assert.Equal(new[] { labelY["40"], labelY["100"], labelY["0"] }, markers.Select(m => m.y));
             Assert.Equal(5 * CellY, Root(chart, "content").sizeDelta.y);
+
+            // A row-indexed point on the numeric axis clamps to the grid's top row.
+            chart.AddItem(1, 0, 5);
+            Assert.Equal(4.5f * CellY, Positions(Root(chart, "itemsRoot"))[0].y);
         }
 
         [Fact]
@@ -276,7 +280,7 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
-        public void Point_HoverShowsTheTooltipAndClickReportsThePoint()
+        public void Markers_HoverShowsTheirPointInTheTooltipAndClickReportsIt()
         {
             var canvas = Host.Add<RectTransform>("Canvas");
             canvas.position = new Vector3(100f, 50f, 0f);
@@ -289,25 +293,25 @@ namespace TALLELIX.Tests
             tooltip.gameObject.SetActive(true);
             Assert.False(tooltip.gameObject.activeSelf);
 
-            var point = Host.Add<Mn_LineChartPoint>("Point");
-            point.xLabel = "Mar";
-            point.seriesName = "Sales";
-            point.value = 3.14159f;
-            var screen = new Vector2(180f, 90f);
-            point.onHoverEnter = p => tooltip.Show(p.xLabel, p.seriesName, p.value, p.metadata, screen);
-            point.onHoverExit = p => tooltip.Hide();
-            Mn_LineChartPoint clicked = null;
-            point.onClick = p => clicked = p;
-            point.gameObject.SetActive(true);
+            var data = ScriptableObject.CreateInstance<SO_LineChartDataset>();
+            data.series.Add(new LineChartSeries { name = "Sales" });
+            var prefab = new GameObject("MarkerPrefab", typeof(RectTransform), typeof(Mn_LineChartPoint));
+            var chart = Chart(c => c.Set("dataset", data).Set("markerPrefab", prefab).Set("tooltip", tooltip)
+                                    .Set("xAxis", new AxisLabelSettings { categories = new List<string> { "Jan", "Feb", "Mar" } }).Set("yAxis", Numeric(0f, 10f, 5)));
+            chart.AddItem(0, 0, 7f);
+            chart.AddItem(0, 2, 3.14159f);
 
-            point.OnPointerEnter(Pointer(screen.x, screen.y));
+            var point = Shown(Root(chart, "itemsRoot"))[1].GetComponent<Mn_LineChartPoint>();
+            point.OnPointerEnter(Pointer(0f, 0f));
             Assert.True(tooltip.gameObject.activeSelf);
             Assert.Equal(new[] { "Mar", "3.14", "Sales" }, new[] { label.text, value.text, series.text });
             Assert.Equal(1f, tooltip.GetComponent<CanvasGroup>().alpha);
-            Assert.Equal(screen - (Vector2)canvas.position + new Vector2(10f, 10f), ((RectTransform)tooltip.transform).anchoredPosition);
-            point.OnPointerClick(Pointer(screen.x, screen.y));
+            Assert.Equal((Vector2)point.transform.position - (Vector2)canvas.position + new Vector2(10f, 10f), ((RectTransform)tooltip.transform).anchoredPosition);
+            Mn_LineChartPoint clicked = null;
+            point.onClick = p => clicked = p;
+            point.OnPointerClick(Pointer(0f, 0f));
             Assert.Same(point, clicked);
-            point.OnPointerExit(Pointer(screen.x, screen.y));
+            point.OnPointerExit(Pointer(0f, 0f));
             Assert.False(tooltip.gameObject.activeSelf);
             Assert.Equal(0f, tooltip.GetComponent<CanvasGroup>().alpha);
         }

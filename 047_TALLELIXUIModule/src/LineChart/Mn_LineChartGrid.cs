@@ -60,6 +60,7 @@ namespace TALLELIX.UIModule.LineChart
         [SerializeField] private RectTransform linesRoot;
         [SerializeField] private RectTransform barsRoot;
         [SerializeField] private RectTransform areaRoot;
+        [SerializeField] private Mn_LineChartTooltip tooltip;
 
         [Header("Data")]
         [SerializeField] private bool useScriptableObject = true;
@@ -797,7 +798,7 @@ namespace TALLELIX.UIModule.LineChart
 
                     if (showMarkers)
                     {
-                        CreateMarker(series, new Vector2(x, y));
+                        CreateMarker(series, sIdx, p, new Vector2(x, y));
                     }
 
                     if (visualizationMode == LineChartVisualizationMode.Bars)
@@ -818,7 +819,7 @@ namespace TALLELIX.UIModule.LineChart
             }
         }
 
-        private void CreateMarker(LineChartSeries series, Vector2 position)
+        private void CreateMarker(LineChartSeries series, int seriesIndex, LineChartDataPoint data, Vector2 position)
         {
             var go = markerPool.Get(itemsRoot, series.markerPrefab != null ? series.markerPrefab : markerPrefab, "Marker");
             var rect = EnsureRect(go);
@@ -828,6 +829,27 @@ namespace TALLELIX.UIModule.LineChart
             var image = go.GetComponent<Image>();
             if (image == null) image = go.AddComponent<Image>();
             ApplyBasicImageStyle(image, GetFallbackSprite(), series.color);
+
+            // A marker prefab carrying a point gets the plotted values and shows them in the tooltip on hover.
+            var point = go.GetComponent<Mn_LineChartPoint>();
+            if (point == null) return;
+            point.seriesIndex = seriesIndex;
+            point.xIndex = data.xIndex;
+            point.value = series.mode == LineChartSeriesMode.Numeric ? data.yValue : data.yIndex;
+            point.xLabel = xLabels.Count > 0 ? xLabels[Mathf.Clamp(data.xIndex, 0, xLabels.Count - 1)] : "";
+            point.seriesName = series.name;
+            point.onHoverEnter = ShowTooltip;
+            point.onHoverExit = HideTooltip;
+        }
+
+        private void ShowTooltip(Mn_LineChartPoint point)
+        {
+            if (tooltip != null) tooltip.Show(point.xLabel, point.seriesName, point.value, point.metadata, point.transform.position);
+        }
+
+        private void HideTooltip(Mn_LineChartPoint point)
+        {
+            if (tooltip != null) tooltip.Hide();
         }
 
         private void CreateLines(LineChartSeries series, List<Vector2> points)
@@ -932,7 +954,7 @@ namespace TALLELIX.UIModule.LineChart
 
         private float GetYPositionFromIndex(int yIndex)
         {
-            int rows = Mathf.Max(1, yLabels.Count);
+            int rows = GetYRows();
             yIndex = Mathf.Clamp(yIndex, 0, rows - 1);
             return yIndex * cellSize.y + cellSize.y * 0.5f;
         }
