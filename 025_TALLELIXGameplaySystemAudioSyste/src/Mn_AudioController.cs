@@ -44,6 +44,8 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             {
                 Stop();
                 gameObject.SetActive(false);
+                if (Mn_AudioManager.Instance != null)
+                    Mn_AudioManager.Instance.ForgetVoice(this);
             }
         }
         bool EndClip()

@@ -311,6 +311,19 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             };
         }
 
+        /// <summary>
+        /// A voice back in its pool no longer plays its id, so the routes that still point at it
+        /// are dropped before the pool hands it to another sound.
+        /// </summary>
+        internal void ForgetVoice(Mn_AudioController controller)
+        {
+            foreach (var id in new List<string>(_lastRouteById.Keys))
+            {
+                if (_lastRouteById[id].pooledController == controller)
+                    _lastRouteById.Remove(id);
+            }
+        }
+
         private Mn_Pooler GetPoolForChannel(E_AudioChannelType channel)
         {
             // Master and None have no pool, and both map to null.

@@ -106,8 +106,14 @@ namespace TALLELIX.Tests
             EngineLoop.Run(150);
             Assert.Equal(new[] { "theme" }, stopped);
             Assert.Empty(m.Voices("musicPool"));
-            m.Play("theme");
+
+            // Another sound takes the voice; stopping the ended one leaves it playing.
+            m.Get<SO_AudioDatabase>("database").AddElement("jingle", new S_AudioInfo { clip = AudioScene.Clip("jingle", 5f), channelType = AudioScene.Music });
+            m.Play("jingle");
             Assert.Same(first, Assert.Single(m.Voices("musicPool")));
+            m.Stop("theme");
+            Assert.True(first.GetComponent<AudioSource>().isPlaying);
+            Assert.Equal(new[] { "theme" }, stopped);
         }
 
         [Fact]
