@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TALLELIX.LibrariesExtensions.GameObjectExtension;
 using UnityEngine;
 
 namespace TALLELIX.UIModule.LayoutAutoResize
@@ -63,11 +62,12 @@ namespace TALLELIX.UIModule.LayoutAutoResize
         }
 
         /// <summary>
-        /// Destroys every child and empties the stack.
+        /// Destroys the items in the stack and empties it. Removed items are left alone, since
+        /// their pool may hand them out again before the end of the frame.
         /// </summary>
         public void ClearChildren()
         {
-            gameObject.DestroyAllChildren();
+            foreach (GameObject item in items) Destroy(item);
             items.Clear();
             UpdateLayout();
         }

@@ -97,6 +97,15 @@ namespace TALLELIX.Tests
             dashboard.RemoveElement(db.GetElements()[0].GetInfo());
 
             Assert.Equal("Bob", Shown());
+
+            // The rebuild after a removal and a new stored row keeps one live holder per row.
+            var cid = new S_TableRow { table = _table };
+            cid.Set("nickname", "Cid");
+            db.Upsert("Cid", cid);
+            dashboard.UpdateEntireDashboard();
+            EngineLoop.Step();
+            Assert.All(layout.GetAllItems(), i => Assert.True(i != null && i.activeSelf));
+            Assert.Equal("Ann,Bob,Cid", Shown());
         }
     }
 }

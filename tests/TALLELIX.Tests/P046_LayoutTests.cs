@@ -54,7 +54,7 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
-        public void RemoveItem_DeactivatesAndCloses_ClearChildrenDestroysAll()
+        public void RemoveItem_DeactivatesAndCloses_ClearChildrenDestroysTheStack()
         {
             var layout = Host.Add<Mn_VerticalAutoResize>();
             var rect = (RectTransform)layout.transform;
@@ -74,7 +74,7 @@ namespace TALLELIX.Tests
             layout.ClearChildren();
             EngineLoop.Step();
             Assert.Empty(layout.GetAllItems());
-            Assert.True(a == null && b == null);
+            Assert.True(a != null && b == null);
             Assert.Equal(0f, rect.rect.height);
         }
 
