@@ -143,8 +143,9 @@ public class AdvancedGradientGraphic : MaskableGraphic
         // Direction vector
         Vector2 dir = AngleToDirection(angle);
 
-        // Project centered position onto direction
-        float t = Vector2.Dot(new Vector2(u - 0.5f, v - 0.5f), dir);
+        // Project centered position onto direction, scaled so the farthest corners give -0.5
+        // and 0.5 at every angle
+        float t = Vector2.Dot(new Vector2(u - 0.5f, v - 0.5f), dir) / (Mathf.Abs(dir.x) + Mathf.Abs(dir.y));
 
         // Convert from [-0.5..0.5] to [0..1]
         t = (t + 0.5f);

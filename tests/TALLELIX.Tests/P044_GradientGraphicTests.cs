@@ -36,6 +36,15 @@ namespace TALLELIX.Tests
             g.color = new Color(1, 1, 1, 0.5f);
             EngineLoop.Step();
             Assert.Equal(new Color32[] { Blue * g.color, Red * g.color, Red * g.color, Blue * g.color }, Colors(g));
+
+            // Diagonal: the far corners take the gradient's ends, the other two its middle.
+            g.SetAngle(45f);
+            g.color = Color.white;
+            EngineLoop.Step();
+            var diagonal = Colors(g);
+            Assert.Equal(new Color32[] { Red, Blue }, new[] { diagonal[0], diagonal[2] });
+            Assert.Equal(new Color32(128, 0, 128, 255), diagonal[1]);
+            Assert.Equal(diagonal[1], diagonal[3]);
         }
 
         [Fact]
