@@ -34,8 +34,10 @@ namespace TALLELIX.Tests
         Mn_ElementCycler2D Cycler(Transform parent)
         {
             var cycler = Host.Add<Mn_ElementCycler2D>("Character", parent);
-            return cycler.Set("targetImage", cycler.gameObject.AddComponent<Image>())
+            cycler.Set("targetImage", cycler.gameObject.AddComponent<Image>())
                 .Set("identifiers", new List<string> { "cat", "dog" }).Set("sprites", new List<Sprite> { _cat, _dog });
+            cycler.gameObject.SetActive(true);
+            return cycler;
         }
 
         /// <summary>The lobby with its pooled entries (ready icon, character cycler) and its events logged.</summary>
@@ -119,7 +121,8 @@ namespace TALLELIX.Tests
             Func<int, bool> ready = i => entries[i].Get<Image>("readyIcon").gameObject.activeSelf;
             Assert.True(EngineLoop.RunUntil(() => ready(0) && entries[1].GetCharacter() == "dog", 3000));
             Assert.Equal(("Ada", "Giocatore 2"), (entries[0].Nickname, entries[1].Nickname));
-            Assert.Equal(("cat", _dog), (entries[0].GetCharacter(), entries[1].Get<Mn_ElementCycler2D>("characterCycler2D").Get<Image>("targetImage").sprite));
+            Func<int, Sprite> shown = i => entries[i].Get<Mn_ElementCycler2D>("characterCycler2D").Get<Image>("targetImage").sprite;
+            Assert.Equal(("cat", _cat, _dog), (entries[0].GetCharacter(), shown(0), shown(1)));
             Assert.False(ready(1));
 
             second.Event(_host.GetMatchId(), "ready", "");

@@ -17,6 +17,14 @@ namespace TALLELIX.UIModule.ElementCyclerSystem
         protected int currentIndex;
 
         /// <summary>
+        /// Shows the current element from the start, the first one until an identifier is set.
+        /// </summary>
+        protected virtual void Start()
+        {
+            if (identifiers.Count > 0) ShowElement(currentIndex);
+        }
+
+        /// <summary>
         /// Shows the element of the identifier; an unknown identifier leaves the current element.
         /// </summary>
         public void SetElementByIdentifier(string identifier)
