@@ -41,6 +41,11 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private Coroutine _runningRoutine;
         private E_TypingState _state = E_TypingState.Idle;
+        /// <summary>
+        /// Character events already fired by the running forward routine, so finishing it
+        /// instantly fires only the rest.
+        /// </summary>
+        private int _charactersTyped;
 
         #region Unity
 
@@ -539,8 +544,8 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         /// <summary>
         /// Completes forward typing in one call. Character events still fire once per
-        /// non-whitespace character so listeners counting characters see the same total as a timed
-        /// run.
+        /// non-whitespace character not yet typed, so listeners counting characters see the same
+        /// total as a timed run.
         /// </summary>
         private void WriteInstant_Forward(bool invokeStartIfNotAlready = true)
         {
@@ -573,9 +578,12 @@ namespace TALLELIX.UIModule.TextTyperSystem
             targetTextMesh.maxVisibleCharacters = 99999;
             targetTextMesh.ForceMeshUpdate();
 
+            // A fresh run has typed nothing; a run finished midway has typed _charactersTyped.
+            int alreadyTyped = invokeStartIfNotAlready ? 0 : _charactersTyped;
             for (int i = 0; i < message.Length; i++)
             {
                 if (char.IsWhiteSpace(message[i])) continue;
+                if (alreadyTyped-- > 0) continue;
                 onCharacterTyped?.Invoke();
             }
 
@@ -683,6 +691,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private IEnumerator WritingRoutine_Dynamic()
         {
+            _charactersTyped = 0;
             targetTextMesh.maxVisibleCharacters = 0;
 
             float delay = GetSafeDelay();
@@ -702,7 +711,10 @@ namespace TALLELIX.UIModule.TextTyperSystem
                 targetTextMesh.maxVisibleCharacters++;
 
                 if (!char.IsWhiteSpace(message[i]))
+                {
+                    _charactersTyped++;
                     onCharacterTyped?.Invoke();
+                }
 
                 yield return StepWaitDynamic();
             }
@@ -719,6 +731,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private IEnumerator WritingRoutineWithFade_Dynamic()
         {
+            _charactersTyped = 0;
             float delay = GetSafeDelay();
             yield return SetupBeforeWriting(delay, globalAlpha: 1f, hideAllVisibleCharsBeforeFirstFrame: true);
 
@@ -750,7 +763,10 @@ namespace TALLELIX.UIModule.TextTyperSystem
                     yield return StepWait(step);
 
                 if (!char.IsWhiteSpace(ch))
+                {
+                    _charactersTyped++;
                     onCharacterTyped?.Invoke();
+                }
             }
 
             onFinishWriting?.Invoke();

@@ -87,6 +87,14 @@ namespace TALLELIX.Tests
             typer.ResetVisibleCharactersToZero();
             Assert.Equal("__ __", Shown());
 
+            // Finished instantly midway, the run still reports each of its 4 characters once.
+            log.Clear();
+            typer.StartWrite();
+            EngineLoop.Run(8);
+            typer.SetInstantTypingOn();
+            Assert.Equal(("Hi yo", 4, "end"), (Shown(), log.Count(l => !l.StartsWith("start") && l != "end"), log.Last()));
+            typer.SetInstantTypingOff(0.1f);
+
             typer.StartWrite();
             EngineLoop.Run(8);
             typer.SetMessage("Ok");
