@@ -21,38 +21,13 @@ namespace TALLELIX.UtilitySystem.AppInfoStats
         }
 
         /// <summary>
-        /// The UTC time of a Unix timestamp in milliseconds, with the same fields the time API fills.
-        /// </summary>
-        public static S_TimeAPIResponse FromUnixMilliseconds(long ms)
-        {
-            DateTime t = DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime;
-            return new S_TimeAPIResponse
-            {
-                year = t.Year,
-                month = t.Month,
-                day = t.Day,
-                hour = t.Hour,
-                minute = t.Minute,
-                seconds = t.Second,
-                milliSeconds = t.Millisecond,
-                dateTime = t.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture),
-                date = t.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-                time = t.ToString("HH:mm:ss", CultureInfo.InvariantCulture),
-                timeZone = "UTC",
-                dayOfWeek = t.DayOfWeek.ToString(),
-                dstActive = false
-            };
-        }
-
-        /// <summary>
         /// The key itself when it is free, else the first free key one millisecond later, two later...
         /// </summary>
         public static S_TimeAPIResponse MakeUnique(S_TimeAPIResponse key, Func<S_TimeAPIResponse, bool> exists)
         {
-            long ms = new DateTimeOffset(key.year, key.month, key.day, key.hour, key.minute, key.seconds, key.milliSeconds, TimeSpan.Zero)
-                .ToUnixTimeMilliseconds();
+            long ms = key.GetUnixTimeMilliseconds();
             while (exists(key))
-                key = FromUnixMilliseconds(++ms);
+                key = S_TimeAPIResponse.FromUnixMilliseconds(++ms);
             return key;
         }
     }

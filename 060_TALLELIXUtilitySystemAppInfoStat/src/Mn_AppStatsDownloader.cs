@@ -126,7 +126,7 @@ namespace TALLELIX.UtilitySystem.AppInfoStats
 
                 if (AppStatsTimeUtil.TryParseUnixMs(keyRaw, out long ms))
                 {
-                    S_TimeAPIResponse key = AppStatsTimeUtil.FromUnixMilliseconds(ms);
+                    S_TimeAPIResponse key = S_TimeAPIResponse.FromUnixMilliseconds(ms);
                     // Two raw keys mapping to the same time value are both kept by adjusting the
                     // later key instead of overwriting.
                     key = AppStatsTimeUtil.MakeUnique(key, k => DictHasKey(dst, k));
@@ -152,7 +152,7 @@ namespace TALLELIX.UtilitySystem.AppInfoStats
 
                 if (AppStatsTimeUtil.TryParseUnixMs(keyRaw, out long ms))
                 {
-                    S_TimeAPIResponse key = AppStatsTimeUtil.FromUnixMilliseconds(ms);
+                    S_TimeAPIResponse key = S_TimeAPIResponse.FromUnixMilliseconds(ms);
                     key = AppStatsTimeUtil.MakeUnique(key, k => DictHasKey(dst, k));
                     dst[key] = val;
                 }
@@ -210,7 +210,7 @@ namespace TALLELIX.UtilitySystem.AppInfoStats
 
                 if (AppStatsTimeUtil.TryParseUnixMs(keyRaw, out long ms))
                 {
-                    S_TimeAPIResponse key = AppStatsTimeUtil.FromUnixMilliseconds(ms);
+                    S_TimeAPIResponse key = S_TimeAPIResponse.FromUnixMilliseconds(ms);
                     key = AppStatsTimeUtil.MakeUnique(key, k => DictHasKey(dst, k));
                     dst[key] = ev;
                 }
