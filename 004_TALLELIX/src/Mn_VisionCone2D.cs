@@ -76,6 +76,8 @@ public class Mn_VisionCone2D : MonoBehaviour
 
     private Mesh _mesh;
 
+    private bool? _lastRenderEnabled;
+
     private MaterialPropertyBlock _mpb;
     private static readonly int ColorId = Shader.PropertyToID("_Color");
     private static readonly int BaseColorId = Shader.PropertyToID("_BaseColor");
@@ -172,9 +174,12 @@ public class Mn_VisionCone2D : MonoBehaviour
         occlusionRayCount = Mathf.Clamp(occlusionRayCount, 2, 256);
         occlusionSkin = Mathf.Max(0f, occlusionSkin);
 
-        // The legacy renderEnabled field overrides areaVisible on every inspector change. Setting
-        // only Area Visible in the inspector is therefore overwritten by the legacy value.
-        areaVisible = renderEnabled;
+        // The legacy renderEnabled field is applied only when it changes, then mirrors areaVisible,
+        // so Area Visible can be set on its own in the inspector.
+        if (_lastRenderEnabled.HasValue ? renderEnabled != _lastRenderEnabled.Value : !renderEnabled)
+            areaVisible = renderEnabled;
+        renderEnabled = areaVisible;
+        _lastRenderEnabled = renderEnabled;
 
         Cache();
         EnsureMesh();
@@ -331,9 +336,10 @@ public class Mn_VisionCone2D : MonoBehaviour
         float a0 = (-half + localAngleOffsetDeg) * Mathf.Deg2Rad;
         float a1 = (half + localAngleOffsetDeg) * Mathf.Deg2Rad;
 
-        Vector2 p0 = Vector2.zero;
-        Vector2 p1 = new Vector2(Mathf.Cos(a0), Mathf.Sin(a0)) * radius;
-        Vector2 p2 = new Vector2(Mathf.Cos(a1), Mathf.Sin(a1)) * radius;
+        var originT = Origin;
+        Vector2 p0 = (Vector2)transform.InverseTransformPoint(originT.position);
+        Vector2 p1 = (Vector2)transform.InverseTransformPoint(originT.TransformPoint(new Vector3(Mathf.Cos(a0), Mathf.Sin(a0), 0f) * radius));
+        Vector2 p2 = (Vector2)transform.InverseTransformPoint(originT.TransformPoint(new Vector3(Mathf.Cos(a1), Mathf.Sin(a1), 0f) * radius));
 
         if (insetCollider && insetAmount > 0f)
         {
@@ -431,10 +437,13 @@ public class Mn_VisionCone2D : MonoBehaviour
             // one raycast and restored right after, leaving other physics queries unaffected.
             bool prevHitTriggers = Physics2D.queriesHitTriggers;
             Physics2D.queriesHitTriggers = occlusionIncludeTriggers;
+            bool prevStartInColliders = Physics2D.queriesStartInColliders;
+            Physics2D.queriesStartInColliders = false;
 
             var hit = Physics2D.Raycast(originT.position, dirWorld, radius, occlusionLayers);
 
             Physics2D.queriesHitTriggers = prevHitTriggers;
+            Physics2D.queriesStartInColliders = prevStartInColliders;
 
             if (hit.collider != null)
             {
