@@ -145,8 +145,8 @@ namespace TALLELIX.API.DropboxAPISystem
                     yield break;
                 }
 
-                // Hand-built JSON for the Dropbox-API-Arg header; only backslash and quote are
-                // escaped, so the path must not contain other characters needing JSON escaping.
+                // Hand-built JSON for the Dropbox-API-Arg header; backslash, quote and non-ASCII
+                // characters are escaped, so the path must not contain control characters.
                 string argJson = "{" +
                     "\"path\":\"" + Escape(normalizedPath) + "\"," +
                     "\"mode\":\"" + (mode == UploadMode.Overwrite ? "overwrite" : "add") + "\"," +
@@ -474,7 +474,16 @@ namespace TALLELIX.API.DropboxAPISystem
             if (string.IsNullOrEmpty(s)) return s;
             // Backslashes are escaped first; doing quotes first would double the backslashes added
             // for the quotes.
-            return s.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            string escaped = s.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            // Characters outside printable ASCII are written as \uXXXX so the text is safe in
+            // HTTP headers as well as JSON bodies.
+            StringBuilder sb = new StringBuilder(escaped.Length);
+            foreach (char c in escaped)
+            {
+                if (c > 0x7E) sb.Append("\\u").Append(((int)c).ToString("x4"));
+                else sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         [Serializable] private class AccessTokenResponse { public string access_token; public int expires_in; }

@@ -91,6 +91,11 @@ namespace TALLELIX.Tests
             Assert.Equal(new[] { _folder + "/shot.png" }, _done);
             Assert.Equal(tex.EncodeToPNG(), File.ReadAllBytes(Stored(_folder + "/shot.png")));
             Assert.Equal(1f, progress.Last());
+
+            send.UploadTexture(tex, "café");
+            Wait(2);
+            Assert.Equal(_folder + "/café.png", _done[1]);
+            Assert.True(File.Exists(Stored(_done[1])));
         }
 
         [Fact]
