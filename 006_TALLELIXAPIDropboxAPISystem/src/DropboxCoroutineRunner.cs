@@ -13,6 +13,7 @@ namespace TALLELIX.API.DropboxAPISystem
         public sealed class CoroutineHandle
         {
             internal bool IsRunningInternal;
+            internal Coroutine CoroutineInternal;
             public bool IsRunning => IsRunningInternal;
         }
 
@@ -35,7 +36,11 @@ namespace TALLELIX.API.DropboxAPISystem
                 return;
             }
 
-            // Only clears the flag; the coroutine keeps running and its callbacks still fire.
+            // Stops the host coroutine so the routine is not advanced any further.
+            if (handle.IsRunningInternal && _runtimeRunner != null && handle.CoroutineInternal != null)
+            {
+                _runtimeRunner.StopCoroutine(handle.CoroutineInternal);
+            }
             handle.IsRunningInternal = false;
         }
 
@@ -44,15 +49,18 @@ namespace TALLELIX.API.DropboxAPISystem
             EnsureRuntimeRunner();
 
             CoroutineHandle handle = new CoroutineHandle { IsRunningInternal = true };
-            _runtimeRunner.StartCoroutine(WrapRoutine(routine, handle));
+            handle.CoroutineInternal = _runtimeRunner.StartCoroutine(WrapRoutine(routine, handle));
             return handle;
         }
 
         private static IEnumerator WrapRoutine(IEnumerator routine, CoroutineHandle handle)
         {
-            // Yielding an IEnumerator runs it as a nested coroutine, so the flag clears only after
-            // the routine completes.
-            yield return routine;
+            // The routine is stepped here, so the flag clears only after the routine completes
+            // and a stopped handle no longer advances it.
+            while (handle.IsRunningInternal && routine.MoveNext())
+            {
+                yield return routine.Current;
+            }
             handle.IsRunningInternal = false;
         }
 
