@@ -165,6 +165,13 @@ namespace TALLELIX.Api.Tickets
                 OnNoConnection.RemoveListener(HandleNoConnection);
         }
 
+        private void OnDisable()
+        {
+            // Unity stops the batch coroutine on disable, so its state is cleared here.
+            if (_batchInProgress)
+                EndBatchFailed("Disabled during batch.");
+        }
+
         private void HandleNoConnection()
         {
             _lastResult = E_RequestResult.NoConnection;

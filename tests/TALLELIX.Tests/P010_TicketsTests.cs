@@ -59,6 +59,27 @@ namespace TALLELIX.Tests
         }
 
         [Fact]
+        public void SendBatch_DisabledMidway_FailsAndCanBeSentAgain()
+        {
+            var generator = Host.Add<Mn_Code>();
+            generator.gameObject.SetActive(true);
+            var sender = Op<Mn_TicketTokenSender>("create.php").Set("codeGenerator", generator).Set("times", 1).Set("rewardKey", "VIP_PASS");
+            var failed = new List<string>();
+            int completed = -1;
+            sender.OnBatchFailed.AddListener(failed.Add);
+            sender.OnBatchCompleted.AddListener(n => completed = n);
+            sender.gameObject.SetActive(true);
+
+            sender.SendBatch();
+            sender.gameObject.SetActive(false);
+            sender.gameObject.SetActive(true);
+            sender.SendBatch();
+
+            Assert.True(EngineLoop.RunUntil(() => completed >= 0, 5000));
+            Assert.Equal(new[] { "Disabled during batch." }, failed);
+        }
+
+        [Fact]
         public void Redeem_GivesTheRewardOnce_ThenAlreadyRedeemed_AndNotFoundForAnUnknownCode()
         {
             string code = SendBatch(1, seed: 3)[0];
