@@ -16,7 +16,9 @@ namespace TALLELIX.Base.PhysicalControllerSystem
             {
                 // Normalized so the chase input has length 1 like full stick input; if both
                 // positions match, the result is zero and EndMoving fires.
-                var chaseDirection = (playerTransform.position - transform.position).normalized;
+                var chaseOffset = playerTransform.position - transform.position;
+                chaseOffset.y = 0f;
+                var chaseDirection = chaseOffset.normalized;
 
                 SetXMovement(chaseDirection.x);
                 SetZMovement(chaseDirection.z);
