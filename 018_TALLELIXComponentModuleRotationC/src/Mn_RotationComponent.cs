@@ -89,7 +89,11 @@ namespace TALLELIX.ComponentModule.RotationComponent
             if (continuosRotation)
             {
                 // Each cycle re-reads the current rotation as its start, so rotations add up cycle
-                // after cycle. With zero duration this recurses without ever yielding.
+                // after cycle. With zero duration one frame passes before each restart.
+                if (rotationDuration <= 0f)
+                {
+                    yield return null;
+                }
                 StartRotating();
             }
             else
