@@ -43,6 +43,11 @@ namespace TALLELIX.ComponentModule.ShootingSystem
         /// </summary>
         private float shootTimer = 0;
 
+        /// <summary>
+        /// Time at which a new volley may start: the running volley's duration plus the shoot interval.
+        /// </summary>
+        private float volleyReadyTime = 0;
+
         protected override void Awake()
         {
             base.Awake();
@@ -90,11 +95,12 @@ namespace TALLELIX.ComponentModule.ShootingSystem
             // The gate is checked once before the volley, so shots after the first rely on the
             // per-shot check in ShootSingleProjectile, which can still fail if ammunition or
             // canShoot change in between.
-            if (IsAbleToShoot())
+            if (IsAbleToShoot() && Time.time >= volleyReadyTime)
             {
                 // Iterating a copy means callers can modify or reuse their list while the volley
                 // is still running.
                 var copyOfDirections = new List<Vector3>(directions);
+                volleyReadyTime = Time.time + copyOfDirections.Count * shootDelayForMultipleProjectiles + shootInterval;
 
                 foreach (var direction in copyOfDirections)
                 {
