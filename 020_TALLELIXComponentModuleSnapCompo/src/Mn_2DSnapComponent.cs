@@ -16,12 +16,12 @@ namespace TALLELIX.ComponentModule.SnapComponent
                 if (collision.gameObject.CompareTag(tag))
                 {
                     // Only the first matching tag counts; a new tagged contact replaces any
-                    // earlier target. If the object has no RectTransform the target becomes null
-                    // and the next line throws.
+                    // earlier target. If the object has no RectTransform the target becomes null,
+                    // but the event still reports the contacted object.
                     followComponent.SetTarget(collision.gameObject.GetComponent<RectTransform>());
 
                     // Trigger collision enter event
-                    onCollisionEnterWithTag?.Invoke(followComponent.GetTarget().gameObject);
+                    onCollisionEnterWithTag?.Invoke(collision.gameObject);
                     if (debugMode) Debug.Log("onCollisionEnterWithTag event Succeeded");
                     // Stop after the first match so one contact raises the enter event only once
                     // even if tags repeat.

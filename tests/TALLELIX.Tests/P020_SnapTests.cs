@@ -97,6 +97,13 @@ namespace TALLELIX.Tests
             snap.TriggerSnap();
             Assert.Null(follower.GetTarget());
             Assert.Equal(1, failed);
+
+            GameObject entered = null;
+            snap.onCollisionEnterWithTag.AddListener(g => entered = g);
+            var plain = new GameObject("Slot") { tag = "Slot" }.AddComponent<BoxCollider2D>();
+            snap.HandleCollisionEnter(plain);
+            Assert.Equal(plain.gameObject, entered);
+            Assert.Null(follower.GetTarget());
         }
     }
 }
