@@ -34,9 +34,9 @@ namespace TALLELIX.Data.DictionarySystem
         {
             S_Dictionary<T, T1> clone = new S_Dictionary<T, T1>();
             clone.Initialize();
-            foreach (var item in list)
+            foreach (var item in list ?? new List<BiType<T, T1>>())
             {
-                clone.list.Add(item);
+                clone.list.Add(new BiType<T, T1>(item.key, item.value));
             }
             return clone;
         }
