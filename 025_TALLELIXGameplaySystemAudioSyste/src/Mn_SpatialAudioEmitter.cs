@@ -349,7 +349,8 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             // computed here.
             _source.dopplerLevel = 0f;
             _source.spatialize = false;
-            _source.rolloffMode = AudioRolloffMode.Logarithmic;
+            _source.rolloffMode = AudioRolloffMode.Custom;
+            _source.SetCustomCurve(AudioSourceCurveType.CustomRolloff, AnimationCurve.Constant(0f, 1f, 1f));
         }
 
         private void ApplySpatialSettings(float dirBlend01, float minD, float maxD)

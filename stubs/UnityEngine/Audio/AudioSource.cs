@@ -3,7 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0 }
+    public enum AudioRolloffMode { Logarithmic = 0, Custom = 2 }
+    public enum AudioSourceCurveType { CustomRolloff = 0 }
     public enum FFTWindow { BlackmanHarris = 5 }
 
     public sealed class AudioSource : Behaviour
@@ -21,6 +22,9 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
+
+        /// <summary>No sound is rendered, so a rolloff curve changes nothing.</summary>
+        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
 
         /// <summary>False while paused, and once game time has passed the end of a clip that does not loop.</summary>
         public bool isPlaying { get { Advance(); return m_Playing && !m_Paused; } }

@@ -23,6 +23,8 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
+
         // Clamped outside the keys; between two keys the cubic Hermite of their tangents, which is
         // the straight line for a Linear curve. An infinite tangent holds the left value (a step).
         public float Evaluate(float time)
