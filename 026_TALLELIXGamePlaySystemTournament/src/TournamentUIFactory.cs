@@ -46,8 +46,9 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             // Lets the caller position columns manually even when the root has a layout group.
             if (ignoreLayoutGroups)
             {
-                var le = go.GetComponent<LayoutElement>() ?? 
-                    go.AddComponent<LayoutElement>();
+                var le = go.GetComponent<LayoutElement>();
+                if (le == null)
+                    le = go.AddComponent<LayoutElement>();
                 le.ignoreLayout = true;
             }
 
@@ -88,8 +89,9 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
                 if (ignoreLayoutGroups)
                 {
-                    var le = inst.GetComponent<LayoutElement>() ?? 
-                             inst.gameObject.AddComponent<LayoutElement>();
+                    var le = inst.GetComponent<LayoutElement>();
+                    if (le == null)
+                        le = inst.gameObject.AddComponent<LayoutElement>();
                     le.ignoreLayout = true;
                 }
 
