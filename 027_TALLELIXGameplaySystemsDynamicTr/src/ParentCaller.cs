@@ -94,7 +94,12 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
             ResetIndexPool();
          }
 
-         // If there are no active children at all, the pool stays empty and indexing at 0 throws.
+         // If there are no active children at all, the pool stays empty and there is nothing to activate.
+         if (remainingIndices.Count == 0)
+         {
+            return;
+         }
+
          int uniqueIndex = remainingIndices[0];
          remainingIndices.RemoveAt(0);
 

@@ -113,6 +113,10 @@ namespace TALLELIX.Tests
             Assert.All(moving, c => Assert.Equal(new Vector3(movers.IndexOf(c), 0, c.targetZ), c.transform.position));
             parent.CallAnimator();
             Assert.All(movers, c => Assert.True(c.gameObject.activeSelf));
+
+            var childless = Host.Add<ParentCaller>();
+            childless.gameObject.SetActive(true);
+            Assert.Null(Record.Exception(childless.CallAnimator));
         }
     }
 }
