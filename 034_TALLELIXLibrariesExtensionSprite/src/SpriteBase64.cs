@@ -24,9 +24,9 @@ namespace TALLELIX.LibrariesExtension.SpriteBase64
 
             // Get the actual pixels of the sprite from the sprite rect
             Color[] colors = srcTexture.GetPixels((int)rect.x, (int)rect.y, (int)rect.width, (int)rect.height);
-            // Keeps the source format, so SetPixels needs a format it can write to; SpriteToBytes
-            // uses RGBA32 instead.
-            Texture2D newTexture = new Texture2D((int)rect.width, (int)rect.height, srcTexture.format, false);
+            // Uses RGBA32 so SetPixels can write whatever the source format is, same as
+            // SpriteToBytes.
+            Texture2D newTexture = new Texture2D((int)rect.width, (int)rect.height, TextureFormat.RGBA32, false);
             newTexture.SetPixels(colors);
             // Apply uploads the pixels; the encoder reads the CPU copy, so the order SetPixels,
             // Apply, encode is kept.
