@@ -280,7 +280,7 @@ namespace TALLELIX.MobileSystems.MotionSystem
                 WorldDisplacementSinceReset = _dispSinceReset;
 
                 // detección estacionaria XR — basada en velocidad
-                bool stillXR = WorldVelocity.magnitude < 0.03f;
+                bool stillXR = WorldVelocity.magnitude * 0.01f < 0.03f; // cm/s -> m/s
                 if (stillXR != IsStationary) {
                     IsStationary = stillXR;
                     try { OnStationary?.Invoke(IsStationary); } catch { }
