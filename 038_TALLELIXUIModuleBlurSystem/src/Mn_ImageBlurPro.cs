@@ -155,9 +155,8 @@ namespace TALLELIX.UIModule.BlurSystem
                 _uiGraphic.material = _runtimeMat;
                 _applied = true;
 
-                SyncKeywords(force: true);
                 // Primo “timbro” così il controllo di cambi parte allineato
-                StampParams();
+                ForceUpdateParams();
                 return;
             }
 
@@ -170,8 +169,7 @@ namespace TALLELIX.UIModule.BlurSystem
                 _spriteRenderer.sharedMaterial = _runtimeMat;
                 _applied = true;
 
-                SyncKeywords(force: true);
-                StampParams();
+                ForceUpdateParams();
                 return;
             }
 
