@@ -19,8 +19,14 @@ namespace TALLELIX.UIModule.KeyboardSystem
 		public override void Init(Mn_Keyboard keyboard)
 		{
 			base.Init(keyboard);
+			KeyboardBridge.onCharacterSizeChange -= OnCharacterSizeChange;
 			KeyboardBridge.onCharacterSizeChange += OnCharacterSizeChange;
 			_effectiveCharacter = character;
+		}
+
+		private void OnDestroy()
+		{
+			KeyboardBridge.onCharacterSizeChange -= OnCharacterSizeChange;
 		}
 
 		protected override string GetGameObjName() => $"Character Button [{character}]";
