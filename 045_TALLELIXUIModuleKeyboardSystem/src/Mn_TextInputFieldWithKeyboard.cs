@@ -20,8 +20,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 		}
 
 		/// <summary>
-		/// The listener is added on each enable and never removed, so every disable and enable
-		/// cycle adds one more summon per select.
+		/// The listener is added on each enable and removed on each disable.
 		/// </summary>
 		private void OnEnable()
 		{
@@ -35,7 +34,17 @@ namespace TALLELIX.UIModule.KeyboardSystem
 			}
 
 			//evento
-			inputField.onSelect.AddListener(_ => { KeyboardBridge.OnSummonKeyboard(OnCharacterPressed, OnBackspacePressed); });
+			inputField.onSelect.AddListener(OnInputSelected);
+		}
+
+		private void OnDisable()
+		{
+			inputField.onSelect.RemoveListener(OnInputSelected);
+		}
+
+		private void OnInputSelected(string _)
+		{
+			KeyboardBridge.OnSummonKeyboard(OnCharacterPressed, OnBackspacePressed);
 		}
 		
 		//OnCharacterPressed() viene invocato quando un tasto carattere viene cliccato,
