@@ -14,6 +14,7 @@ namespace TALLELIX.UIModule.LayoutAutoResize
         public int currentIndex = 0;
         private int totalItems = 0;
         private float targetPosition;
+        private bool hasArrived = false;
 
         [SerializeField] public UnityEvent<GameObject> OnScrollToNext;
         [SerializeField] public UnityEvent<GameObject> OnScrollToPrevious;
@@ -36,10 +37,11 @@ namespace TALLELIX.UIModule.LayoutAutoResize
             // target without reaching it exactly.
             scrollRect.horizontalNormalizedPosition = Mathf.Lerp(previousHorizontal, targetPosition, Time.deltaTime * transitionSpeed);
 
-            // The check uses the position from before this frame's lerp, and it fires every frame
-            // while settled, so arrival events repeat rather than firing once.
-            if(Mathf.Abs(previousHorizontal - targetPosition) < 0.001f)
+            // The check uses the position from before this frame's lerp, and it fires once per
+            // target while settled.
+            if(!hasArrived && totalItems > 0 && Mathf.Abs(previousHorizontal - targetPosition) < 0.001f)
             {
+                hasArrived = true;
                 GameObject currentGameobject = content.GetChild(currentIndex).gameObject;
                 if(currentIndex == totalItems - 1){
                     OnNextElementArrived?.Invoke(currentGameobject);
@@ -77,6 +79,7 @@ namespace TALLELIX.UIModule.LayoutAutoResize
 
         private void UpdateTargetPosition()
         {
+            hasArrived = false;
             // With one item or none there is no range to divide, and the division by zero is
             // avoided here.
             if(totalItems <= 1){
