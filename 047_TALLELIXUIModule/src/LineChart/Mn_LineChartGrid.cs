@@ -1166,10 +1166,14 @@ namespace TALLELIX.UIModule.LineChart
         private void SetupContentRect(RectTransform rect)
         {
             if (rect == null) return;
+            bool needsReset = rect.anchorMin != Vector2.zero || rect.anchorMax != Vector2.zero || rect.pivot != Vector2.zero;
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = Vector2.zero;
             rect.pivot = Vector2.zero;
-            rect.anchoredPosition = Vector2.zero;
+            if (needsReset)
+            {
+                rect.anchoredPosition = Vector2.zero;
+            }
         }
 
         private void DestroySafe(GameObject obj)
