@@ -64,6 +64,7 @@ namespace TALLELIX.UIModule.MessageSystem
             else
             {
                 Debug.LogError("Errore nella richiesta: " + www.error);
+                OnLoginFailed?.Invoke();
             }
         }
     }
