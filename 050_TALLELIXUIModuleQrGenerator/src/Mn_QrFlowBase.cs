@@ -324,10 +324,11 @@ namespace TALLELIX.UIModule.QrGenerator
                     // The downloaded texture is non-readable, so it is copied through a
                     // RenderTexture to get a CPU-readable copy.
                     var tex = MakeReadable(raw);
+                    if (raw != null) Destroy(raw);
 
                     ForceCrispTexture(tex);
 
-                    // The previous CurrentTexture is replaced without being destroyed here.
+                    // The previous CurrentTexture is destroyed when it is replaced.
                     ApplyAsCurrentTexture(tex);
                     FireEvents(url);
                     yield break;
@@ -357,6 +358,7 @@ namespace TALLELIX.UIModule.QrGenerator
 
         private void ApplyAsCurrentTexture(Texture2D tex)
         {
+            if (CurrentTexture != null && CurrentTexture != tex) Destroy(CurrentTexture);
             CurrentTexture = tex;
             if (qrCodeImage == null) return;
 
