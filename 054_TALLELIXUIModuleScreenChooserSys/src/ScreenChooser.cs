@@ -34,6 +34,14 @@ namespace TALLELIX.UIModule.ScreenChooserSystem
 
         private ScreenOrientation lastOrientation;
         private bool isPortraitVisual;
+        private bool started;
+
+        private void OnEnable()
+        {
+            // Resume polling after the object is reactivated; the first run is started from Start.
+            if (started)
+                StartCoroutine(CheckOrientation());
+        }
 
         private void Start()
         {
@@ -44,6 +52,7 @@ namespace TALLELIX.UIModule.ScreenChooserSystem
             InvokeEventForOrientation(lastOrientation);
             InvokeVisualOrientation();
 
+            started = true;
             StartCoroutine(CheckOrientation());
         }
 
@@ -56,6 +65,7 @@ namespace TALLELIX.UIModule.ScreenChooserSystem
             {
                 ScreenOrientation currentOrientation = Screen.orientation;
                 bool orientationChanged = currentOrientation != lastOrientation;
+                bool visualChanged = (Screen.height > Screen.width) != isPortraitVisual;
 
                 // With continuousUpdate true, both the logical and the visual event fire every 0.2
                 // seconds even when nothing changed, so listeners must tolerate repeated calls.
@@ -63,6 +73,11 @@ namespace TALLELIX.UIModule.ScreenChooserSystem
                 {
                     UpdateVisualState();
                     InvokeEventForOrientation(currentOrientation);
+                    InvokeVisualOrientation();
+                }
+                else if (visualChanged)
+                {
+                    UpdateVisualState();
                     InvokeVisualOrientation();
                 }
 

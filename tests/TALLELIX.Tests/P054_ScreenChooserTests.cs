@@ -26,7 +26,7 @@ namespace TALLELIX.Tests
         [Fact]
         public void Start_ReportsTheOrientation_ThenEachChangeOnce()
         {
-            Build(continuous: false);
+            var chooser = Build(continuous: false);
             EngineLoop.Step();
             Assert.Equal(new[] { "left", "wide" }, log);
 
@@ -38,6 +38,15 @@ namespace TALLELIX.Tests
             Screen.orientation = ScreenOrientation.PortraitUpsideDown;
             EngineLoop.Run(30);
             Assert.Equal(new[] { "upside down", "tall" }, log.GetRange(4, log.Count - 4));
+
+            chooser.gameObject.SetActive(false);
+            chooser.gameObject.SetActive(true);
+            Screen.orientation = ScreenOrientation.LandscapeRight;
+            (Screen.width, Screen.height) = (1920, 1080);
+            EngineLoop.Run(30);
+            (Screen.width, Screen.height) = (1080, 1920);
+            EngineLoop.Run(30);
+            Assert.Equal(new[] { "right", "wide", "tall" }, log.GetRange(6, log.Count - 6));
         }
 
         [Fact]
