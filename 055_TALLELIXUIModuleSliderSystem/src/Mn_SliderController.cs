@@ -107,9 +107,11 @@ namespace TALLELIX.UIModule.SliderSystem
         /// </summary>
         private IEnumerator UpdateSliderBySpeed()
         {
-            while (!Mathf.Approximately(slider.value, currentValue))
+            float value = slider.value;
+            while (!Mathf.Approximately(value, currentValue))
             {
-                slider.value = Mathf.MoveTowards(slider.value, currentValue, speed * Time.deltaTime);
+                value = Mathf.MoveTowards(value, currentValue, speed * Time.deltaTime);
+                slider.value = value;
                 yield return null;
             }
 
