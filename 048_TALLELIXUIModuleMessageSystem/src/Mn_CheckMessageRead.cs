@@ -32,6 +32,13 @@ namespace TALLELIX.UIModule.MessageSystem
                 checkCoroutine = StartCoroutine(CheckLoop());
         }
 
+        private void OnEnable()
+        {
+            // Unity stops the loop on disable; a check that was on resumes.
+            if (checkCoroutine != null)
+                checkCoroutine = StartCoroutine(CheckLoop());
+        }
+
         public void DisableCheck()
         {
             if (checkCoroutine != null)

@@ -38,6 +38,13 @@ namespace TALLELIX.UIModule.MessageSystem
       Play();
     }
 
+    void OnEnable()
+    {
+      // Unity stops the loop on disable; a loop that was running resumes.
+      if (isRunning)
+        Play();
+    }
+
     void Play()
     {
       StopAllCoroutines();
