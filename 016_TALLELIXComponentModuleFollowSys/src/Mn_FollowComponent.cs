@@ -35,6 +35,12 @@ namespace TALLELIX.ComponentModule.FollowSystem
             }
         }
 
+        private void OnDisable()
+        {
+            // Unity stops the move on disable, so continuous following can start it again.
+            movementCoroutine = null;
+        }
+
         /// <summary>
         /// Called every frame and at each follow start, so it should be cheap and free of side
         /// effects.
