@@ -32,8 +32,8 @@ namespace TALLELIX.GameplaySystems.QuizSystem
             S_Question question = new S_Question();
             question.question = this.question;
             question.wrongAnswers = new List<string>();
-            // Throws if wrongAnswers is null, as it is on a default S_Question.
-            foreach (string answer in this.wrongAnswers)
+            // A default S_Question has no list yet; its clone gets an empty one.
+            foreach (string answer in this.wrongAnswers ?? new List<string>())
             {
                 question.wrongAnswers.Add(answer);
             }
