@@ -136,7 +136,7 @@ public class Mn_ControllerTriggerFinder : MonoBehaviour
         if (_legacyInitialized)
             ScanLegacyAxesAndReportMostChanged(canLog);
 
-        // 3) Legacy buttons logging (kept)
+        // 3) Legacy buttons logging
         if (logLegacyButtons && canLog)
             LogSomeLegacyButtons();
     }
@@ -246,7 +246,7 @@ public class Mn_ControllerTriggerFinder : MonoBehaviour
             );
         }
 
-        // Optional legacy range events based on most-changed axis value (usually you want R2/L2 mapped, but keep as-is)
+        // Optional legacy range events based on most-changed axis value (usually you want R2/L2 mapped)
         if (!enableLegacyMostChangedAxisEvents) return;
 
         // Range events follow whichever axis changed most this frame, so the axis being tested can

@@ -9,7 +9,7 @@ namespace TALLELIX.UtilitySystems.KeyInputActionSystem
     /// <summary>
     /// Sistema di key input actions con supporto ESTESO:
     ///
-    /// 1) Legacy: keyInputActions (KeyCode ↔ UnityEvent) dal tuo DictionarySystem
+    /// 1) Legacy: keyInputActions (KeyCode ↔ UnityEvent) dal DictionarySystem
     ///    - repeat "di default" per ogni tasto presente in keyInputActions
     ///    - opzionalmente supporta anche UnityEvent di release ("keyInputReleaseActions")
     ///
@@ -24,7 +24,7 @@ namespace TALLELIX.UtilitySystems.KeyInputActionSystem
     /// </summary>
     public class Mn_KeyInputActionSystem : MonoBehaviour
     {
-        #region LEGACY (la tua roba)
+        #region LEGACY
 
         [Header("Legacy (KeyCode -> UnityEvent)")]
         [Tooltip("Compatibilità con il vecchio sistema. Se enabled, usa questa mappa anche come repeating.")]
@@ -55,7 +55,7 @@ namespace TALLELIX.UtilitySystems.KeyInputActionSystem
 
         #endregion
 
-        #region EXTENDED DATA (nuovi metodi “serializzati”)
+        #region EXTENDED DATA (metodi “serializzati”)
 
         [Header("Extended - Key Repeat Actions")]
         [SerializeField] private List<S_KeyRepeatAction> keyRepeatActions = new List<S_KeyRepeatAction>();

@@ -34,7 +34,7 @@ namespace TALLELIX.Api.PhotoWebGL
         private Sprite _lastSprite;
         private string _lastBase64;
 
-        // === Stub in Editor/Standalone: non facciamo apparire più "Fake Capture" ===
+        // === Stub in Editor/Standalone ===
         private static void PhotoBridge_Setup(string r, int p, int w, int h)
         {
             Debug.Log("[Mn_WebGLPhoto][Stub] Setup");

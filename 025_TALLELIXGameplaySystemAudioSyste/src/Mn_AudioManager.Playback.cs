@@ -118,10 +118,10 @@ namespace TALLELIX.GameplaySystem.AudioSystem
 
         #endregion
 
-        #region Initialization / Epic Connection API (ID-based controls ONLY)
+        #region Initialization / Connection API (ID-based controls ONLY)
 
         /// <summary>
-        /// Epic-facing play: tries smart spatial first (scene-driven), then pooled 2D.
+        /// Plays by ID: tries smart spatial first (scene-driven), then pooled 2D.
         /// </summary>
         public void Play(string id)
         {
@@ -132,7 +132,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         }
 
         /// <summary>
-        /// Optional epic helper: plays by ID but prefers an explicit spatial emitter.
+        /// Optional helper: plays by ID but prefers an explicit spatial emitter.
         /// If emitter is inactive or mismatched, falls back to smart routing.
         /// </summary>
         public void Play(string id, Mn_SpatialAudioEmitter emitter)

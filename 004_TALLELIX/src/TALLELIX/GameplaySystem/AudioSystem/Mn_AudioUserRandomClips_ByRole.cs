@@ -53,7 +53,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         private string _lastSheep = "";
         private string _lastHunter = "";
 
-        // ✅ Cache of last observed states (to avoid spamming)
+        // Cache of last observed states (to avoid spamming)
         private bool _lastWolfActive;
         private bool _lastSheepActive;
         private bool _lastHunterActive;
@@ -61,7 +61,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         public E_AudioRole GetRole() => role;
 
         // ---------------------------------------------------------------------
-        // ✅ AUTO ROLE LOGIC
+        // AUTO ROLE LOGIC
         // ---------------------------------------------------------------------
 
         private void OnEnable()
@@ -76,7 +76,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         /// </summary>
         private void OnValidate()
         {
-            // ✅ Re-evaluates role when you toggle checkboxes in the Inspector
+            // Re-evaluates role when you toggle checkboxes in the Inspector
             RefreshRoleFromLinkedObjects(forceLog: false, forceRecheckEvenIfSame: true);
         }
 
@@ -138,7 +138,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         }
 
         // ---------------------------------------------------------------------
-        // ✅ EXISTING API (Role-based Play/Stop/Pause/Resume)
+        // API (Role-based Play/Stop/Pause/Resume)
         // ---------------------------------------------------------------------
 
         public override void Play()
@@ -147,7 +147,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
             // frame is used even before Update runs.
             if (!isActiveAndEnabled) return;
 
-            // ✅ Make sure role is up-to-date RIGHT BEFORE we choose the clip
+            // Make sure role is up-to-date RIGHT BEFORE we choose the clip
             RefreshRoleFromLinkedObjects(forceLog: false, forceRecheckEvenIfSame: true);
 
             if (Mn_AudioManager.Instance == null)
@@ -166,8 +166,8 @@ namespace TALLELIX.GameplaySystem.AudioSystem
 
             // The exclusion is per role, so switching roles does not block the other role's last
             // clip.
-            string chosen = GetLastForRole(role);
-            string picked = PickRandomClipNoImmediateRepeat(activeList, chosen);
+            string lastForRole = GetLastForRole(role);
+            string picked = PickRandomClipNoImmediateRepeat(activeList, lastForRole);
 
             if (string.IsNullOrWhiteSpace(picked))
             {
@@ -211,7 +211,7 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         }
 
         // ---------------------------------------------------------------------
-        // ✅ HELPERS
+        // HELPERS
         // ---------------------------------------------------------------------
 
         private List<string> GetActiveList()
