@@ -63,9 +63,9 @@ namespace TALLELIX.API.DropboxAPISystem
 
             // The ".png" is appended after EnsureFileName, so a name like "shot.png" becomes
             // "shot.png.png".
-            var uploadPath = DropboxPath.EnsureFileName(fileNameNoExt, "image") + ".png";
+            var fileName = DropboxPath.EnsureFileName(fileNameNoExt, "image") + ".png";
             // UploadPngBytes runs ValidateReady again; it only re-checks the same credentials.
-            UploadPngBytes(png, uploadPath);
+            UploadPngBytes(png, fileName);
         }
 
         public void UploadPngBytes(byte[] pngBytes, string fileNameWithExt = "image.png")

@@ -72,9 +72,9 @@ namespace TALLELIX.Api.ImagePhpManagment
         private IEnumerator PostRequestRoutine(string uri)
         {
             var formData = new WWWForm();
-            foreach (var fields in _postField)
+            foreach (var field in _postField)
             {
-                formData.AddField(fields.Key, fields.Value);
+                formData.AddField(field.Key, field.Value);
             }
 
             // The using disposes the request when the routine ends, so the download handler must

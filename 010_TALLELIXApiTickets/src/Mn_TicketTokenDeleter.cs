@@ -125,7 +125,7 @@ namespace TALLELIX.Api.Tickets
 
         private static PhpResponse TryParseTicketsResponse(string rawJson, PhpResponse fallback)
         {
-            PhpResponse empty = new PhpResponse
+            PhpResponse fallbackResponse = new PhpResponse
             {
                 status = fallback != null ? fallback.status : "error",
                 message = fallback != null ? fallback.message : "No response.",
@@ -133,26 +133,26 @@ namespace TALLELIX.Api.Tickets
             };
 
             if (string.IsNullOrWhiteSpace(rawJson))
-                return empty;
+                return fallbackResponse;
 
             try
             {
                 PhpResponse parsed = JsonUtility.FromJson<PhpResponse>(rawJson);
                 if (parsed == null)
-                    return empty;
+                    return fallbackResponse;
 
                 // Ensure status/message exist even if JSON is partial
                 if (string.IsNullOrWhiteSpace(parsed.status))
                 {
-                    parsed.status = empty.status;
-                    parsed.message = empty.message;
+                    parsed.status = fallbackResponse.status;
+                    parsed.message = fallbackResponse.message;
                 }
 
                 return parsed;
             }
             catch
             {
-                return empty;
+                return fallbackResponse;
             }
         }
     }

@@ -141,34 +141,34 @@ namespace TALLELIX.Api.Tickets
         {
             // Used whenever the JSON is blank, unparsable or has no status, so callers never
             // receive null.
-            PhpResponse empty = new PhpResponse
+            PhpResponse fallbackResponse = new PhpResponse
             {
                 status = fallback != null ? fallback.status : "error",
                 message = fallback != null ? fallback.message : "No response."
             };
 
             if (string.IsNullOrWhiteSpace(rawJson))
-                return empty;
+                return fallbackResponse;
 
             try
             {
                 PhpResponse parsed = JsonUtility.FromJson<PhpResponse>(rawJson);
                 if (parsed == null)
-                    return empty;
+                    return fallbackResponse;
 
                 // A body that parses but has no status takes both status and message from the
                 // fallback, so the two always come from the same source.
                 if (string.IsNullOrWhiteSpace(parsed.status))
                 {
-                    parsed.status = empty.status;
-                    parsed.message = empty.message;
+                    parsed.status = fallbackResponse.status;
+                    parsed.message = fallbackResponse.message;
                 }
 
                 return parsed;
             }
             catch
             {
-                return empty;
+                return fallbackResponse;
             }
         }
     }

@@ -470,7 +470,7 @@ namespace TALLELIX.Api.Tickets
         {
             // Every string field is non-null here, so listeners receiving code get an empty string
             // rather than null.
-            PhpResponse empty = new PhpResponse
+            PhpResponse fallbackResponse = new PhpResponse
             {
                 status = fallback != null ? fallback.status : "error",
                 message = fallback != null ? fallback.message : "No response.",
@@ -482,19 +482,19 @@ namespace TALLELIX.Api.Tickets
             };
         
             if (string.IsNullOrWhiteSpace(rawJson))
-                return empty;    
+                return fallbackResponse;    
         
             try
             {
                 PhpResponse parsed = JsonUtility.FromJson<PhpResponse>(rawJson);
                 if (parsed == null)
-                    return empty;
+                    return fallbackResponse;
         
                 // Keep status/message coherent
                 if (string.IsNullOrWhiteSpace(parsed.status))
                 {
-                    parsed.status = empty.status;
-                    parsed.message = empty.message;
+                    parsed.status = fallbackResponse.status;
+                    parsed.message = fallbackResponse.message;
                 }
         
                 // Normalize nulls just in case
@@ -508,7 +508,7 @@ namespace TALLELIX.Api.Tickets
             }
             catch
             {
-                return empty;
+                return fallbackResponse;
             }
         }
 

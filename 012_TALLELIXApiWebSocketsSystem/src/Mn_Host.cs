@@ -35,14 +35,14 @@ namespace TALLELIX.Api.WebSocketsSystem
         protected override void OnSocketOpened()
         {
             Log("[Mn_Host] OnSocketOpened() → send host.init_match");
-            var Json = new JObject
+            var payload = new JObject
             {
                 ["event"] = "host.init_match"
             };
             if (!string.IsNullOrEmpty(matchId))
-                Json["match_id"] = matchId;
+                payload["match_id"] = matchId;
 
-            SendJson(Json);
+            SendJson(payload);
         }
 
         // TEARDOWN
@@ -58,12 +58,12 @@ namespace TALLELIX.Api.WebSocketsSystem
 
             if (!string.IsNullOrEmpty(matchId))
             {
-                var Json = new JObject
+                var payload = new JObject
                 {
                     ["event"] = "host.close_match",
                     ["match_id"] = matchId
                 };
-                SendJson(Json);
+                SendJson(payload);
                 // Short pause so the close_match frame is handed to the socket before Close()
                 // begins the closing handshake.
                 await System.Threading.Tasks.Task.Delay(40);
@@ -85,12 +85,12 @@ namespace TALLELIX.Api.WebSocketsSystem
 
             if (!string.IsNullOrEmpty(matchId))
             {
-                var Json = new JObject
+                var payload = new JObject
                 {
                     ["event"] = "host.close_match",
                     ["match_id"] = matchId
                 };
-                SendJson(Json);
+                SendJson(payload);
                 await System.Threading.Tasks.Task.Delay(40);
             }
             await Close();
@@ -195,8 +195,8 @@ namespace TALLELIX.Api.WebSocketsSystem
         {
             // A missing "success" counts as success; only an explicit value other than 1 is an
             // error.
-            var succTok = msg["success"]?.ToObject<int?>();
-            bool ok = (succTok ?? 1) == 1;
+            var successValue = msg["success"]?.ToObject<int?>();
+            bool ok = (successValue ?? 1) == 1;
             if (!ok)
             {
                 Log($"[Mn_Host] RX error: {msg["error"]?.ToString() ?? "unknown"}");
@@ -403,7 +403,7 @@ namespace TALLELIX.Api.WebSocketsSystem
         public void SendHostToPlayer(string targetPlayerId, string subEvent, string value)
         {
             Log($"[Mn_Host] SendHostToPlayer(pid='{targetPlayerId}', sub='{subEvent}', value='{Truncate(value, 128)}')");
-            var Json = new JObject
+            var payload = new JObject
             {
                 ["event"] = "host.to_player",
                 ["match_id"] = matchId,
@@ -417,7 +417,7 @@ namespace TALLELIX.Api.WebSocketsSystem
                     }
                 }
             };
-            SendJson(Json);
+            SendJson(payload);
         }
 
         // ---------------- BROADCAST ----------------
@@ -452,7 +452,7 @@ namespace TALLELIX.Api.WebSocketsSystem
         public void SendBroadcast(string subEvent, string value)
         {
             Log($"[Mn_Host] SendBroadcast(sub='{subEvent}', value='{Truncate(value, 128)}')");
-            var Json = new JObject
+            var payload = new JObject
             {
                 ["event"] = "broadcast.to_player",
                 ["match_id"] = matchId,
@@ -465,7 +465,7 @@ namespace TALLELIX.Api.WebSocketsSystem
                     }
                 }
             };
-            SendJson(Json);
+            SendJson(payload);
         }
 
         public void SendCloseMatch()
@@ -473,12 +473,12 @@ namespace TALLELIX.Api.WebSocketsSystem
             Log("[Mn_Host] SendCloseMatch()");
             // Sends even when matchId is empty, unlike the teardown path, which skips the message
             // then.
-            var Json = new JObject
+            var payload = new JObject
             {
                 ["event"] = "host.close_match",
                 ["match_id"] = matchId   
             };
-            SendJson(Json);
+            SendJson(payload);
         }
 
     }

@@ -57,10 +57,10 @@ namespace TALLELIX.ComponentModule.FollowSystem
                 // set distance.
                 if (currentDistance > distance + tolerance)
                 {
-                    Vector3 directionToPlayer = (targetPosition - Owner.transform.position).normalized;
+                    Vector3 directionToTarget = (targetPosition - Owner.transform.position).normalized;
                     // Places the object exactly the set distance short of the target, along the
                     // line toward it.
-                    Owner.transform.position = targetPosition - directionToPlayer * distance;
+                    Owner.transform.position = targetPosition - directionToTarget * distance;
                 }
             }
             else
@@ -106,8 +106,8 @@ namespace TALLELIX.ComponentModule.FollowSystem
                 {
                     if (currentDistance > distance + tolerance)
                     {
-                        Vector3 directionToPlayer = (targetPosition - currentPosition).normalized;
-                        Owner.transform.position = targetPosition - directionToPlayer * distance;
+                        Vector3 directionToTarget = (targetPosition - currentPosition).normalized;
+                        Owner.transform.position = targetPosition - directionToTarget * distance;
                     }
 
                     OnStopMoving?.Invoke();
@@ -130,13 +130,13 @@ namespace TALLELIX.ComponentModule.FollowSystem
                         // The default flat curve at 1 gives constant speed; a curve value of 0 at
                         // t=0 would never start moving.
                         float adjustedSpeed = movementCurve.Evaluate(t) * speed;
-                        Vector3 directionToPlayer = (targetPosition - currentPosition).normalized;
-                        var newPosition = currentPosition + directionToPlayer * adjustedSpeed * Time.deltaTime;
+                        Vector3 directionToTarget = (targetPosition - currentPosition).normalized;
+                        var newPosition = currentPosition + directionToTarget * adjustedSpeed * Time.deltaTime;
                         // Snaps to the final position instead of overshooting when the next step
                         // would land inside the band.
                         if (Vector3.Distance(newPosition, targetPosition) <= distance + tolerance)
                         {
-                            Owner.transform.position = targetPosition - directionToPlayer * distance;
+                            Owner.transform.position = targetPosition - directionToTarget * distance;
                             OnStopMoving?.Invoke();
                             if (debugMode)
                             {
@@ -157,20 +157,20 @@ namespace TALLELIX.ComponentModule.FollowSystem
                         // 0 or less ends the move on the first frame.
                         float elapsedTime = Mathf.Clamp01((Time.time - startTime) / time);
                         float t = movementCurve.Evaluate(elapsedTime);
-                        Vector3 directionToPlayer = (targetPosition - startPosition).normalized;
-                        Vector3 newPosition = Vector3.Lerp(startPosition, targetPosition - directionToPlayer * distance, t);
+                        Vector3 directionToTarget = (targetPosition - startPosition).normalized;
+                        Vector3 newPosition = Vector3.Lerp(startPosition, targetPosition - directionToTarget * distance, t);
                         // Curve values below zero pull the object back past the start, away from
                         // the target, scaled by the current gap.
                         if (t < 0)
                         {
-                            newPosition = startPosition - directionToPlayer * Mathf.Abs(t) * currentDistance;
+                            newPosition = startPosition - directionToTarget * Mathf.Abs(t) * currentDistance;
                         }
                     
                         // Reaching the end of the duration always ends the move, even if the curve
                         // never reached 1.
                         if (Vector3.Distance(newPosition, targetPosition) <= distance + tolerance || elapsedTime >= 1.0f)
                         {
-                            Owner.transform.position = targetPosition - directionToPlayer * distance;
+                            Owner.transform.position = targetPosition - directionToTarget * distance;
                             OnStopMoving?.Invoke();
                             if (debugMode)
                             {

@@ -510,8 +510,8 @@ namespace TALLELIX.GameplaySystem.AudioSystem
                 if (emitter == null) continue;
                 // Each emitter takes its own channel level together with master, so channel
                 // changes reach scene emitters as well.
-                float ch = GetAudibleVolume(emitter.ChannelType);
-                emitter.ManagerApplyMix(masterAudible, ch);
+                float channelAudible = GetAudibleVolume(emitter.ChannelType);
+                emitter.ManagerApplyMix(masterAudible, channelAudible);
             }
         }
 

@@ -485,15 +485,15 @@ namespace TALLELIX.GameplaySystem.AudioSystem
 
             if (am != null)
             {
-                Transform lt = am.GetListenerTransformSafe();
-                if (lt != null)
+                Transform listenerTransform = am.GetListenerTransformSafe();
+                if (listenerTransform != null)
                 {
-                    return lt;
+                    return listenerTransform;
                 }
             }
 
-            AudioListener l = FindFirstObjectByType<AudioListener>();
-            return l != null ? l.transform : null;
+            AudioListener listener = FindFirstObjectByType<AudioListener>();
+            return listener != null ? listener.transform : null;
         }
 
         private void EnsureNonInteractiveLayer()

@@ -11,10 +11,10 @@ namespace TALLELIX.GameplaySystem.AudioSystem
         /// </summary>
         public bool ElementsHasCorrectChannelType()
         {
-            foreach (DatabaseElement<S_AudioInfo> t_elem in elements)
+            foreach (DatabaseElement<S_AudioInfo> element in elements)
             {
-                if (t_elem.GetInfo().channelType == E_AudioChannelType.None
-                 || t_elem.GetInfo().channelType == E_AudioChannelType.Master)
+                if (element.GetInfo().channelType == E_AudioChannelType.None
+                 || element.GetInfo().channelType == E_AudioChannelType.Master)
                 {
                     return false;
                 }

@@ -180,8 +180,7 @@ namespace TALLELIX.Api.YoutubeDownloader
                 return;
             }
 
-            string u = (url ?? string.Empty).Trim();
-            if (string.IsNullOrWhiteSpace(u))
+            if (string.IsNullOrWhiteSpace(url))
             {
                 EmitError("URL is empty.");
                 return;
@@ -539,16 +538,16 @@ namespace TALLELIX.Api.YoutubeDownloader
             return path;
         }
 
-        private static string BuildPrintIdArgs(string u)
+        private static string BuildPrintIdArgs(string videoUrl)
         {
             // "--print id" prints video id (and triggers no download)
             // Output is plain on stdout normally.
-            return $"--encoding utf-8 --quiet --no-warnings --no-progress --skip-download --print \"%(id)s\" -- \"{EscapeArg(u)}\"";
+            return $"--encoding utf-8 --quiet --no-warnings --no-progress --skip-download --print \"%(id)s\" -- \"{EscapeArg(videoUrl)}\"";
         }
 
-        private static string BuildTitleArgs(string u)
+        private static string BuildTitleArgs(string videoUrl)
         {
-            return $"--encoding utf-8 --quiet --no-warnings --no-progress --skip-download --print \"%(title)s\" -- \"{EscapeArg(u)}\"";
+            return $"--encoding utf-8 --quiet --no-warnings --no-progress --skip-download --print \"%(title)s\" -- \"{EscapeArg(videoUrl)}\"";
         }
 
         /// <summary>
@@ -556,7 +555,7 @@ namespace TALLELIX.Api.YoutubeDownloader
         /// FindFinalDownloadedFile can find the file. Only when ffmpeg is missing and fallback is
         /// on does this switch to BestAudio.
         /// </summary>
-        private string BuildDownloadArgs(string u, string folderAbs, string id, string ffmpegAbs, bool hasFfmpeg)
+        private string BuildDownloadArgs(string videoUrl, string folderAbs, string id, string ffmpegAbs, bool hasFfmpeg)
         {
             // Deterministic filename:
             //  - Each output format wants a specific audio container.
@@ -658,7 +657,7 @@ namespace TALLELIX.Api.YoutubeDownloader
             }
 
             // URL last
-            sb.Append($"-- \"{EscapeArg(u)}\"");
+            sb.Append($"-- \"{EscapeArg(videoUrl)}\"");
 
             return sb.ToString();
         }
