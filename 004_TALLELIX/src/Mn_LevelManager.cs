@@ -109,8 +109,7 @@ public class Mn_LevelManager : MonoBehaviour
             if (FirstLevel != null)
                 FirstLevel.SetActive(false);
 
-            int currentLevelNum = LevelSaveData.GetCurrentLevel();
-            OpenLevel(currentLevelNum);
+            OpenLevel(LevelSaveData.GetCurrentLevel());
             return;
         }
 

@@ -506,7 +506,7 @@ public class Mn_VisionCone2D : MonoBehaviour
             {
                 // u goes from 0 on the first rim vertex to 1 on the last. This matches the 0 and 1
                 // v values at the corners of the simple triangle.
-                float u = (float)(i - 1) / Mathf.Max(1f, (count - 2));
+                float u = (i - 1) / Mathf.Max(1f, count - 2);
                 uvs[i] = new Vector2(1f, u);
             }
         }

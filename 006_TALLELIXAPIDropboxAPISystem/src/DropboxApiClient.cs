@@ -449,9 +449,8 @@ namespace TALLELIX.API.DropboxAPISystem
         {
             // A null or whitespace token counts as invalid whatever the expiry says.
             if (string.IsNullOrWhiteSpace(_accessToken)) return false;
-            DateTime now = DateTime.UtcNow;
             // früher erneuern, um knappe Grenzfälle zu vermeiden
-            return _accessTokenExpiryUtc > now.AddSeconds(RefreshEarlySeconds);
+            return _accessTokenExpiryUtc > DateTime.UtcNow.AddSeconds(RefreshEarlySeconds);
         }
 
         /// <summary>

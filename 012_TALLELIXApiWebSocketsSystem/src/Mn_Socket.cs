@@ -174,9 +174,8 @@ namespace TALLELIX.Api.WebSocketsSystem
             // Se viene passato un ID non vuoto, lo usiamo
             if (!string.IsNullOrWhiteSpace(overrideMatchId))
             {
-                string trimmed = overrideMatchId.Trim();
                 // A non-blank override replaces the saved id; a blank one keeps it.
-                ChangeMatchId(trimmed);
+                ChangeMatchId(overrideMatchId.Trim());
             }
             else
             {

@@ -349,13 +349,11 @@ namespace TALLELIX.UtilitySystems.YoutubeDownloader
                     break;
                     
                 case ApiProvider.YT2MP3_Cloud:
-                    string cleanUrl1 = $"https://www.youtube.com/watch?v={videoId}";
-                    yield return TryConversionApi(YT2MP3_API_URL_PRIMARY, cleanUrl1, formatStr);
+                    yield return TryConversionApi(YT2MP3_API_URL_PRIMARY, $"https://www.youtube.com/watch?v={videoId}", formatStr);
                     break;
                     
                 case ApiProvider.YT2MP3_Converter:
-                    string cleanUrl2 = $"https://www.youtube.com/watch?v={videoId}";
-                    yield return TryConversionApi(YT2MP3_API_URL_SECONDARY, cleanUrl2, formatStr);
+                    yield return TryConversionApi(YT2MP3_API_URL_SECONDARY, $"https://www.youtube.com/watch?v={videoId}", formatStr);
                     break;
                     
                 case ApiProvider.Custom:
@@ -364,8 +362,7 @@ namespace TALLELIX.UtilitySystems.YoutubeDownloader
                         Fail("Custom API endpoint is not set. Please configure it in the Inspector.");
                         yield break;
                     }
-                    string cleanUrl3 = $"https://www.youtube.com/watch?v={videoId}";
-                    yield return TryCustomApi(customApiEndpoint, cleanUrl3, videoId, formatStr);
+                    yield return TryCustomApi(customApiEndpoint, $"https://www.youtube.com/watch?v={videoId}", videoId, formatStr);
                     break;
 
                 default:

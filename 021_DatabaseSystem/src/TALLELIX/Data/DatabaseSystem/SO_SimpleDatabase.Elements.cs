@@ -18,8 +18,7 @@ namespace TALLELIX.Data.DatabaseSystem
             // Ids must stay unique because GetElement returns only the first match.
             if (!GetElement(id).Item1)
             {
-                var e = new DatabaseElement<T>(id, info);
-                elements.Add(e);
+                elements.Add(new DatabaseElement<T>(id, info));
                 return;
             }
             Debug.LogWarning("Error! The Option with the id " + id + " already exists!");
@@ -39,8 +38,7 @@ namespace TALLELIX.Data.DatabaseSystem
         {
             if (GetElement(id).Item1)
             {
-                var e = GetElement(id).Item2;
-                elements.Remove(e);
+                elements.Remove(GetElement(id).Item2);
                 return;
             }
             Debug.LogWarning("Error! The Option with the id " + id + " doesn't exist!");
