@@ -979,8 +979,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             if (useMaxAsBracketSize && maxPlayers > 0)
             {
                 int cappedBracket = NextPowerOfTwo(maxPlayers);
-                int key = uiLayoutPlayersKey == E_TournamentUILayoutPlayersKey.BracketSize ? cappedBracket : maxPlayers;
-                return key;
+                return uiLayoutPlayersKey == E_TournamentUILayoutPlayersKey.BracketSize ? cappedBracket : maxPlayers;
             }
 
             int bracket = NextPowerOfTwo(final);

@@ -940,7 +940,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
                     if (info.isButterfly)
                     {
-                        // ✅ Semifinales correcto: columnas semifinal = (bracketSize/2) >> r
+                        // Semifinales: columnas semifinal = (bracketSize/2) >> r
                         if (c <= _roundsCount)
                         {
                             if (c == _roundsCount) count = 1; // final
@@ -1081,8 +1081,8 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             for (int i = 0; i < commands.Count; i++)
             {
                 var c = commands[i];
-                // Only type 0 commands declare a result. Any other type is skipped.
-                if (c.type != 0) continue; // no-op commands (v2 data-only)
+                // Only DeclareWinner commands declare a result. Any other type is skipped.
+                if (c.type != E_TournamentSnapshotCommandType.DeclareWinner) continue;
 
                 if (c.roundIndex < 0 || c.roundIndex >= _columns) continue;
 
@@ -1161,14 +1161,14 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     if (a == null || b == null || o == null) continue;
                     if (!SlotHasRealPlayer(o)) continue;
 
-                    bool awA = SlotHasRealPlayer(a);
-                    bool awB = SlotHasRealPlayer(b);
+                    bool aHasPlayer = SlotHasRealPlayer(a);
+                    bool bHasPlayer = SlotHasRealPlayer(b);
 
                     bool winnerIsA;
                     // With two real players the Passed state decides the winner. If it is
                     // ambiguous, the out slot's name is compared case-insensitively with A's. With
                     // one real player (a bye) that player is taken as the winner.
-                    if (awA && awB)
+                    if (aHasPlayer && bHasPlayer)
                     {
                         if (a.CurrentState == E_TournamentSlotState.Passed && b.CurrentState != E_TournamentSlotState.Passed) winnerIsA = true;
                         else if (b.CurrentState == E_TournamentSlotState.Passed && a.CurrentState != E_TournamentSlotState.Passed) winnerIsA = false;
@@ -1176,7 +1176,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     }
                     else
                     {
-                        winnerIsA = awA;
+                        winnerIsA = aHasPlayer;
                     }
 
                     _commandHistory.Add(new S_TournamentMatchCommand
@@ -1932,7 +1932,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
         // ----------------------------
         // "Can ever have player" pre-pass
-        // Now: derived from CURRENT slots.
+        // Derived from the CURRENT slots.
         // ----------------------------
 
         private void RecomputeCanEverHavePlayer()
@@ -1950,7 +1950,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
             if (info.isButterfly)
             {
-                int center = (_columns - 1) / 2;
+                int center = CenterCol;
                 int lastCol = _columns - 1;
 
                 // Round 0 (first column, left side)
@@ -2111,29 +2111,29 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
                 for (int i = 0; i < _slots[c].Count; i++)
                 {
-                    var n = _slots[c][i];
-                    if (n == null) continue;
+                    var slot = _slots[c][i];
+                    if (slot == null) continue;
 
                     // Slots with a name are never flagged, whatever reachability says.
-                    if (SlotHasRealPlayer(n))
+                    if (SlotHasRealPlayer(slot))
                     {
-                        n.SetWillNeverHavePlayer(false);
+                        slot.SetWillNeverHavePlayer(false);
                         continue;
                     }
 
                     bool can = (i < _canEverHavePlayer[c].Count) && _canEverHavePlayer[c][i];
                     if (!can)
                     {
-                        n.ClearName(join: false);
-                        n.SetWillNeverHavePlayer(true);
+                        slot.ClearName(join: false);
+                        slot.SetWillNeverHavePlayer(true);
                     }
                     else
                     {
-                        n.SetWillNeverHavePlayer(false);
+                        slot.SetWillNeverHavePlayer(false);
 
                         // slot placeholder: available but empty => join pending
-                        if (c > 0 && !SlotHasRealPlayer(n) && !n.IsAvailable)
-                            n.SetAvailable(true);
+                        if (c > 0 && !SlotHasRealPlayer(slot) && !slot.IsAvailable)
+                            slot.SetAvailable(true);
                     }
                 }
             }
@@ -2433,10 +2433,10 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
             var info = GetOrientationInfo();
 
-            Vector2 f = info.forwardAxis.normalized * info.forwardSign; // hacia la final
-            Vector2 h = info.secondaryAxis.normalized * info.secondarySign; // spread
+            Vector2 forwardDir = info.forwardAxis.normalized * info.forwardSign; // hacia la final
+            Vector2 spreadDir = info.secondaryAxis.normalized * info.secondarySign; // spread
 
-            bool isHorizontalFree = info.IsHorizontal;
+            bool isHorizontal = info.IsHorizontal;
 
             // -------------------------------------------------
             // 1) Tamaño de slot + centrado real del pivot
@@ -2445,10 +2445,10 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             {
                 if (_slots[c] == null || _slots[c].Count == 0) continue;
 
-                var firstSlot = (_slots[c][0] != null) ? _slots[c][0].transform.parent as RectTransform : null;
-                if (firstSlot == null) continue;
+                var columnRect = (_slots[c][0] != null) ? _slots[c][0].transform.parent as RectTransform : null;
+                if (columnRect == null) continue;
 
-                ForceNoStretchCentered(firstSlot);
+                ForceNoStretchCentered(columnRect);
 
                 for (int i = 0; i < _slots[c].Count; i++)
                 {
@@ -2464,8 +2464,8 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             }
 
             // Distancia entre columnas
-            float pitchColumns = (isHorizontalFree ? slotWidth : slotHeight) + roundGap;
-            float pitchSlots = (isHorizontalFree ? slotHeight : slotWidth) + matchGap;
+            float pitchColumns = (isHorizontal ? slotWidth : slotHeight) + roundGap;
+            float pitchSlots = (isHorizontal ? slotHeight : slotWidth) + matchGap;
 
             // -------------------------------------------------
             // 2) MIDPOINT CONSTRUCTIVE
@@ -2496,11 +2496,10 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                 int leftFirstCount = _slots.Count > 0 && _slots[0] != null ? _slots[0].Count : 0;
                 int rightLastCount = _slots.Count > (_columns - 1) && _slots[_columns - 1] != null ? _slots[_columns - 1].Count : 0;
 
-                float pitchSlotsLocal = (info.IsHorizontal ? slotHeight : slotWidth) + matchGap;
                 // Entry slots are centred on 0. The first sits at (n-1)/2 pitches and each next
                 // one a pitch lower. For example, 4 slots at pitch 104 give 156, 52, -52, -156.
-                float leftStartOffset = (leftFirstCount > 0 ? (leftFirstCount - 1) : 0) * pitchSlotsLocal * 0.5f;
-                float rightStartOffset = (rightLastCount > 0 ? (rightLastCount - 1) : 0) * pitchSlotsLocal * 0.5f;
+                float leftStartOffset = (leftFirstCount > 0 ? (leftFirstCount - 1) : 0) * pitchSlots * 0.5f;
+                float rightStartOffset = (rightLastCount > 0 ? (rightLastCount - 1) : 0) * pitchSlots * 0.5f;
                 // Both sides share the larger start offset, so the mirrored halves line up.
                 float firstRoundOffset = Mathf.Max(leftStartOffset, rightStartOffset);
 
@@ -2512,7 +2511,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     for (int i = 0; i < leftFirstCount; i++)
                     {
                         int seedIdx = half1ToEnd ? (leftFirstCount - 1 - i) : i;
-                        float off = firstRoundOffset - (seedIdx * pitchSlotsLocal);
+                        float off = firstRoundOffset - (seedIdx * pitchSlots);
                         localOffsets[0].Add(off);
                     }
                 }
@@ -2565,7 +2564,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     for (int i = 0; i < rightLastCount; i++)
                     {
                         // The right entry column runs from the bottom up, mirroring the left.
-                        float off = -firstRoundOffset + (i * pitchSlotsLocal);
+                        float off = -firstRoundOffset + (i * pitchSlots);
                         localOffsets[_columns - 1].Add(off);
                     }
                 }
@@ -2662,7 +2661,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     {
                         // Butterfly forward positions count outward from the centre column at 0.
                         // Left columns get positive multiples of the pitch, and right columns
-                        // negative ones, along f.
+                        // negative ones, along forwardDir.
                         forwardPos = (leftColsCount - c) * pitchColumns; // izquierda
                     }
                     else
@@ -2675,7 +2674,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     forwardPos = c * pitchColumns;
                 }
 
-                Vector2 colCenter = f * forwardPos;
+                Vector2 colCenter = forwardDir * forwardPos;
 
                 var colRect = (_slots[c][0] != null) ? _slots[c][0].transform.parent as RectTransform : null;
                 if (colRect != null)
@@ -2692,7 +2691,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     if (srt == null) continue;
 
                     float spread = localOffsets[c][i];
-                    Vector2 pos = h * spread;
+                    Vector2 pos = spreadDir * spread;
                     srt.anchoredPosition = pos;
 
                     // Bounds are taken from column centre plus slot offset at full slot size.
@@ -3010,10 +3009,8 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     {
                         // Bracket normal: along the layout's axis, sentido por MATCH
                         Vector2 d = co - ca;
-                        bool horizMatch = horizontal;
-
-                        u = horizMatch ? Vector2.right : Vector2.up;
-                        float sAlong = horizMatch ? Mathf.Sign(d.x) : Mathf.Sign(d.y);
+                        u = horizontal ? Vector2.right : Vector2.up;
+                        float sAlong = horizontal ? Mathf.Sign(d.x) : Mathf.Sign(d.y);
                         if (Mathf.Abs(sAlong) < 0.001f) sAlong = 1f;
                         u *= sAlong;
 
@@ -3057,7 +3054,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     // lengthened past the out slot's edge by the shortfall, so it stays visible.
                     if (info.isButterfly && !horizontal)
                     {
-                        // --- BUTTERFLY VERTICAL (el que se rompía: arriba vs abajo) ---
+                        // --- BUTTERFLY VERTICAL ---
                         float joinY = (a0.y + o0.y) * 0.5f;
 
                         joinStart = new Vector2(a0.x, joinY);
@@ -3078,7 +3075,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     }
                     else if (info.isButterfly && horizontal)
                     {
-                        // --- BUTTERFLY HORIZONTAL (lo reforzamos igual) ---
+                        // --- BUTTERFLY HORIZONTAL ---
                         float joinX = (a0.x + o0.x) * 0.5f;
 
                         joinStart = new Vector2(joinX, a0.y);
@@ -3177,7 +3174,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     // opposite leg direction from the left half.
                     if (info.isButterfly && !horizontal)
                     {
-                        int center = (_columns - 1) / 2;
+                        int center = CenterCol;
                         int colA = GetSlotColumn(slotA);
                         int colB = GetSlotColumn(slotB);
                         int colO = GetSlotColumn(outSlot);
@@ -3185,7 +3182,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     }
                     else if (info.isButterfly && horizontal)
                     {
-                        int center = (_columns - 1) / 2;
+                        int center = CenterCol;
                         int colA = GetSlotColumn(slotA);
                         int colB = GetSlotColumn(slotB);
                         int colO = GetSlotColumn(outSlot);
@@ -3196,7 +3193,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                         legAxis = u;
                     }
 
-                    // -------- 2) FIX: asegurar que el codo sea "suficiente" (evita diagonales) --------
+                    // -------- 2) asegurar que el codo sea "suficiente" (evita diagonales) --------
                     // Si por cualquier motivo quedó demasiado corto (por alturas / centros / snap),
                     // extendemos ESE mismo codo (join) hacia su dirección ya elegida.
                     float minLeg = Mathf.Max(8f, connectorThickness * 2.5f);
@@ -3207,15 +3204,15 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     float lenA = Mathf.Abs(Vector2.Dot(legA, u));
                     float lenB = Mathf.Abs(Vector2.Dot(legB, u));
 
-                    float needA = 0f;
-                    if (lenA < minLeg) needA = Mathf.Max(needA, minLeg - lenA);
-                    if (lenB < minLeg) needA = Mathf.Max(needA, minLeg - lenB);
+                    float legShortfall = 0f;
+                    if (lenA < minLeg) legShortfall = Mathf.Max(legShortfall, minLeg - lenA);
+                    if (lenB < minLeg) legShortfall = Mathf.Max(legShortfall, minLeg - lenB);
 
                     // Both join endpoints move by the same amount along u, so the vertical (or
                     // horizontal) bar keeps its length and only the elbow moves outward.
-                    if (needA > 0f)
+                    if (legShortfall > 0f)
                     {
-                        Vector2 fix = u.normalized * needA;
+                        Vector2 fix = u.normalized * legShortfall;
 
                         // Movemos AMBOS puntos del join en la misma dirección,
                         // así el codo se alarga pero no se deforma.
@@ -3478,8 +3475,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
         private bool IsRoundPlayable(int roundIndex)
         {
             if (!HasBuiltUI) return false;
-            int mc = GetMatchCountForRound(roundIndex);
-            return mc > 0;
+            return GetMatchCountForRound(roundIndex) > 0;
         }
 
         /// <summary>
@@ -3513,7 +3509,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             }
 
             // --------------------------
-            // RESTO: consume matchIndex/2... igual que tenías
+            // RESTO: consume matchIndex/2
             // --------------------------
             int aI = matchIndex * 2;
             int bI = matchIndex * 2 + 1;

@@ -18,8 +18,7 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
 
             for (int i = 0; i < list.Count; i++)
             {
-                string raw = list[i];
-                string n = raw?.Trim();
+                string n = list[i]?.Trim();
                 
                 if (string.IsNullOrWhiteSpace(n)) 
                     continue;

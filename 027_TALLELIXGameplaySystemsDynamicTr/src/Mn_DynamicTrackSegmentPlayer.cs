@@ -120,12 +120,12 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
             if (!string.Equals(id, trackId, StringComparison.Ordinal)) return;
 
             // 1) normalmente il controller è già nel manager poiché appena partito:
-            var q = Mn_AudioManager.Instance.GetController(id);
+            var controllerLookup = Mn_AudioManager.Instance.GetController(id);
             // Item1 reports whether the manager found a controller; Item2 is only used when that
             // flag is set.
-            if (q.Item1 && q.Item2 != null)
+            if (controllerLookup.Item1 && controllerLookup.Item2 != null)
             {
-                _clip = q.Item2.GetClip();
+                _clip = controllerLookup.Item2.GetClip();
             }
             // 2) fallback: database (se previsto)
             if (_clip == null) _clip = ResolveClipFromDatabase(trackId);
@@ -383,7 +383,7 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
             if (databaseOptional == null || string.IsNullOrEmpty(id)) return null;
             // Any failure in the lookup chain (missing id, wrong database type, null info) yields
             // null instead of throwing.
-            try { return ((SO_GenericDatabase<S_AudioInfo>)databaseOptional).GetElement(id).Item2.GetInfo().clip; }
+            try { return databaseOptional.GetElement(id).Item2.GetInfo().clip; }
             catch { return null; }
         }
 
@@ -613,7 +613,7 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
         private float FramesToSec(int frameIndex)
         {
             int sample = frameIndex * _frameSamples;
-            return _sr > 0 ? (float)sample / _sr : 0f;
+            return _sr > 0 ? sample / _sr : 0f;
         }
 
         private int MsToSamples(float ms)

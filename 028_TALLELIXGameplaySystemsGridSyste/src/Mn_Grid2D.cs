@@ -66,7 +66,7 @@ namespace TALLELIX.GameplaySystems.GridSystem
 
                 case E_TileShape.Pentagon:
                 {
-                    // MVP: square placement with parity offset to keep daylight between non-neighbors
+                    // Square placement with parity offset to keep daylight between non-neighbors
                     float x = idx.c * stepX + (idx.r % 2 == 0 ? 0f : stepX * 0.25f);
                     float y = -idx.r * stepY;
                     return new Vector3(x, y, 0f);

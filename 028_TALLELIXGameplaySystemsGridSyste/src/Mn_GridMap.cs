@@ -292,7 +292,7 @@ namespace TALLELIX.GameplaySystems.GridSystem
                 // the parity of r+c. Example: (2,2) links to (1,3), and (1,3) has an even sum too,
                 // so it links to (0,4) and not back to (2,2).
                 case E_TileShape.Pentagon:
-                    // MVP: full square neighbors + one deterministic diagonal by parity
+                    // Full square neighbors + one deterministic diagonal by parity
                     list.Add(new S_GridIndex(a.r - 1, a.c, a.layer));
                     list.Add(new S_GridIndex(a.r + 1, a.c, a.layer));
                     list.Add(new S_GridIndex(a.r, a.c - 1, a.layer));

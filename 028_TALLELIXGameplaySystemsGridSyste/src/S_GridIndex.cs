@@ -28,10 +28,10 @@ namespace TALLELIX.GameplaySystems.GridSystem
         public int CompareTo(S_GridIndex other)
         {
             // Orden por capa, luego r, luego c
-            int z = layer.CompareTo(other.layer);
-            if (z != 0) return z;
-            int yy = r.CompareTo(other.r);
-            if (yy != 0) return yy;
+            int byLayer = layer.CompareTo(other.layer);
+            if (byLayer != 0) return byLayer;
+            int byRow = r.CompareTo(other.r);
+            if (byRow != 0) return byRow;
             return c.CompareTo(other.c);
         }
         public override string ToString() => $"(r:{r}, c:{c}, layer:{layer})";

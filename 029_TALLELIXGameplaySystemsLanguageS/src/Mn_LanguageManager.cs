@@ -185,8 +185,7 @@ namespace TALLELIX.GameplaySystems.LanguageSystem
             currentLanguageIndex = Mathf.Clamp(currentLanguageIndex, 0, Mathf.Max(0, languages.Count - 1));
 
             // Cache signature (serve per future estensioni / debug)
-            int newSig = ComputeLanguagesSignature();
-            _languagesSignature = newSig;
+            _languagesSignature = ComputeLanguagesSignature();
 
             CacheDropdownReflection();
             RefreshDropdownOptionsAndSelection();

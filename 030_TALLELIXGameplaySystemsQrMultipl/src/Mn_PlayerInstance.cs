@@ -20,7 +20,7 @@ namespace TALLELIX.GameplaySystems.QrMultiplayerSystem
         [SerializeField] public UnityEvent onScoreLost;
         [SerializeField] private Mn_ElementCyclerBase characterCycler;
 
-        private Mn_Host hHostRef;
+        private Mn_Host hostRef;
 
         private Mn_GamePlayerUiInfo gamePlayerUiInfo;
 
@@ -31,7 +31,7 @@ namespace TALLELIX.GameplaySystems.QrMultiplayerSystem
         public void Setup(Mn_GamePlayerUiInfo _gamePlayerUiInfo, Mn_Host _hostRef)
         {
             gamePlayerUiInfo = _gamePlayerUiInfo;
-            hHostRef = _hostRef;
+            hostRef = _hostRef;
         }
 
         /// <summary>
