@@ -13,19 +13,19 @@ namespace TALLELIX.GameplaySystems.QuizSystem
         public UnityEvent<string, float> onAnsweredBadly;
         [SerializeField]
         public UnityEvent <string>onAnswered;
-        private bool isResponging;
+        private bool isResponding;
         /// <summary>
         /// While this flag is set further clicks are ignored, so one question takes only one
         /// answer.
         /// </summary>
         public void StartResponding() 
         {
-            isResponging = true;
+            isResponding = true;
 
         }
         public void StopResponding()
         {
-            isResponging = false;
+            isResponding = false;
 
         }
         /// <summary>
@@ -48,7 +48,7 @@ namespace TALLELIX.GameplaySystems.QuizSystem
         public void AnswerToQuestion(string answer)
         {
             // Clicks are dropped once an answer was taken or when the question fails validation.
-            if (!info.CheckQuestion()||isResponging)
+            if (!info.CheckQuestion()||isResponding)
             { 
                 return;
             }

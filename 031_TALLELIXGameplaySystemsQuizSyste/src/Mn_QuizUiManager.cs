@@ -59,10 +59,10 @@ namespace TALLELIX.GameplaySystems.QuizSystem
             S_Question info = question.GetInfo().GetClone();
             // Layouts are keyed by answer count; a question needs a layout entry for its exact
             // number of answers.
-            GameObject currenUi = UIs[info.AnswerNumber()];
-            PrepareAnswers(currenUi, question, info);
-            currenUi.SetActive(true);
-            currentUiActivated = currenUi;
+            GameObject currentUi = UIs[info.AnswerNumber()];
+            PrepareAnswers(currentUi, question, info);
+            currentUi.SetActive(true);
+            currentUiActivated = currentUi;
         }
         public Mn_Answer GetAnswer(string answer)
         {

@@ -88,12 +88,12 @@ namespace TALLELIX.GameplaySystems.TrisSystem
         /// </summary>
         private bool RunOutOfSigns()
         {
-            int i = 0;
-            for (int x = 0; x < 3; x++)
+            int remaining = 0;
+            for (int size = 0; size < 3; size++)
             {
-                i += _firstSignsSizeAvailable[x] + _secondSignsSizeAvailable[x];
+                remaining += _firstSignsSizeAvailable[size] + _secondSignsSizeAvailable[size];
             }
-            return i == 0;
+            return remaining == 0;
         }
         protected override bool CheckWinCondition()
         {
@@ -118,11 +118,11 @@ namespace TALLELIX.GameplaySystems.TrisSystem
             // decreases.
             _aiBrain.UpdateSignSizes(_signSizes);
             _aiBrain.UpdateSignsSizeAvailable(_secondSignsSizeAvailable);
-            int i = _aiBrain.GetMove(_signs, _gameSessionSettings.signCharacter2);
+            int fieldIndex = _aiBrain.GetMove(_signs, _gameSessionSettings.signCharacter2);
             // Copies the size index the AI picked during GetMove, so TryPlaceSign checks and uses
             // up that same size.
             _currentSignSizeIndex = _aiBrain.GetCurrentSignSizeIndex();
-            TryPlaceSign(i, true);
+            TryPlaceSign(fieldIndex, true);
         }
         protected override void SetTurnUI(string nickname, Sprite signSprite)
         {

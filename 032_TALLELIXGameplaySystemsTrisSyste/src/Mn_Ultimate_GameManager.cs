@@ -137,15 +137,15 @@ namespace TALLELIX.GameplaySystems.TrisSystem
             // With no sub-grid locked, the AI picks one of the unclaimed sub-grids at random.
             if (currentSubGridIndex == -1)
             {
-                int[] sizesAvailable = new int[generalGrid.Length];
+                int[] openSubGrids = new int[generalGrid.Length];
                 int count = 0;
                 for (int i = 0; i < generalGrid.Length; i++)
                     if (generalGrid[i] == null)
                     {
-                        sizesAvailable[count] = i;
+                        openSubGrids[count] = i;
                         count++;
                     }
-                currentSubGridIndex = sizesAvailable[UnityEngine.Random.Range(0, count)];
+                currentSubGridIndex = openSubGrids[UnityEngine.Random.Range(0, count)];
             }
             SO_CharacterSign[] grid = new SO_CharacterSign[9];
             int limitA = currentSubGridIndex * 9;

@@ -372,13 +372,13 @@ namespace TALLELIX.MobileSystems.MotionSystem
             if (_accWindow.Count > 0) mean /= _accWindow.Count;
 
             // Varianza media
-            float var = 0f;
-            foreach (var v in _accWindow) var += (v - mean).sqrMagnitude;
-            // Sample variance over n-1. With a single sample var stays 0, so the first sensor
+            float variance = 0f;
+            foreach (var v in _accWindow) variance += (v - mean).sqrMagnitude;
+            // Sample variance over n-1. With a single sample variance stays 0, so the first sensor
             // reading always counts as stationary.
-            if (_accWindow.Count > 1) var /= (_accWindow.Count - 1);
+            if (_accWindow.Count > 1) variance /= (_accWindow.Count - 1);
 
-            bool still = Mathf.Sqrt(var) < stationaryStdThreshold;
+            bool still = Mathf.Sqrt(variance) < stationaryStdThreshold;
             if (still != IsStationary)
             {
                 IsStationary = still;

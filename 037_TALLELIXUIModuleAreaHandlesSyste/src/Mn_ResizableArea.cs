@@ -11,12 +11,12 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
     /// Questa classe è costruita per il flusso reale del sistema:
     /// ogni handle richiama OnHandlerDrag(byte handlerIndex, Vector2 screenPosition).
     /// 
-    /// [OPZIONALE] ADD-ON: Keep Aspect (Photoshop-like)
+    /// [OPZIONALE] Keep Aspect (Photoshop-like)
     /// - Se keepAspect = true, cattura il rapporto W/H corrente (se non già catturato o impostato).
     /// - Poi durante il drag forza sempre lo stesso rapporto, in base alla maniglia trascinata.
-    /// - Off di default per non cambiare il comportamento attuale.
+    /// - Off di default.
     /// 
-    /// [OPZIONALE] NUOVO: keepAspect modificabile a runtime
+    /// [OPZIONALE] keepAspect modificabile a runtime
     /// - Getter/Setter per cambiare il comportamento di aspect ratio mantenuto
     /// </summary>
     [DisallowMultipleComponent]
@@ -57,13 +57,13 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         private Canvas _canvas;
         private Camera _uiCamera;
 
-        private readonly Vector3[] _anchorWorld = new Vector3[2];
+        private readonly Vector3[] _parentBounds = new Vector3[2];
 
         private Vector2 _beginDragAnchorMin;
         private Vector2 _beginDragAnchorMax;
         private Vector2 _beginDragScreenPos;
 
-        // [ADD-ON UNIQUE] Used only for keepAspect
+        // Used only for keepAspect
         private bool _aspectCaptured;
 
         // =========================
@@ -92,7 +92,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
             }
 
             // Parent bounds must be cached before any percent conversion, otherwise
-            // ScreenPositionToRectPercent reads zero bounds.
+            // LocalPositionToParentPercent reads zero bounds.
             RecalculateParentBoundsReference();
 
             if (keepAspect)
@@ -169,12 +169,12 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         }
 
         /// <summary>
-        /// [OPZIONALE] ADD-ON: Keep aspect on/off (Photoshop-like).
+        /// [OPZIONALE] Keep aspect on/off (Photoshop-like).
         /// </summary>
         public bool GetKeepAspect() => keepAspect;
 
         /// <summary>
-        /// [OPZIONALE] ADD-ON: Keep aspect on/off with optional runtime capture.
+        /// [OPZIONALE] Keep aspect on/off with optional runtime capture.
         /// [OPZIONALE] Se il valore cambia e true -> cattura l'aspect corrente dall'area attuale.
         /// </summary>
         public void SetKeepAspect(bool value)
@@ -201,7 +201,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         }
 
         /// <summary>
-        /// [OPZIONALE] ADD-ON: Imposta manualmente l'aspect ratio da mantenere.
+        /// [OPZIONALE] Imposta manualmente l'aspect ratio da mantenere.
         /// </summary>
         public void SetLockedAspectRatio(float aspect)
         {
@@ -302,7 +302,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
             Vector2 localPos = TranslatePositionToRect(screenPosition);
             // The result is 0..1 relative to the parent bounds; InverseLerp already clamps, so the
             // cursor outside the parent pins the edge at 0 or 1.
-            Vector2 anchorPos = ScreenPositionToRectPercent(localPos);
+            Vector2 anchorPos = LocalPositionToParentPercent(localPos);
 
             switch (handleIndex)
             {
@@ -350,7 +350,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
             // negative size.
             ClampAndFixInversion(ref anchorMin, ref anchorMax);
 
-            // [ADD-ON UNIQUE] keepAspect applied only if enabled
+            // keepAspect applied only if enabled
             if (keepAspect)
             {
                 CaptureAspectIfNeeded();
@@ -392,7 +392,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         }
 
         // =========================
-        // ADD-ON: Keep Aspect (Photoshop-like)
+        // Keep Aspect (Photoshop-like)
         // =========================
 
         private void CaptureAspectIfNeeded()
@@ -550,8 +550,8 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
             Vector2 localBegin = TranslatePositionToRect(_beginDragScreenPos);
             Vector2 localCurrent = TranslatePositionToRect(eventData.position);
 
-            Vector2 beginPercent = ScreenPositionToRectPercent(localBegin);
-            Vector2 currentPercent = ScreenPositionToRectPercent(localCurrent);
+            Vector2 beginPercent = LocalPositionToParentPercent(localBegin);
+            Vector2 currentPercent = LocalPositionToParentPercent(localCurrent);
             Vector2 delta = currentPercent - beginPercent;
 
             Vector2 anchorMin = _beginDragAnchorMin + delta;
@@ -628,20 +628,20 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
             if (_parentRectTransform == null) return;
 
             var b = _parentRectTransform.rect;
-            _anchorWorld[0] = b.min;
-            _anchorWorld[1] = b.max;
+            _parentBounds[0] = b.min;
+            _parentBounds[1] = b.max;
 
             // A zero-size parent axis is widened by one unit so InverseLerp has a non-empty range.
-            if (Mathf.Abs(_anchorWorld[1].x - _anchorWorld[0].x) < 0.000001f)
+            if (Mathf.Abs(_parentBounds[1].x - _parentBounds[0].x) < 0.000001f)
             {
-                _anchorWorld[0].x -= 0.5f;
-                _anchorWorld[1].x += 0.5f;
+                _parentBounds[0].x -= 0.5f;
+                _parentBounds[1].x += 0.5f;
             }
 
-            if (Mathf.Abs(_anchorWorld[1].y - _anchorWorld[0].y) < 0.000001f)
+            if (Mathf.Abs(_parentBounds[1].y - _parentBounds[0].y) < 0.000001f)
             {
-                _anchorWorld[0].y -= 0.5f;
-                _anchorWorld[1].y += 0.5f;
+                _parentBounds[0].y -= 0.5f;
+                _parentBounds[1].y += 0.5f;
             }
         }
 
@@ -662,10 +662,10 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         /// <summary>
         /// Converte una posizione locale in percentuale 0..1 rispetto ai bounds del parent.
         /// </summary>
-        private Vector2 ScreenPositionToRectPercent(Vector2 localPosition)
+        private Vector2 LocalPositionToParentPercent(Vector2 localPosition)
         {
-            Vector2 min = _anchorWorld[0];
-            Vector2 max = _anchorWorld[1];
+            Vector2 min = _parentBounds[0];
+            Vector2 max = _parentBounds[1];
 
             float x = Mathf.InverseLerp(min.x, max.x, localPosition.x);
             float y = Mathf.InverseLerp(min.y, max.y, localPosition.y);

@@ -66,9 +66,9 @@ namespace TALLELIX.UIModule.BlurSystem
         private static readonly int ID_Dir           = Shader.PropertyToID("_Dir");
 
         // Stamp per capire quando ri-sincronizzare SOLO se necessario
-        private float _rPrev, _sPrev, _aPrev;
-        private int _itPrev;
-        private bool _paPrev;
+        private float _radiusPrev, _sampleScalePrev, _angleDegPrev;
+        private int _iterationsPrev;
+        private bool _preserveAlphaPrev;
         private BlurType _typePrev;
 
         /* ---------------- Unity ---------------- */
@@ -228,21 +228,21 @@ namespace TALLELIX.UIModule.BlurSystem
         {
             // Exact float comparison is enough here, since these fields only change when something
             // assigns them.
-            return _rPrev != radius
-                || _itPrev != iterations
-                || _sPrev != sampleScale
-                || _paPrev != preserveAlpha
-                || _aPrev != angleDeg
+            return _radiusPrev != radius
+                || _iterationsPrev != iterations
+                || _sampleScalePrev != sampleScale
+                || _preserveAlphaPrev != preserveAlpha
+                || _angleDegPrev != angleDeg
                 || _typePrev != blurType;
         }
 
         private void StampParams()
         {
-            _rPrev  = radius;
-            _itPrev = iterations;
-            _sPrev  = sampleScale;
-            _paPrev = preserveAlpha;
-            _aPrev  = angleDeg;
+            _radiusPrev  = radius;
+            _iterationsPrev = iterations;
+            _sampleScalePrev  = sampleScale;
+            _preserveAlphaPrev = preserveAlpha;
+            _angleDegPrev  = angleDeg;
             _typePrev = blurType;
         }
 

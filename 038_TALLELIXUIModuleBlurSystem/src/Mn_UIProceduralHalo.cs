@@ -101,10 +101,10 @@ namespace TALLELIX.UIModule.BlurSystem
             int usedRings = rings;
             int usedDirs = directions;
 
-            long denom = (long)usedRings * (long)usedDirs;
+            long copiesPerVertex = (long)usedRings * (long)usedDirs;
             // Example: a simple quad gives 6 vertices; with 6 rings and 24 directions that makes 6
             // * (1 + 144) = 870 vertices.
-            long worst = total * (1L + denom);
+            long worst = total * (1L + copiesPerVertex);
 
             // Directions drop in steps of 2, down to 4, before rings drop one at a time; if even
             // the smallest setting is over the cap, no halo is drawn.
@@ -113,15 +113,15 @@ namespace TALLELIX.UIModule.BlurSystem
                 // reduce dirs first (bigger impact), then rings
                 while (usedDirs > 4)
                 {
-                    denom = (long)usedRings * (long)usedDirs;
-                    worst = total * (1L + denom);
+                    copiesPerVertex = (long)usedRings * (long)usedDirs;
+                    worst = total * (1L + copiesPerVertex);
                     if (worst <= maxTotalVertices) break;
                     usedDirs -= 2;
                 }
                 while (usedRings > 1)
                 {
-                    denom = (long)usedRings * (long)usedDirs;
-                    worst = total * (1L + denom);
+                    copiesPerVertex = (long)usedRings * (long)usedDirs;
+                    worst = total * (1L + copiesPerVertex);
                     if (worst <= maxTotalVertices) break;
                     usedRings -= 1;
                 }

@@ -32,8 +32,7 @@ namespace TALLELIX.UIModule.DashboardSystem
             List<DatabaseElement<S_TableRow>> rows = tableRowsDatabase.GetElements();
             foreach (DatabaseElement<S_TableRow> _element in rows)
             {
-                S_TableRow row = _element.GetInfo();
-                AddElement(row);
+                AddElement(_element.GetInfo());
             }
         }
 

@@ -29,8 +29,7 @@ public class Mn_TALLELIXDropDown_Extension : MonoBehaviour
         // Ignores out-of-range indices, such as -1 or any index when the option list is empty.
         if (index >= 0 && index < dropdown.options.Count)
         {
-            string selectedValue = dropdown.options[index].text;
-            onValueChanged.Invoke(selectedValue);
+            onValueChanged.Invoke(dropdown.options[index].text);
         }
     }
 

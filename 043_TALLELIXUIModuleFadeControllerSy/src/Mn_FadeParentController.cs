@@ -20,7 +20,7 @@ namespace TALLELIX.UIModule.FadeControllerSystem
         public bool manageParentActivation = true;
 
         
-        #region ЯВНЫЙ ВЫЗОВ ВКЛ ВЫКЛ СВЕТИЛЬНИКОВ 
+        #region Parent activation
         
         /// <summary>
         /// Does nothing when manageParentActivation is off. Null entries are skipped.

@@ -168,7 +168,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 				return;
 			}
 
-			StartCoroutine(SetKeyboardButton(_hoverColor));
+			StartCoroutine(SetKeyColor(_hoverColor));
 		}
 
 		public void OnPointerExit(PointerEventData eventData)
@@ -185,7 +185,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 				return;
 			}
 
-			StartCoroutine(SetKeyboardButton(_normalColor));
+			StartCoroutine(SetKeyColor(_normalColor));
 		}
 
 		public void OnPointerDown(PointerEventData eventData)
@@ -197,7 +197,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 			}
 
 			_isPointerDown = true;
-			StartCoroutine(SetKeyboardButton(_pressedColor));
+			StartCoroutine(SetKeyColor(_pressedColor));
 		}
 
 		public void OnPointerUp(PointerEventData eventData)
@@ -217,7 +217,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 				color = _hoverColor;
 			}
 
-			StartCoroutine(SetKeyboardButton(color));
+			StartCoroutine(SetKeyColor(color));
 		}
 
 		#endregion
@@ -227,7 +227,7 @@ namespace TALLELIX.UIModule.KeyboardSystem
 		/// <summary>
 		/// Method per impostare il colore del tasto
 		/// </summary>
-		private IEnumerator SetKeyboardButton(Color color)
+		private IEnumerator SetKeyColor(Color color)
 		{
 			// The colour is applied one frame late, so it lands after any change made in the same
 			// frame.

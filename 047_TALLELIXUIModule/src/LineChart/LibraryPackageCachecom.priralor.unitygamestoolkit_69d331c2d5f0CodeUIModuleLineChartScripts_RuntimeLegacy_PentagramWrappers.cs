@@ -224,8 +224,7 @@ namespace TALLELIX.UIModule.LineChart
             {
                 // Only the literal token {i} is replaced; e.g. "Item {i}" with start 1 and step 2
                 // gives Item 1, Item 3, Item 5.
-                var label = settings.pattern.Replace("{i}", value.ToString());
-                labels.Add(label);
+                labels.Add(settings.pattern.Replace("{i}", value.ToString()));
                 value += step;
             }
 

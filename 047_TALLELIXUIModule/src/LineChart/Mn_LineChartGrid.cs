@@ -774,7 +774,7 @@ namespace TALLELIX.UIModule.LineChart
 
             // Numeric series map onto the full grid height, which is at least one row. Example: 5
             // y labels at 40 each give 200 (160 for a numeric range, see GetYRows).
-            float numericY0 = GetYRows() * cellSize.y;
+            float chartHeight = GetYRows() * cellSize.y;
 
             for (int sIdx = 0; sIdx < allSeries.Count; sIdx++)
             {
@@ -793,7 +793,7 @@ namespace TALLELIX.UIModule.LineChart
                     float x = GetXPosition(p.xIndex);
                     // The series mode, set by the last add or update, decides how every point in
                     // the series is placed.
-                    float y = series.mode == LineChartSeriesMode.Numeric ? GetYPosition(p.yValue, numericY0) : GetYPositionFromIndex(p.yIndex);
+                    float y = series.mode == LineChartSeriesMode.Numeric ? GetYPosition(p.yValue, chartHeight) : GetYPositionFromIndex(p.yIndex);
                     chartPoints.Add(new Vector2(x, y));
 
                     if (showMarkers)
@@ -803,7 +803,7 @@ namespace TALLELIX.UIModule.LineChart
 
                     if (visualizationMode == LineChartVisualizationMode.Bars)
                     {
-                        CreateBar(series, new Vector2(x, y), numericY0);
+                        CreateBar(series, new Vector2(x, y), chartHeight);
                     }
                 }
 
@@ -814,7 +814,7 @@ namespace TALLELIX.UIModule.LineChart
 
                 if (visualizationMode == LineChartVisualizationMode.Area)
                 {
-                    CreateArea(series, chartPoints, numericY0);
+                    CreateArea(series, chartPoints, chartHeight);
                 }
             }
         }
@@ -1050,8 +1050,7 @@ namespace TALLELIX.UIModule.LineChart
                 created = true;
             }
 
-            var scrollRectTransform = scrollRect.GetComponent<RectTransform>();
-            SetupStretchRect(scrollRectTransform);
+            SetupStretchRect(scrollRect.GetComponent<RectTransform>());
 
             if (viewport == null)
             {
