@@ -119,8 +119,8 @@ namespace TALLELIX.UIModule.MessageSystem
                     continue;
                 }
 
-                Mn_User chatGo = chatsPooler.GetFirstAvailableComponent<Mn_User>();
-                chatsPooler.ActivateComponent(chatGo, true);
+                Mn_User chatUser = chatsPooler.GetFirstAvailableComponent<Mn_User>();
+                chatsPooler.ActivateComponent(chatUser, true);
 
                 string otherUser = userScriptableObject.userName == chat.Key.person1
                     ? chat.Key.person2
@@ -132,7 +132,7 @@ namespace TALLELIX.UIModule.MessageSystem
                 bool lastMessageByMe = lastMessage.senderName == userScriptableObject.userName;
 
                 // Inizializza il componente con i dati presi dalla chat e dal mittente
-                chatGo.Init(
+                chatUser.Init(
                     userScriptableObject.userName,
                     otherUser,
                     chat.Value,
@@ -143,12 +143,12 @@ namespace TALLELIX.UIModule.MessageSystem
 
                 if (lastMessageByMe)
                 {
-                    Mn_Message messageComponent = chatGo.gameObject.GetComponent<Mn_Message>();
+                    Mn_Message messageComponent = chatUser.gameObject.GetComponent<Mn_Message>();
                     messageComponent.Init(lastMessage.momentSent);
                     messageComponent.SetVisibility(lastMessage.isRead ? visibilityImage : notVisibilityImage);
                 }
 
-                chatsContainer.AddItem(chatGo.gameObject);
+                chatsContainer.AddItem(chatUser.gameObject);
             }
 
             onChatWithOtherUsersLoaded?.Invoke(chatsWithOtherUsers);

@@ -55,12 +55,12 @@ namespace TALLELIX.UIModule.MessageSystem
 
         private Tuple<GameObject, Mn_Message> BuildSingleSection(string message, S_TimeAPIResponse momentSent)
         {
-            Mn_Message messageGO = uniquePooler.GetFirstAvailableComponent<Mn_Message>();
-            uniquePooler.ActivateComponent<Mn_Message>(messageGO, true);
-            messageGO.Init(momentSent);
-            Mn_CloudSection cloudSection = messageGO.GetComponent<Mn_CloudSection>();
+            Mn_Message messageComponent = uniquePooler.GetFirstAvailableComponent<Mn_Message>();
+            uniquePooler.ActivateComponent<Mn_Message>(messageComponent, true);
+            messageComponent.Init(momentSent);
+            Mn_CloudSection cloudSection = messageComponent.GetComponent<Mn_CloudSection>();
             cloudSection.Init(message, messageColor);
-            return new Tuple<GameObject, Mn_Message>(messageGO.gameObject, messageGO);
+            return new Tuple<GameObject, Mn_Message>(messageComponent.gameObject, messageComponent);
         }
 
         private Tuple<GameObject, Mn_Message> BuildDoubleSection(string message, S_TimeAPIResponse momentSent)

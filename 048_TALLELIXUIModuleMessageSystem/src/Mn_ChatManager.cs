@@ -146,9 +146,7 @@ namespace TALLELIX.UIModule.MessageSystem
 
         public void AddRightPersonMessage(string message)
         {
-            S_TimeAPIResponse moment = S_TimeAPIResponse.Now;
-
-            AddRightPersonMessage(message, moment, false);
+            AddRightPersonMessage(message, S_TimeAPIResponse.Now, false);
         }
 
         private void AddRightPersonMessage(string message, S_TimeAPIResponse momentSent, bool isRead)
@@ -167,19 +165,18 @@ namespace TALLELIX.UIModule.MessageSystem
         }
         public void AddLeftPersonMessage(string message)
         {
-            S_TimeAPIResponse moment = S_TimeAPIResponse.Now;
-            AddLeftPersonMessage(message, moment);
+            AddLeftPersonMessage(message, S_TimeAPIResponse.Now);
         }
 
         public void AddLeftPersonMessage(string message, S_TimeAPIResponse momentSent)
         {
 
 
-            Tuple<GameObject, Mn_Message> rightRect = leftBuilder.BuildMessage(message, momentSent);
+            Tuple<GameObject, Mn_Message> leftRect = leftBuilder.BuildMessage(message, momentSent);
 
-            if (rightRect != null)
+            if (leftRect != null)
             {
-                chat.AddItem(rightRect.Item1);
+                chat.AddItem(leftRect.Item1);
             }
         }
 

@@ -209,8 +209,7 @@ namespace TALLELIX.UiModule.RainbowColorSystem
 		{
 			if (colorMode == ColorMode.HueCycle)
 			{
-				var c = Color.HSVToRGB(Mathf.Repeat(phase01, 1f), saturation, value, hdr: true);
-				return c;
+				return Color.HSVToRGB(Mathf.Repeat(phase01, 1f), saturation, value, hdr: true);
 			}
 			return gradient.Evaluate(Mathf.Repeat(phase01, 1f));
 		}

@@ -55,25 +55,25 @@ namespace TALLELIX.UIModule.RawImagePreserveAspect
             var drawing = GetDrawingDimensions(preserveAspect, r, tex);
             // The uvRect corners are copied in the same order as the drawing corners, so each
             // vertex samples its matching corner of the texture.
-            var method = new UnityEngine.Vector4(uvRect.xMin, uvRect.yMin, uvRect.xMax, uvRect.yMax);
+            var uv = new UnityEngine.Vector4(uvRect.xMin, uvRect.yMin, uvRect.xMax, uvRect.yMax);
             
             var vert = UnityEngine.UIVertex.simpleVert;
             vert.color = color;
 
             vert.position = new UnityEngine.Vector2(drawing.x, drawing.y);
-            vert.uv0 = new UnityEngine.Vector2(method.x, method.y);
+            vert.uv0 = new UnityEngine.Vector2(uv.x, uv.y);
             vh.AddVert(vert);
 
             vert.position = new UnityEngine.Vector2(drawing.x, drawing.w);
-            vert.uv0 = new UnityEngine.Vector2(method.x, method.w);
+            vert.uv0 = new UnityEngine.Vector2(uv.x, uv.w);
             vh.AddVert(vert);
 
             vert.position = new UnityEngine.Vector2(drawing.z, drawing.w);
-            vert.uv0 = new UnityEngine.Vector2(method.z, method.w);
+            vert.uv0 = new UnityEngine.Vector2(uv.z, uv.w);
             vh.AddVert(vert);
 
             vert.position = new UnityEngine.Vector2(drawing.z, drawing.y);
-            vert.uv0 = new UnityEngine.Vector2(method.z, method.y);
+            vert.uv0 = new UnityEngine.Vector2(uv.z, uv.y);
             vh.AddVert(vert);
 
             vh.AddTriangle(0, 1, 2);
@@ -109,20 +109,20 @@ namespace TALLELIX.UIModule.RawImagePreserveAspect
             if (rect.width / rect.height > imageAspect) 
             {
                 float displayWidth = (rect.height * imageAspect);
-                float centerX = (rect.width - displayWidth) * 0.5f;
+                float padX = (rect.width - displayWidth) * 0.5f;
 
-                minX += centerX;
-                maxX -= centerX;
+                minX += padX;
+                maxX -= padX;
             } 
             else 
             {
                 // Taller or equal rect: fit to width and pad top and bottom. When the ratios
                 // match, the padding works out to zero.
                 float displayHeight = rect.width / imageAspect;
-                float centerY = (rect.height - displayHeight) * 0.5f;
+                float padY = (rect.height - displayHeight) * 0.5f;
 
-                minY += centerY;
-                maxY -= centerY;
+                minY += padY;
+                maxY -= padY;
             }
 
             return new UnityEngine.Vector4(minX, minY, maxX, maxY);

@@ -1084,14 +1084,14 @@ namespace TALLELIX.UIModule.TextTyperSystem
             // A zero step jumps straight to the end alpha without waiting.
             if (step <= 0f)
             {
-                SetVertexColor(in textInfo.meshInfo, meshIndex, vertexIndex, to);
+                SetVertexAlpha(in textInfo.meshInfo, meshIndex, vertexIndex, to);
                 targetTextMesh.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
                 yield break;
             }
 
             if (Mathf.Approximately(fadeT, 0f))
             {
-                SetVertexColor(in textInfo.meshInfo, meshIndex, vertexIndex, to);
+                SetVertexAlpha(in textInfo.meshInfo, meshIndex, vertexIndex, to);
                 targetTextMesh.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
                 yield return StepWait(step);
                 yield break;
@@ -1109,11 +1109,11 @@ namespace TALLELIX.UIModule.TextTyperSystem
                 float p = Mathf.Clamp01(t / fadeT);
                 byte a = (byte)Mathf.RoundToInt(Mathf.Lerp(from, to, p));
 
-                SetVertexColor(in textInfo.meshInfo, meshIndex, vertexIndex, a);
+                SetVertexAlpha(in textInfo.meshInfo, meshIndex, vertexIndex, a);
                 targetTextMesh.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
             }
 
-            SetVertexColor(in textInfo.meshInfo, meshIndex, vertexIndex, to);
+            SetVertexAlpha(in textInfo.meshInfo, meshIndex, vertexIndex, to);
             targetTextMesh.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
 
             // Only the part of the step not used by the fade is waited, so the fade never
@@ -1138,7 +1138,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
                 int meshIndex = ch.materialReferenceIndex;
                 int vertexIndex = ch.vertexIndex;
 
-                SetVertexColor(in textInfo.meshInfo, meshIndex, vertexIndex, alpha);
+                SetVertexAlpha(in textInfo.meshInfo, meshIndex, vertexIndex, alpha);
             }
         }
 
@@ -1148,7 +1148,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
         /// index is out of range or the colour buffer is shorter than vertexIndex + 4, so a stale
         /// index after a text change is ignored rather than throwing.
         /// </summary>
-        private void SetVertexColor(in TMP_MeshInfo[] meshInfo, int meshIndex, int vertexIndex, byte alpha)
+        private void SetVertexAlpha(in TMP_MeshInfo[] meshInfo, int meshIndex, int vertexIndex, byte alpha)
         {
             if (meshInfo == null) return;
             if (meshIndex < 0 || meshIndex >= meshInfo.Length) return;
@@ -1179,7 +1179,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
             int meshIndex = info.materialReferenceIndex;
             int vertexIndex = info.vertexIndex;
 
-            SetVertexColor(in textInfo.meshInfo, meshIndex, vertexIndex, alpha);
+            SetVertexAlpha(in textInfo.meshInfo, meshIndex, vertexIndex, alpha);
         }
 
         #endregion

@@ -19,8 +19,7 @@ namespace TALLELIX.UtilitySystem.ActivationSystem
         {
             foreach (var item in targets)
             {
-                var activationType = item.activationType;
-                switch (activationType)
+                switch (item.activationType)
                 {
                     case E_ActivationType.Activate:
                         foreach (var obj in item.objectsToChange)
@@ -53,8 +52,7 @@ namespace TALLELIX.UtilitySystem.ActivationSystem
         {
             foreach (var item in targets)
             {
-                var activationType = item.activationType;
-                switch (activationType)
+                switch (item.activationType)
                 {
                     case E_ActivationType.Activate:
                         foreach (var obj in item.objectsToChange)

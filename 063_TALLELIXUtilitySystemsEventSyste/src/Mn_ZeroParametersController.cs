@@ -12,14 +12,12 @@ namespace TALLELIX.UtilitySystems.EventSystem
          /// </summary>
          public void SubScribeToEvent(string _name,UnityAction action)
          {
-             Mn_Event_ZeroParameters _event = GetEvent(_name);
-             _event.AddListener(action);
+             GetEvent(_name).AddListener(action);
          }
          
          public void UnSubscribeToEvent(string _name,UnityAction action)
          {
-             Mn_Event_ZeroParameters _event = GetEvent(_name);
-             _event.RemoveListener(action);
+             GetEvent(_name).RemoveListener(action);
          }
          
          public void InvokeEvent(string _name)

@@ -35,8 +35,7 @@ namespace TALLELIX.UtilitySystems.FolderPathSystem
 
         public void PickFolder()
         {
-            string initial = folderPath;
-            string selected = WindowsNativeFolderPicker.Open(dialogTitle, initial);
+            string selected = WindowsNativeFolderPicker.Open(dialogTitle, folderPath);
 
             // An empty result covers both a dismissed dialog and a failed path conversion; both
             // raise Cancelled, never Error.

@@ -14,7 +14,7 @@ namespace TALLELIX.UtilitySystems.PoolingSystem {
         /// </summary>
         private const int MIN_POOL_STACK = 1;
 
-        [SerializeField][Min(1)] private int poolStack = 1;
+        [SerializeField][Min(MIN_POOL_STACK)] private int poolStack = 1;
         [SerializeField] private GameObject poolableObject;
         [SerializeField] private GameObject activeParent;
         [SerializeField] private GameObject deactiveParent;

@@ -135,17 +135,17 @@ namespace TALLELIX.UtilitySystems.RandomicListElementsSystem
         {
             // This counts entries, not weights, so the result is an equal split. For example, 4
             // entries each get 25.
-            float totalPercentage = 0f;
+            float elementCount = 0f;
 
             foreach (var element in elements)
             {
-                totalPercentage += 1;
+                elementCount += 1;
             }
 
             // Calculate the percentage for each element
-            if (totalPercentage > 0)
+            if (elementCount > 0)
             {
-                float percentagePerElement = 100f / totalPercentage;
+                float percentagePerElement = 100f / elementCount;
 
                 foreach (var element in elements)
                 {

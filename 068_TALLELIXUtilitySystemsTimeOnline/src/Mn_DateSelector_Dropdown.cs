@@ -810,8 +810,7 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
 
         public static S_TimeAPIResponse FromUnixMilliseconds(long unixMsUtc)
         {
-            var dto = DateTimeOffset.FromUnixTimeMilliseconds(unixMsUtc);
-            DateTime dt = dto.UtcDateTime;
+            DateTime dt = DateTimeOffset.FromUnixTimeMilliseconds(unixMsUtc).UtcDateTime;
 
             return new S_TimeAPIResponse
             {

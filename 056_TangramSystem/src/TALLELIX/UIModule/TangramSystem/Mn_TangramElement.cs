@@ -92,7 +92,7 @@ namespace TALLELIX.UIModule.TangramSystem
         {
             bool canSnap = true;
 
-            int childCountWhitIdentifier = 0;
+            int partCount = 0;
 
             // Only direct children carrying Mn_TangramPart count; the piece snaps only when each
             // such part has exactly one tracked tile.
@@ -100,11 +100,11 @@ namespace TALLELIX.UIModule.TangramSystem
             {
                 if(child.GetComponent<Mn_TangramPart>() != null)
                 {
-                    childCountWhitIdentifier++;
+                    partCount++;
                 }
             }
 
-            if(childCountWhitIdentifier != currentSnappedTiles.Count)
+            if(partCount != currentSnappedTiles.Count)
             {
                 Debug.Log("Cannot snap, not all tiles are occupied.");
                 SetSnappedToGrid(false);
