@@ -89,7 +89,7 @@ namespace StubServer
             switch (ev)
             {
                 case "host.init_match":
-                    if (string.IsNullOrEmpty(id)) do id = new string(Enumerable.Range(0, 8).Select(_ => Base62[Random.Shared.Next(62)]).ToArray()); while (matches.ContainsKey(id));
+                    if (string.IsNullOrEmpty(id)) do id = new string(Enumerable.Range(0, 8).Select(_ => Base62[Random.Shared.Next(Base62.Length)]).ToArray()); while (matches.ContainsKey(id));
                     else if (match != null && match.Host != client) { sends.Add((client, Reply("match already exists"))); break; }
                     matches[id] = client.Match = new Match { Id = id, Host = client };
                     sends.Add((client, Reply(null, new JsonObject { ["match_id"] = id })));

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Mode = TALLELIX.UiModule.RainbowColorSystem.Mn_RainbowColor;
 
 namespace TALLELIX.Tests
 {
@@ -51,7 +50,7 @@ namespace TALLELIX.Tests
         public void Gradient_PingPongBouncesAtTheEnd_PauseAndSetters()
         {
             var image = Host.Add<Image>();
-            var rainbow = Rainbow(image.gameObject).Set("colorMode", Mode.ColorMode.Gradient).Set("loopMode", Mode.LoopMode.PingPong)
+            var rainbow = Rainbow(image.gameObject).Set("colorMode", Mn_RainbowColor.ColorMode.Gradient).Set("loopMode", Mn_RainbowColor.LoopMode.PingPong)
                 .Set("gradientTStart", 0.82f).Set("gradientCyclesPerSecond", 0.5f);
             image.gameObject.SetActive(true);
             var gradient = rainbow.Get<Gradient>("gradient");
@@ -73,15 +72,15 @@ namespace TALLELIX.Tests
         {
             var image = Host.Add<Image>();
             image.color = new Color(0.5f, 0.5f, 0.5f, 1f);
-            var rainbow = Rainbow(image.gameObject).Set("paused", true).Set("blendMode", Mode.BlendMode.Multiply);
+            var rainbow = Rainbow(image.gameObject).Set("paused", true).Set("blendMode", Mn_RainbowColor.BlendMode.Multiply);
             image.gameObject.SetActive(true);
             Near(new Color(0.5f, 0, 0, 1), image.color);
 
-            rainbow.SetBlendMode(Mode.BlendMode.Additive);
+            rainbow.SetBlendMode(Mn_RainbowColor.BlendMode.Additive);
             rainbow.ApplyNow();
             Near(new Color(1, 0, 0, 1), image.color);
 
-            rainbow.SetBlendMode(Mode.BlendMode.Lerp);
+            rainbow.SetBlendMode(Mn_RainbowColor.BlendMode.Lerp);
             rainbow.SetBaseColor(Color.blue);
             rainbow.SetBlendAmount(0.25f);
             rainbow.ApplyNow();
@@ -98,7 +97,7 @@ namespace TALLELIX.Tests
             a.transform.SetParent(root.transform);
             b.transform.SetParent(root.transform);
             b.transform.localPosition = new Vector3(32, 0, 0);
-            Rainbow(root, 0.1f).Set("includeChildren", true).Set("stripeMode", Mode.StripeMode.PerElement).Set("stripeSpacing", 64f);
+            Rainbow(root, 0.1f).Set("includeChildren", true).Set("stripeMode", Mn_RainbowColor.StripeMode.PerElement).Set("stripeSpacing", 64f);
             root.SetActive(true);
 
             Near(Color.HSVToRGB(0.1f, 1, 1), a.color);
@@ -110,7 +109,7 @@ namespace TALLELIX.Tests
         {
             var text = Host.Add<TextMeshProUGUI>();
             text.text = "a b";
-            Rainbow(text.gameObject, 0.1f).Set("paused", true).Set("stripeMode", Mode.StripeMode.TMPGlyph).Set("stripeSpacing", 64f);
+            Rainbow(text.gameObject, 0.1f).Set("paused", true).Set("stripeMode", Mn_RainbowColor.StripeMode.TMPGlyph).Set("stripeSpacing", 64f);
             text.gameObject.SetActive(true);
 
             var mesh = text.textInfo.meshInfo[0];

@@ -21,7 +21,7 @@ namespace UnityEngine
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 SerializedState.CopyFields(original, copy, null);
                 copy.name = original.name + "(Clone)";
-                if (copy is ScriptableObject) EngineLoop.s_Assets.Add((ScriptableObject)copy);
+                if (copy is ScriptableObject asset) EngineLoop.s_Assets.Add(asset);
                 return copy;
             }
 
