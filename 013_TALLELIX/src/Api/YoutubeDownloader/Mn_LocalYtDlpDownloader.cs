@@ -540,14 +540,15 @@ namespace TALLELIX.Api.YoutubeDownloader
 
         private static string BuildPrintIdArgs(string videoUrl)
         {
-            // "--print id" prints video id (and triggers no download)
+            // "--print id" prints video id (and triggers no download); --no-playlist keeps a
+            // link that also names a playlist to this one video, as the download step does.
             // Output is plain on stdout normally.
-            return $"--encoding utf-8 --quiet --no-warnings --no-progress --skip-download --print \"%(id)s\" -- \"{EscapeArg(videoUrl)}\"";
+            return $"--encoding utf-8 --quiet --no-warnings --no-progress --no-playlist --skip-download --print \"%(id)s\" -- \"{EscapeArg(videoUrl)}\"";
         }
 
         private static string BuildTitleArgs(string videoUrl)
         {
-            return $"--encoding utf-8 --quiet --no-warnings --no-progress --skip-download --print \"%(title)s\" -- \"{EscapeArg(videoUrl)}\"";
+            return $"--encoding utf-8 --quiet --no-warnings --no-progress --no-playlist --skip-download --print \"%(title)s\" -- \"{EscapeArg(videoUrl)}\"";
         }
 
         /// <summary>
