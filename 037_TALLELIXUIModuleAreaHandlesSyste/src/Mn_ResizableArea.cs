@@ -65,6 +65,8 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
 
         // Used only for keepAspect
         private bool _aspectCaptured;
+        // True while lockedAspectRatio holds a ratio captured from the area, not one set by hand.
+        private bool _aspectAutoCaptured;
 
         // =========================
         // Unity lifecycle
@@ -191,8 +193,9 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
                 _aspectCaptured = false;
                 // A manual ratio above zero survives turning keepAspect off; only an auto-captured
                 // one is reset so the next enable captures the current shape again.
-                if (lockedAspectRatio <= 0f) // nessun aspect manuale impostato
+                if (_aspectAutoCaptured) // nessun aspect manuale impostato
                 {
+                    _aspectAutoCaptured = false;
                     // Resetta lockedAspectRatio a -1 per rilanciare l'auto-lock alla prossima cattura
                     lockedAspectRatio = -1f;
                 }
@@ -206,6 +209,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
         public void SetLockedAspectRatio(float aspect)
         {
             lockedAspectRatio = aspect;
+            _aspectAutoCaptured = false;
             // A ratio of zero or less clears the captured flag, so the next capture reads the
             // area's current shape.
             _aspectCaptured = aspect > 0f;
@@ -416,6 +420,7 @@ namespace TALLELIX.UIModule.AreaHandlesSystem
             // regardless of the parent's pixel aspect.
             lockedAspectRatio = w / h;
             _aspectCaptured = lockedAspectRatio > 0f;
+            _aspectAutoCaptured = _aspectCaptured;
         }
 
         private void ApplyKeepAspect(ref Vector2 anchorMin, ref Vector2 anchorMax, byte handleIndex)

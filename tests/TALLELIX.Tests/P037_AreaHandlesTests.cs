@@ -67,10 +67,17 @@ namespace TALLELIX.Tests
             area.OnDrag(new PointerEventData(null) { position = new Vector2(0, 450) });
             Assert.Equal((new Vector2(0f, 0.5f), new Vector2(0.25f, 0.75f)), (Rt(area).anchorMin, Rt(area).anchorMax));
 
+            // Turned off, reshaped to 4:3 and on again, it holds the new shape's ratio.
+            area.SetKeepAspect(false);
+            Drag(handles[3], 400, 525);
+            area.SetKeepAspect(true);
+            Drag(handles[3], 400, 600);
+            Assert.Equal((new Vector2(0f, 0.5f), new Vector2(0.5f, 0.875f)), (Rt(area).anchorMin, Rt(area).anchorMax));
+
             area.SetCanEdit(false);
             Assert.False(handles[0].gameObject.activeSelf);
             Drag(handles[3], 800, 600);
-            Assert.Equal(new Vector2(0.25f, 0.75f), Rt(area).anchorMax);
+            Assert.Equal(new Vector2(0.5f, 0.875f), Rt(area).anchorMax);
         }
     }
 }
