@@ -111,7 +111,7 @@ namespace TALLELIX.UiModule.RainbowColorSystem
 		
 		private void Update()
 		{
-			if (paused) return;
+			if (paused || (!Application.isPlaying && !animateInEditMode)) return;
 			// An empty target list triggers a full hierarchy scan every frame for as long as
 			// nothing is found.
 			if (_targets.Count == 0) RebuildCache();
