@@ -184,8 +184,7 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
                 float dur   = Mathf.Max(0f, end - start);
 
                 OnSegmentStarted?.Invoke(_nextSeg, start, dur);
-                // Each segment gets its own coroutine, so overlapping end timers are possible
-                // after a seek or restart; they are not cancelled by Stop.
+                // Each segment gets its own end timer; a restart or seek cancels the running ones.
                 StartCoroutine(CoEndSegment(_nextSeg, dur));
                 _nextSeg++;
             }
@@ -389,6 +388,7 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
 
         private void ResetPlaybackCursors()
         {
+            StopAllCoroutines();
             _nextSeg = 0;
             _nextSync = 0;
         }
@@ -396,6 +396,7 @@ namespace TALLELIX.GameplaySystems.DynamicTrackAudioSystem
         private void RealignCursorsToTime(float t)
         {
             // segmenti già passati prima di t non devono ri-triggerare
+            StopAllCoroutines();
             _nextSeg = 0;
             while (_nextSeg < _segmentTimes.Count && _segmentTimes[_nextSeg] <= t + hitTolerance) _nextSeg++;
 

@@ -69,6 +69,8 @@ namespace TALLELIX.Tests
             player.SeekNormalized(0.5f);
             EngineLoop.Run(60);
             Assert.Equal(new[] { 0, 1, 3 }, started.Select(s => s.index));
+            // The seek cancels the running end timers: segment 1 is not announced as ended during segment 3.
+            Assert.DoesNotContain(1, ended);
             player.StopPlayback();
             Assert.False(voice.isPlaying);
             EngineLoop.Run(60);
