@@ -42,8 +42,8 @@ namespace TALLELIX.UIModule.TextTyperSystem
         private Coroutine _runningRoutine;
         private E_TypingState _state = E_TypingState.Idle;
         /// <summary>
-        /// Character events already fired by the running forward routine, so finishing it
-        /// instantly fires only the rest.
+        /// Character events already fired by the running routine, forward or reverse, so
+        /// finishing it instantly fires only the rest.
         /// </summary>
         private int _charactersTyped;
 
@@ -594,8 +594,8 @@ namespace TALLELIX.UIModule.TextTyperSystem
         }
 
         /// <summary>
-        /// Character events fire from last to first to match the timed erase order, then everything
-        /// is hidden at once.
+        /// Character events fire from last to first to match the timed erase order, for the
+        /// characters a run finished midway has not erased yet, then everything is hidden at once.
         /// </summary>
         private void ReverseInstant_FromEnd(bool invokeStartIfNotAlready = true)
         {
@@ -622,9 +622,11 @@ namespace TALLELIX.UIModule.TextTyperSystem
             if (invokeStartIfNotAlready)
                 onStartReverseWriting?.Invoke();
 
+            int alreadyErased = invokeStartIfNotAlready ? 0 : _charactersTyped;
             for (int i = message.Length - 1; i >= 0; i--)
             {
                 if (char.IsWhiteSpace(message[i])) continue;
+                if (alreadyErased-- > 0) continue;
                 onCharacterReverseTyped?.Invoke();
             }
 
@@ -670,12 +672,13 @@ namespace TALLELIX.UIModule.TextTyperSystem
             // Zeroes alpha for every visible glyph and pushes the colours once after the loop.
             TMP_TextInfo textInfo = targetTextMesh.textInfo;
 
+            int alreadyErased = invokeStartIfNotAlready ? 0 : _charactersTyped;
             for (int i = 0; i < textInfo.characterCount; i++)
             {
                 if (textInfo.characterInfo[i].isVisible)
                     SetCharacterAlpha(i, 0);
 
-                if (!char.IsWhiteSpace(textInfo.characterInfo[i].character))
+                if (!char.IsWhiteSpace(textInfo.characterInfo[i].character) && alreadyErased-- <= 0)
                     onCharacterReverseFromStartTyped?.Invoke();
             }
 
@@ -777,6 +780,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private IEnumerator ReverseWritingRoutine_FromEnd_Dynamic()
         {
+            _charactersTyped = 0;
             targetTextMesh.text = message;
             targetTextMesh.ForceMeshUpdate();
             targetTextMesh.maxVisibleCharacters = 99999;
@@ -806,7 +810,10 @@ namespace TALLELIX.UIModule.TextTyperSystem
                 targetTextMesh.ForceMeshUpdate();
 
                 if (indexRemoved >= 0 && indexRemoved < message.Length && !char.IsWhiteSpace(message[indexRemoved]))
+                {
+                    _charactersTyped++;
                     onCharacterReverseTyped?.Invoke();
+                }
 
                 yield return StepWaitDynamic();
             }
@@ -819,6 +826,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private IEnumerator ReverseWritingRoutineWithFade_FromEnd_Dynamic()
         {
+            _charactersTyped = 0;
             targetTextMesh.text = message;
             targetTextMesh.maxVisibleCharacters = 99999;
 
@@ -862,7 +870,10 @@ namespace TALLELIX.UIModule.TextTyperSystem
                 }
 
                 if (!char.IsWhiteSpace(textInfo.characterInfo[i].character))
+                {
+                    _charactersTyped++;
                     onCharacterReverseTyped?.Invoke();
+                }
             }
 
             // Ensures nothing stays visible once every character has been processed.
@@ -877,6 +888,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private IEnumerator ReverseWritingRoutine_FromStart_InstantHide_Dynamic()
         {
+            _charactersTyped = 0;
             targetTextMesh.text = message;
             targetTextMesh.maxVisibleCharacters = 99999;
 
@@ -905,7 +917,10 @@ namespace TALLELIX.UIModule.TextTyperSystem
                 }
 
                 if (!char.IsWhiteSpace(textInfo.characterInfo[i].character))
+                {
+                    _charactersTyped++;
                     onCharacterReverseFromStartTyped?.Invoke();
+                }
 
                 yield return StepWaitDynamic();
             }
@@ -918,6 +933,7 @@ namespace TALLELIX.UIModule.TextTyperSystem
 
         private IEnumerator ReverseWritingRoutine_FromStart_FadeHide_Dynamic()
         {
+            _charactersTyped = 0;
             targetTextMesh.text = message;
             targetTextMesh.maxVisibleCharacters = 99999;
 
@@ -945,7 +961,10 @@ namespace TALLELIX.UIModule.TextTyperSystem
                     yield return StepWait(step);
 
                 if (!char.IsWhiteSpace(textInfo.characterInfo[i].character))
+                {
+                    _charactersTyped++;
                     onCharacterReverseFromStartTyped?.Invoke();
+                }
             }
 
             onFinishReverseFromStartWriting?.Invoke();

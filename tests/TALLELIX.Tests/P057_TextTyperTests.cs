@@ -61,6 +61,13 @@ namespace TALLELIX.Tests
             typer.StartReverseWrite();
             RunToEnd();
             Assert.Equal(new[] { "start Hi yo", "Hi y_", "Hi __", "H_ __", "__ __", "end" }, log);
+
+            // Finished instantly midway, a second run still reports each of its 4 characters once.
+            log.Clear();
+            typer.StartReverseWrite();
+            EngineLoop.Run(8);
+            typer.SetInstantTypingOn();
+            Assert.Equal((4, "end"), (log.Count(l => !l.StartsWith("start") && l != "end"), log.Last()));
         }
 
         [Theory, InlineData(0f), InlineData(0.05f)]
@@ -70,6 +77,13 @@ namespace TALLELIX.Tests
             typer.StartReverseWriteFromStart();
             RunToEnd();
             Assert.Equal(new[] { "start Hi yo", "_i yo", "__ yo", "__ _o", "__ __", "end" }, log);
+
+            // Finished instantly midway, a second run still reports each of its 4 characters once.
+            log.Clear();
+            typer.StartReverseWriteFromStart();
+            EngineLoop.Run(8);
+            typer.SetInstantTypingOn();
+            Assert.Equal((4, "end"), (log.Count(l => !l.StartsWith("start") && l != "end"), log.Last()));
         }
 
         [Fact]
