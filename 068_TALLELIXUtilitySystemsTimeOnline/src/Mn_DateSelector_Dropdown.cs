@@ -556,14 +556,17 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
             string AppendUTCOffset() => "https://timeapi.io/api/time/current/zone?timeZone=Etc%2FGMT" + utcOffsetString;
 
             // Etc/GMT zone names in the tz database use the inverted sign, so a local offset of +2
-            // hours becomes "Etc/GMT-2", which is a zone two hours ahead of UTC.
+            // hours becomes "Etc/GMT-2", which is a zone two hours ahead of UTC, and -5 becomes
+            // "Etc/GMT+5" ("+" escaped as %2B in the query).
             TimeSpan localOffset = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
             utcOffsetString = string.Empty;
 
-            // Only whole hours above zero add a suffix. A zero or negative offset leaves the bare
-            // "Etc/GMT" zone, and the minutes of a half-hour offset are dropped.
+            // Only whole hours add a suffix. A zero offset leaves the bare "Etc/GMT" zone, and the
+            // minutes of a half-hour offset are dropped.
             if(localOffset.Hours > 0)
                 utcOffsetString = string.Format("-{0}", localOffset.Hours);
+            else if(localOffset.Hours < 0)
+                utcOffsetString = string.Format("%2B{0}", -localOffset.Hours);
 
             S_OnlineDateTime onlineDateTime;
 
@@ -764,10 +767,9 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
         /// </summary>
         public int GetSecondsUntilNow()
         {
-            // The fields are read as local time here, while GetUnixTime reads the same fields as
-            // UTC.
-            DateTime responseTime = new DateTime(year, month, day, hour, minute, seconds, DateTimeKind.Local);
-            double totalSeconds = (responseTime.ToUniversalTime() - DateTime.UtcNow).TotalSeconds;
+            // The fields are read as UTC, as GetUnixTime reads them.
+            DateTime responseTime = new DateTime(year, month, day, hour, minute, seconds, DateTimeKind.Utc);
+            double totalSeconds = (responseTime - DateTime.UtcNow).TotalSeconds;
 
             // Ceiling rounds toward positive infinity. For example, 2.1 s left gives 3 and -2.9 s
             // gives -2.
@@ -779,9 +781,9 @@ namespace TALLELIX.UtilitySystems.TimeOnlineSystem
         /// </summary>
         public bool IsPast()
         {
-            DateTime responseTime = new DateTime(year, month, day, hour, minute, seconds, DateTimeKind.Local);
+            DateTime responseTime = new DateTime(year, month, day, hour, minute, seconds, DateTimeKind.Utc);
             // A time equal to now counts as past.
-            return responseTime.ToUniversalTime() <= DateTime.UtcNow;
+            return responseTime <= DateTime.UtcNow;
         }
 
         /// <summary>

@@ -84,6 +84,19 @@ namespace TALLELIX.Tests
             long after = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ZoneHours * 3600;
             Assert.False(error);
             Assert.InRange(online.GetSeconds(), before, after);
+
+            // A response holds UTC fields: one an hour from now is not past, on this clock three hours ahead.
+            var inAnHour = S_TimeAPIResponse.FromUnixMilliseconds(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3600_000);
+            Assert.False(inAnHour.IsPast());
+            Assert.InRange(inAnHour.GetSecondsUntilNow(), 3595, 3601);
+
+            // West of UTC too: five hours behind.
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT+5");
+            TimeZoneInfo.ClearCachedData();
+            before = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5 * 3600;
+            (online, error) = Ask(OnlineDataTimeUtils.GetOnlineTime);
+            Assert.False(error);
+            Assert.InRange(online.GetSeconds(), before, DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5 * 3600);
         }
 
         [Fact]
