@@ -847,6 +847,29 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
             var snap = tournamentData.snapshot;
             snap.EnsureLists();
 
+            // The bracket is rebuilt in the layout it was saved in, so the replayed commands meet
+            // the same matches.
+            orientation = snap.orientation;
+            slotWidth = snap.slotWidth;
+            slotHeight = snap.slotHeight;
+            horizontalPadding = snap.horizontalPadding;
+            verticalPadding = snap.verticalPadding;
+            roundGap = snap.roundGap;
+            matchGap = snap.matchGap;
+            rootEqualsContent = snap.rootEqualsContent;
+            minRootSize = snap.minRootSize;
+            drawConnectors = snap.drawConnectors;
+            connectorThickness = snap.connectorThickness;
+            connectorEdgeInset = snap.connectorEdgeInset;
+            connectorGapFromSlot = snap.connectorGapFromSlot;
+            connectorJoinOverlap = snap.connectorJoinOverlap;
+            connectorSnapToHalf = snap.connectorSnapToHalf;
+            connectorColorWon = snap.connectorColorWon;
+            connectorColorPending = snap.connectorColorPending;
+            connectorColorLost = snap.connectorColorLost;
+            connectorColorNotPlaying = snap.connectorColorNotPlaying;
+            connectorColorJoinPending = snap.connectorColorJoinPending;
+
             // Byes are not auto-resolved while the snapshot is rebuilt and replayed. Bye advances
             // are already recorded in the saved command history, and resolving them first would
             // make those commands skip as already resolved. The previous setting is restored in
@@ -1263,7 +1286,8 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                 if (seedingMode == E_TournamentSeedingMode.Random)
                     Shuffle(players, shuffleSeed);
 
-                _bracketSize = NextPowerOfTwo(_playersCount);
+                // A butterfly needs one entry on each side, so a lone player gets a bye to meet.
+                _bracketSize = NextPowerOfTwo(Mathf.Max(_playersCount, GetOrientationInfo().isButterfly ? 2 : 1));
 
                 // The layout database can overwrite slot size and spacing before any slot is
                 // created. The skip flag suppresses this exactly once and is cleared right after.
@@ -2288,9 +2312,9 @@ namespace TALLELIX.GamePlaySystem.TournamentSystem
                     : null;
             }
 
-            // The winner event fires whenever the final holds a name. Every call that reaches here
-            // with a filled final fires it again.
-            if (finalSlot != null && SlotHasRealPlayer(finalSlot))
+            // The winner event fires once, when the final first holds a name: a final already
+            // marked Passed was announced before.
+            if (finalSlot != null && SlotHasRealPlayer(finalSlot) && finalSlot.CurrentState != E_TournamentSlotState.Passed)
             {
                 if (markFinalAsPassed) finalSlot.SetPassed();
                 onTournamentWinner?.Invoke(finalSlot.playerName);

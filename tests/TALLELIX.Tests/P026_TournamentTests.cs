@@ -207,9 +207,9 @@ namespace TALLELIX.Tests
         {
             var m = Built(O.HorizontalRight, "A", "B", "C", "D");
             var wins = new List<string>();
-            string champion = null;
+            var champions = new List<string>();
             m.onPlayerMatchWon.AddListener(wins.Add);
-            m.onTournamentWinner.AddListener(n => champion = n);
+            m.onTournamentWinner.AddListener(champions.Add);
             Assert.Equal("0/0:A-B,0/1:C-D", Ready(m));
 
             Click(Slot(m, 0, 1));
@@ -225,9 +225,10 @@ namespace TALLELIX.Tests
             Assert.Equal("1/0:B-C", Ready(m));
             Assert.True(m.DeclareWinner(1, 0, false));
             Assert.False(m.DeclareWinner(1, 0, true));
-            EngineLoop.Step();
+            EngineLoop.Run(3);
             Assert.Equal(new[] { "B", "C", "C" }, wins);
-            Assert.Equal("C", champion);
+            // Announced once, not again on each relayout frame.
+            Assert.Equal(new[] { "C" }, champions);
             Assert.Equal(E_TournamentSlotState.Passed, Slot(m, 2, 0).CurrentState);
 
             Assert.True(m.ClearMatchResult(1, 0));
@@ -307,9 +308,20 @@ namespace TALLELIX.Tests
             Assert.True(m.SaveMomentIntoScriptableObject());
             Assert.Equal(new[] { "A", "B", "C", "D", "E", "F", "", "" }, data.snapshot.bracketPlayers);
 
-            m.BuildTournament();
+            // Loaded after the orientation and sizes changed, it comes back in the saved layout.
+            m.SetOrientation(O.ButterflyHorizontal);
+            m.Set("slotWidth", 60f).BuildTournament();
             Assert.True(m.LoadByScriptableObject());
             Assert.Equal(saved, Names(m));
+            Assert.Equal(new Vector2(100, 40), m.GetSlotRect(0, 0).sizeDelta);
+        }
+
+        [Fact]
+        public void Butterfly_WithOnePlayer_SeatsHimOnTheLeftFacingAnEmptyRight()
+        {
+            var m = Built(O.ButterflyHorizontal, "A");
+            EngineLoop.Run(3);
+            Assert.Equal(new[] { new[] { "A" }, new[] { _ }, new[] { _ } }, Names(m));
         }
 
         GameObject parked;
